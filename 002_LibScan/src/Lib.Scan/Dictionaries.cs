@@ -1,0 +1,5 @@
+using System.Collections.Generic;
+
+namespace Syvolio.HomeDJ.LibraryScanner;
+
+public class IndexDictionary : Dictionary<string, IndexValue>;

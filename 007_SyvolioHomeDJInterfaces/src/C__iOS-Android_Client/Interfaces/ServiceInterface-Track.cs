@@ -1,0 +1,47 @@
+using System;
+using Syvolio.HomeDJ.Interfaces;
+using Syvolio.HomeDJ.ServiceModel;
+using Syvolio.HomeDJ.ServiceModel.Types;
+using Syvolio.HomeDJ.ServiceModel.Mobile;
+using Syvolio.HomeDJ.ServiceModel.Internal;
+using System.Security.Cryptography;
+using System.IO.Compression;
+using Syvolio.HomeDJ.Extensions;
+using System.Runtime.Serialization;
+
+namespace Syvolio.HomeDJ.Interfaces
+{
+    [DataContract()]
+    public class MixResponse
+    {
+        [DataMember()]
+        public long[] TrackIdList { get; set; }
+        [DataMember()]
+        public string ErrorMessage { get; set; }
+    }
+
+    [DataContract()]
+    public class SearchCountsItem
+    {
+        [DataMember()]
+        public int ID { get; set; }
+        [DataMember()]
+        public int Count { get; set; }
+    }
+
+    [DataContract()]
+    public class AutoCompleteItem
+    {
+        [DataMember()]
+        public Int64 ID { get; set; }
+        [DataMember()]
+        public int Type { get; set; }
+        [DataMember()]
+        public string L1 { get; set; }
+        [DataMember()]
+        public string L2 { get; set; }
+        [DataMember()]
+        public string L3 { get; set; }
+
+    }
+}

@@ -1,0 +1,23 @@
+using System.Runtime.Serialization;
+
+namespace Syvolio.HomeDJ.Interfaces
+{
+    [DataContract]
+    public class ErrorInfo
+    {
+        [DataMember]
+        public string DeviceId { get; set; }
+
+        [DataMember]
+        public string PlayerVersion { get; set; }
+
+        [DataMember]
+        public string Type { get; set; }
+
+        [DataMember]
+        public string Message { get; set; }
+
+        [DataMember]
+        public string CallStack { get; set; }
+    }
+}

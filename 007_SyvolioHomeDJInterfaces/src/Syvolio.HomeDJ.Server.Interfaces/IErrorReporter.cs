@@ -1,0 +1,12 @@
+using System.ServiceModel;
+using CoreWCF.Web;
+
+namespace Syvolio.HomeDJ.Interfaces;
+
+[ServiceContract]
+public interface IErrorReporter
+{
+    [OperationContract]
+    [WebInvoke(RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json, BodyStyle = WebMessageBodyStyle.Wrapped, UriTemplate = "/Error", Method = "POST")]
+    string ReportError(ErrorInfo errorInfo);
+}

@@ -1,0 +1,275 @@
+using System;
+using System.IO;
+using System.Threading;
+using Enterprise.Diagnostics;
+using SuperSocket.ClientEngine;
+using Syvolio.HomeDJ.ServiceModel.RelayContracts;
+using WebSocket4Net;
+using _Class1_ = Syvolio.HomeDJ.Configuration.Class1;
+using _CommonProxy_ = Syvolio.HomeDJ.Client.Shared.CommonProxy;
+using _ExceptionExt_ = Syvolio.HomeDJ.Client.UnEncrypted.ExceptionExt;
+using _HomeServerServices_ = Syvolio.HomeDJ.Client.Shared.HomeServerServicesClient;
+using _MyHttpConnectProxy_ = Syvolio.HomeDJ.Client.Shared.Net.MyHttpConnectProxy;
+using _MyThread_ = Syvolio.HomeDJ.Client.Shared.MyThread<int>;
+using _Proxy_ = Enterprise.Net.Proxy;
+using _ProxyUtility_ = Syvolio.HomeDJ.Client.Shared.ProxyUtility;
+using _RequestUrls_ = Syvolio.HomeDJ.Client.UnEncrypted.RequestUrls;
+using _WebSocketAuthorizationRequestExt = Syvolio.HomeDJ.Configuration.WebSocketAuthorizationRequestExt;
+using _WebSocketCommandExt = Syvolio.HomeDJ.Extensions.WebSocketCommandExt;
+using _WebSocketResponseExt = Syvolio.HomeDJ.Extensions.WebSocketResponseExt;
+using ErrorEventArgs = SuperSocket.ClientEngine.ErrorEventArgs;
+using ProxyEndPoint = System.Net.EndPoint;
+using ProxyIPEndPoint = System.Net.IPEndPoint;
+using WebSocketClient = WebSocket4Net.WebSocket;
+using WebSocketClientTimeoutException = System.TimeoutException;
+using WebSocketState = WebSocket4Net.WebSocketState;
+using WebSocketVersion = WebSocket4Net.WebSocketVersion;
+using _WebSocketOpCode_ = Syvolio.HomeDJ.Interfaces.WebSocketOpCode;
+using Syvolio.HomeDJ.ServiceModel.Exceptions;
+
+namespace Syvolio.Privelix.ServiceLib.Relay
+{
+    public class WSClient : WSClientBase
+    {
+        private static String ClassName = "WSClient";
+
+        private string _lastMsg;
+
+        private int _port;
+
+        private WSClient(string who, WebSocketVersion version, int port)
+        {
+            this.AnalyticsTransport = "ws";
+            this._port = port;
+            _HomeServerServices_.LogPortOpeningProcess(0, string.Empty, string.Empty, port, string.Format("{0} - WEBSOCKET SETUP", who));
+            _ProxyUtility_.Init();
+
+            _client = new WebSocketClient(string.Format("ws://{0}:{1}/", _RequestUrls_.WSS_HOST, port), string.Empty, version);
+
+            if (_Proxy_.IsInititalized && _Proxy_.ProxyUri != null)
+            {
+                _HomeServerServices_.LogPortOpeningProcess(0, string.Empty, string.Empty, port, string.Format("{0} - SETUP WEBSOCKET WITH PROXY '{1}' '{2}", who, _Proxy_.ProxyUri, _Proxy_.ProxyAddress));
+                _MyHttpConnectProxy_ proxy2 = new _MyHttpConnectProxy_(new ProxyIPEndPoint(_Proxy_.ProxyAddress, _Proxy_.ProxyUri.Port));
+
+                _client.Proxy = proxy2;
+            }
+
+            _client.Error += new EventHandler<ErrorEventArgs>(webSocketClient_Error);
+            _client.Closed += new EventHandler(webSocketClient_Closed);
+            _client.DataReceived += new EventHandler<DataReceivedEventArgs>(webSocketClient_DataReceived);
+            _client.MessageReceived += new EventHandler<MessageReceivedEventArgs>(webSocketClient_MessageReceived);
+
+            #region TRY Default Connection
+
+            bool timeout = false;
+            using (AutoResetEvent OpenedEvent = new AutoResetEvent(false))
+            {
+                _client.Opened += (sender, e) =>
+                {
+                    _HomeServerServices_.LogPortOpeningProcess(0, _RequestUrls_.WSS_HOST, string.Empty, port, "Opening Web Socket Connection");
+                    OpenedEvent.Set();
+                };
+                new _MyThread_("WSClient_Open", arg => _client.Open()).Start(0);
+
+                if (!OpenedEvent.WaitOne(60000))
+                {
+                    if (_Proxy_.ProxyUri == null)
+                    {
+                        throw new WebSocketClientTimeoutException(string.Format("Timeout while trying to connect to {0}", port));
+                    }
+                    timeout = true;
+
+                    //If using Proxy and timeout, then Dispose and start over without a proxy.
+                }
+            }
+            #endregion
+
+            if (timeout && _Proxy_.ProxyUri != null)
+            {
+                _HomeServerServices_.LogPortOpeningProcess(0, string.Empty, string.Empty, port, "RELAY WITH PROXY TIMEOUT");
+                Dispose();
+
+                #region TIMEOUT with PROXY, Try again WITHOUT PROXY
+                using (AutoResetEvent OpenedEvent = new AutoResetEvent(false))
+                {
+                    _HomeServerServices_.LogPortOpeningProcess(0, string.Empty, string.Empty, port, "STARTING RELAY WITHOUT PROXY");
+                    _client = new WebSocketClient(string.Format("ws://{0}:{1}/", _RequestUrls_.WSS_HOST, port), string.Empty, version);
+                    _client.Error += new EventHandler<ErrorEventArgs>(webSocketClient_Error);
+                    _client.Closed += new EventHandler(webSocketClient_Closed);
+                    _client.DataReceived += new EventHandler<DataReceivedEventArgs>(webSocketClient_DataReceived);
+                    _client.MessageReceived += new EventHandler<MessageReceivedEventArgs>(webSocketClient_MessageReceived);
+                    _client.Opened += (sender, e) =>
+                    {
+                        OpenedEvent.Set();
+                    };
+                    new _MyThread_("WSClient_Open2", arg =>
+                    {
+                        _HomeServerServices_.LogPortOpeningProcess(0, _RequestUrls_.WSS_HOST, string.Empty, port, "Opening Web Socket Connection");
+                        _client.Open();
+                    }).Start(0);
+
+                    if (!OpenedEvent.WaitOne(60000))
+                    {
+                        throw new WebSocketClientTimeoutException(string.Format("Timeout while trying to connect to {0}", port));
+                    }
+                }
+                #endregion
+            }
+        }
+
+        public static WSClient Create(string who, int port, Guid token)
+        {
+            WSClient client = new WSClient(who, WebSocketVersion.Rfc6455, port);
+            string message = client.Authorize(token);
+            if (!string.IsNullOrEmpty(message))
+            {
+                //Get Error Message
+                throw new AuthenticationFailedException(message);
+            }
+            return client;
+        }
+
+        private string Authorize(Guid token)
+        {
+
+            WebSocketAuthorizationRequest request = new WebSocketAuthorizationRequest
+            {
+                Token = token,
+                RequestTime = DateTime.Now,
+            };
+
+            string value = _WebSocketAuthorizationRequestExt.Encrypt(request);
+
+            using (this.RequestEvent = new AutoResetEvent(false))
+            {
+                this._lastMsg = string.Empty;
+                if (_client.State == WebSocketState.Open)
+                {
+                    this._client.Send((string)value);
+                }
+                else
+                {
+                    throw new InvalidOperationException(string.Format("WebSocket is not connected. Current State is: {0}", _client.State));
+                }
+                if (!this.RequestEvent.WaitOne(60000))
+                {
+                    return string.Format("Timeout while authorizing {0}. Last Message: {1}", token, this._lastMsg);
+                }
+            }
+            if ("OK" != this._lastMsg)
+            {
+                return this._lastMsg;
+            }
+            return string.Empty;
+        }
+
+        private void webSocketClient_Error(object sender, ErrorEventArgs e)
+        {
+            this._lastMsg = string.Format("Socket Error: {0}", e.Exception.Message);
+            onFailed(e);
+        }
+
+        private void webSocketClient_Closed(object sender, EventArgs e)
+        {
+            this._lastMsg = "Closed";
+            onClose(e);
+        }
+
+        private void webSocketClient_MessageReceived(object sender, MessageReceivedEventArgs e)
+        {
+            try
+            {
+                string message = e.Message;
+                this._lastMsg = message;
+                if (this.RequestEvent != null)
+                {
+                    this.RequestEvent.Set();
+                }
+            }
+            catch (Exception ex)
+            {
+                this._lastMsg = string.Format("Failed to set trigger: {0}", ex.Message);
+            }
+        }
+
+        private void webSocketClient_DataReceived(object sender, DataReceivedEventArgs e)
+        {
+            try
+            {
+                this._lastMsg = "BIN Data";
+
+                Guid requestId = Guid.Empty;
+                string cmd = string.Empty;
+                byte[] data = null;
+
+                try
+                {
+                    if (e.Data == null)
+                    {
+                        throw new InvalidDataException("Received no data");
+                    }
+
+                    Logging.LogInfo(ClassName, "webSocketClient_DataReceived", string.Format("Received {0} bytes", e.Data.Length));
+
+                    //De-serialize
+                    WebSocketCommand command = _WebSocketCommandExt.FromBytes(new WebSocketCommand(), e.Data, _Class1_.Sec2);
+                    requestId = command.RequestID;
+                    cmd = command.Command;
+
+                    Logging.LogInfo(ClassName, "webSocketClient_DataReceived", string.Format("Received Command {0}", command.Command));
+
+                    WebSocketRelayCommand ce = new WebSocketRelayCommand
+                    {
+                        Command = command,
+                    };
+                    onCommand(ce);
+
+                    if (ce.Response != null)
+                    {
+                        data = _WebSocketResponseExt.ToByteArray(ce.Response);
+                    }
+
+                    if (data == null)
+                    {
+                        throw new InvalidDataException(string.Format("No response found for request: {0} command: {1}", requestId, cmd));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logging.LogError(string.Format("WebSocket failed to process command: {0}. Error: {1}", cmd, ex.Message), ex);
+                    if (requestId != Guid.Empty)
+                    {
+                        data = _WebSocketResponseExt.ToByteArray(new WebSocketResponse(requestId)
+                        {
+                            ErrorMessage = "#" + _ExceptionExt_.GetName(ex) + ":" + ex.Message,
+                        });
+                    }
+                }
+
+
+                if (data != null)
+                {
+                    if (_client.State == WebSocketState.Open)
+                    {
+                        _client.Send(data, 0, data.Length);
+                    }
+                    else
+                    {
+                        throw new InvalidOperationException(string.Format("WebSocket is not connected. Current State is: {0}", _client.State));
+                    }
+
+                }
+
+
+
+            }
+            catch (Exception ex)
+            {
+                Logging.LogError(ex.Message, ex);
+                this.onFailed(new ErrorEventArgs(ex));
+                this.Dispose();
+            }
+        }
+    }
+
+}

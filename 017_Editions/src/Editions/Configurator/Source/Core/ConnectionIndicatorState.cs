@@ -1,0 +1,9 @@
+namespace Syvolio.HomeDJ.Configurator;
+
+internal enum ConnectionIndicatorState
+{
+    Connected,
+    Attention,
+    Error,
+    Working,
+}

@@ -1,0 +1,127 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using System.Windows.Forms;
+using System.Net;
+using System.ServiceModel;
+using Enterprise.Configuration;
+using Enterprise.Diagnostics;
+
+namespace Syvolio.HomeDJ.Configurator
+{
+    static class Program
+    {
+        private static bool IsApplicationAlreadyRunning()
+        {
+            string processName = Process.GetCurrentProcess().ProcessName;
+            Process[] prs = new Process[1];
+            int seconds = 0;
+            while (prs.Length != 0)
+            {
+                prs = Process.GetProcessesByName(processName);
+                if (prs.Length > 1) //There wil always be 1
+                {
+                    Thread.Sleep(2000);
+                    seconds++;
+                    if (seconds > 3)
+                        return true; //Another process
+                }
+                else
+                    return false; //This process only
+            }
+            return prs.Length == 0;
+        }
+
+        [STAThread]
+        static void Main(string[] args)
+        {
+            Application.SetHighDpiMode(HighDpiMode.PerMonitorV2);
+            Application.SetDefaultFont(new System.Drawing.Font(Control.DefaultFont.FontFamily, Control.DefaultFont.SizeInPoints + 1F, Control.DefaultFont.Style));
+            LogInit.Init(System.Reflection.Assembly.GetExecutingAssembly());
+            global::Privelix.LocalStorage.LocalDatabase.WriteDiagnostic += message => Logging.LogWarn(message);
+            Privelix.RestClients.UnityConfig.Register();
+            if (IsApplicationAlreadyRunning())
+            {
+                MessageBox.Show("Privelix Configurator is already running.", "Duplicate Instance Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                Logging.LogWarn("Libscan already running.");
+                Environment.Exit(-1);
+            }
+            Logging.OnLogError += new EventHandler<Enterprise.Diagnostics.LogErrorCallEventArgs>(Logging_OnLogError);
+
+            Logging.LogInfo(ClassName, "Main", "Started");
+            String code = "n3PvsXf0X3YiGd9u87XuV8j/Sh+w2AVhH2ERb74QTwWNiEpFRqk3jt1OqUhsIe6e";
+            Syvolio.HomeDJ.Configuration.Crypto cr = new Syvolio.HomeDJ.Configuration.Crypto(Syvolio.HomeDJ.Configuration.Class1.Sec2 + Syvolio.HomeDJ.Configuration.Class1.Sec1);
+            Syvolio.HomeDJ.Configuration.Crypto crO = new Syvolio.HomeDJ.Configuration.Crypto(Syvolio.HomeDJ.Configuration.Class1.Sec1 + Syvolio.HomeDJ.Configuration.Class1.Sec2);
+
+            String test = cr.DecryptFromBase64(crO.DecryptFromBase64(code));
+            if (test != "Developed by Sam Example")
+                throw new Syvolio.HomeDJ.ServiceModel.Exceptions.HackerException("Ouch!");
+
+            try
+            {
+                string userName = Environment.UserName;
+                using (LsaWrapper lsa = new LsaWrapper())
+                {
+                    lsa.AddPrivileges(userName, "SeImpersonatePrivilege");
+                    Logging.LogInfo(ClassName, "Main", "Privileges for user " + userName + " are set.");
+                }
+            }
+            catch
+            {
+                Logging.LogWarn("Better run under adminstrative privileges to allow impersonate.");
+            }
+
+            Logging.LogInfo(ClassName, "Main", "Configuration started");
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            ConfiguratorTheme.Initialize();
+            new NotifyIcon();//This forces embedded resources init
+            Application.EnableVisualStyles();
+            int port = Syvolio.HomeDJ.Configuration.StreamerSettings.ServerPort;
+            ServicePointManager.Expect100Continue = false;
+
+            Thread t = new Thread(new ThreadStart(() =>
+            {
+                SaveDetectedProxy();
+            }));
+            t.Start();
+            if (string.IsNullOrEmpty(Syvolio.HomeDJ.Configuration.StreamerSettings.UserName))
+            {
+                Application.Run(new StartupWizard());
+            }
+            else
+            {
+                Application.Run(new MainWindow());
+            }
+            return;
+        }
+
+        static void Logging_OnLogError(object sender, Enterprise.Diagnostics.LogErrorCallEventArgs e)
+        {
+            Syvolio.HomeDJ.Client.Shared.ErrorReporterServiceClient.LogErrorToServer(e.Message, e.Exception);
+        }
+
+        static void SaveDetectedProxy()
+        {
+            try
+            {
+                Uri p = null;
+                var pac = WebRequest.GetSystemWebProxy();
+                if (pac != null)
+                {
+                    Uri d = new Uri("http://www.google.com");
+                    var ap = pac.GetProxy(d);
+                    if (!d.Equals(ap))
+                        p = ap;
+                }
+                if (p != null)
+                    Syvolio.HomeDJ.Configuration.StreamerSettings.ProxyAddress = p;
+                else if (Syvolio.HomeDJ.Configuration.StreamerSettings.ProxyAddress != null)
+                    Syvolio.HomeDJ.Configuration.StreamerSettings.ProxyAddress = null;
+            }
+            catch { }
+        }
+
+        static String ClassName = "Program";
+    }
+}

@@ -1,0 +1,8 @@
+using Dapper;
+
+namespace Privelix.LocalStorage;
+
+public interface IArtworkReferenceRepository
+{
+    ArtworkSource[] Sources(long after);
+}

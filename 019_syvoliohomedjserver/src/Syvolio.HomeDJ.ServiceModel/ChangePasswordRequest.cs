@@ -1,0 +1,10 @@
+namespace Syvolio.HomeDJ.ServiceModel.Security
+{
+    public class ChangePasswordRequest
+    {
+        public string UserName;
+        public string EMail;
+        public string Pin;
+        public string NewPassword;
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Syvolio.HomeDJ.ServiceModel.Mobile
+{
+    public class SearchUserPlaylist
+    {
+        public Guid Id { get; set;}
+        public String Name { get; set; }
+    }
+}

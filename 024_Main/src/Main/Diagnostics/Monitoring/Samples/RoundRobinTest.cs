@@ -1,0 +1,32 @@
+using System;
+
+namespace Enterprise.Diagnostics.Monitoring.Samples
+{
+	[Serializable]
+		public class RoundRobinTest : MonitorTestBase
+	{
+		public RoundRobinTest() : base("RoundRobin") {}
+		
+		protected override void ExecuteTest(IMonitorResult monitorResult)
+		{
+			int intervalInSeconds = Convert.ToInt32(Params["timePerStatus"]);
+			string[] statuses = Params["statuses"].Split(',');
+			RunStatusEnum[] runStatuses = new RunStatusEnum[statuses.Length];
+			
+			for ( int i=0; i<statuses.Length; i++ )
+			{
+				runStatuses[i] = (RunStatusEnum) Enum.Parse(typeof(RunStatusEnum),statuses[i]);
+			}
+			
+			int secondsSinceEpoch = DateTime.Now.Second;
+			int currentSlot = secondsSinceEpoch / intervalInSeconds;
+			currentSlot = currentSlot % runStatuses.Length;
+
+			RunStatusEnum currentRunStatus = runStatuses[currentSlot];
+
+			monitorResult.OutputBuilder.Append("This test round-robins through statuses!\n");
+			monitorResult.OutputBuilder.AppendFormat("secs={0}, slot={1}, status={2}, \n statuses={3} [{4}]\n",secondsSinceEpoch,currentSlot,currentRunStatus,Params["statuses"],statuses.Length);
+			monitorResult.RunStatus = currentRunStatus;
+		}
+	}
+}
