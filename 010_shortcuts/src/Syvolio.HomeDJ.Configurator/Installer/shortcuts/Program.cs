@@ -19,35 +19,35 @@ namespace shortcuts
 
         private static void DeleteShortcuts()
         {
-            string link = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + @"\HomeDJ Configuration.lnk";
+            string link = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "HomeDJ Configuration.lnk");
 
             if (System.IO.File.Exists(link))
             {
                 System.IO.File.Delete(link);
             }
 
-            link = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu) + @"\HomeDJ\HomeDJ Configuration.lnk";
+            link = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), "HomeDJ", "HomeDJ Configuration.lnk");
 
             if (System.IO.File.Exists(link))
             {
                 System.IO.File.Delete(link);
             }
 
-            link = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu) + @"\HomeDJ\Instructions.lnk";
+            link = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), "HomeDJ", "Instructions.lnk");
 
             if (System.IO.File.Exists(link))
             {
                 System.IO.File.Delete(link);
             }
 
-            link = Environment.GetFolderPath(Environment.SpecialFolder.Programs) + @"\HomeDJ\HomeDJ Configuration.lnk";
+            link = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "HomeDJ", "HomeDJ Configuration.lnk");
 
             if (System.IO.File.Exists(link))
             {
                 System.IO.File.Delete(link);
             }
 
-            link = Environment.GetFolderPath(Environment.SpecialFolder.Programs) + @"\HomeDJ\Instructions.lnk";
+            link = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "HomeDJ", "Instructions.lnk");
 
             if (System.IO.File.Exists(link))
             {
@@ -58,7 +58,7 @@ namespace shortcuts
         private static void CreateShortcut()
         {
             WshShell shell = new WshShell();
-            string link = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + @"\HomeDJ Configuration.lnk";
+            string link = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "HomeDJ Configuration.lnk");
 
             IWshShortcut shortcutDesktop = (IWshShortcut)shell.CreateShortcut(link);
             shortcutDesktop.Description = "HomeDJ Configurator";
@@ -67,7 +67,7 @@ namespace shortcuts
             shortcutDesktop.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
             shortcutDesktop.Save();
 
-            link = Environment.GetFolderPath(Environment.SpecialFolder.Programs) + @"\HomeDJ\HomeDJ Configuration.lnk";
+            link = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "HomeDJ", "HomeDJ Configuration.lnk");
 
             string pp = Path.GetDirectoryName(link);
 
