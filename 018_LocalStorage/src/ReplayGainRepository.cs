@@ -19,8 +19,8 @@ public sealed record ReplayGainValues
     public bool AlbumFromTags { get; init; }
     public bool TrackFromTags { get; init; }
     public bool NeedsServerSync { get; init; } = true;
-    public bool Complete => AlbumGainDb is { } album && double.IsFinite(album) &&
-                            TrackGainDb is { } track && double.IsFinite(track);
+    public bool Complete => AlbumGainDb is { } album && !double.IsNaN(album) && !double.IsInfinity(album) &&
+                            TrackGainDb is { } track && !double.IsNaN(track) && !double.IsInfinity(track);
 }
 
 public sealed record ReplayGainTrack(

@@ -136,7 +136,7 @@ public static class LocalDatabase {
   static void EnsureInitialized(string path){
     if(!File.Exists(path)){initialized.TryRemove(path,out _);bound.Clear();}
     var ready=initialized.GetOrAdd(path,p=>new(()=>Initialize(p)));
-    try{_=ready.Value;}catch(SqliteException e)when(e.SqliteErrorCode==5||e.SqliteErrorCode==6){initialized.TryRemove(new KeyValuePair<string,Lazy<bool>>(path,ready));throw;}
+    try{_=ready.Value;}catch(SqliteException e)when(e.SqliteErrorCode==5||e.SqliteErrorCode==6){((ICollection<KeyValuePair<string,Lazy<bool>>>)initialized).Remove(new KeyValuePair<string,Lazy<bool>>(path,ready));throw;}
   }
   static void AttachAnalysis(SqliteConnection db,string mediaPath,bool readOnly=false){
     string analysis=AnalysisPathFor(mediaPath);

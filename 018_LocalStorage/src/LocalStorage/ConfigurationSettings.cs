@@ -179,7 +179,11 @@ public sealed class ConfigurationSettings
                     if (settings.TryGetValue(Key("media", "folders"), out string? foldersJson))
                     {
                         string[] importedFolders = JsonSerializer.Deserialize<string[]>(foldersJson) ?? [];
+#if NET
                         if (importedFolders.Any(folder => string.IsNullOrWhiteSpace(folder) || !Path.IsPathFullyQualified(folder)))
+#else
+                        if (importedFolders.Any(folder => string.IsNullOrWhiteSpace(folder) || !Path.IsPathRooted(folder)))
+#endif
                         {
                             throw new InvalidDataException("Invalid legacy folder path; original files were retained.");
                         }

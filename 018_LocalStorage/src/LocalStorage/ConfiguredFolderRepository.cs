@@ -46,7 +46,11 @@ public sealed class ConfiguredFolderRepository
         using (var db = LocalDatabase.OpenRead(LocalDatabase.ScannerPath)) using (var command = LocalDatabase.Command(db, null, SqlStatements.Get("Folders.Errors"))) using (var rows = command.ExecuteReader()) while (rows.Read()) {
             var path = rows.GetString(1);
             var details = path + "\n" + rows.GetString(2);
+#if NET
             if ((Path.IsPathFullyQualified(path) && !scope.Contains(path)) || prefixes.Any(prefix => details.Contains(prefix, StringComparison.OrdinalIgnoreCase))) errors.Add(rows.GetInt64(0));
+#else
+            if ((Path.IsPathRooted(path) && !scope.Contains(path)) || prefixes.Any(prefix => details.Contains(prefix, StringComparison.OrdinalIgnoreCase))) errors.Add(rows.GetInt64(0));
+#endif
         }
         foreach (var batch in errors.Chunk(200)) LocalDatabase.Write(LocalDatabase.ScannerPath, SqlStatements.Get("Folders.PurgeErrors"), ("$ids", JsonSerializer.Serialize(batch)));
         if (removed.Count > 0) LocalDatabase.Write(LocalDatabase.ScannerPath, SqlStatements.Get("Folders.ResetProgress"));

@@ -6,9 +6,9 @@ namespace Privelix.LocalStorage;
 [SupportedOSPlatform("windows")]
 internal static partial class LegacyConfigurationReader
 {
-    [LibraryImport("kernel32.dll", EntryPoint = "GetPrivateProfileStringW",
-        StringMarshalling = StringMarshalling.Utf16)]
-    private static partial int Read(
+    [DllImport("kernel32.dll", EntryPoint = "GetPrivateProfileStringW",
+        CharSet = CharSet.Unicode)]
+    private static extern int Read(
         string section, string key, string fallback,
         [Out] char[] buffer, int size, string path);
 

@@ -114,7 +114,11 @@ public sealed class LiveWorkerStatus : IDisposable
                 // that profile only — exactly where it ran as local-account-plus-LocalSystem before. Unix keeps
                 // the plain constructor: the mode applies at creation, so no window exists there.
                 pipe = OperatingSystem.IsWindows()
+#if NET
                     ? NamedPipeServerStreamAcl.Create(PipeName(channel), PipeDirection.Out, -1,
+#else
+                    ? new NamedPipeServerStream(PipeName(channel), PipeDirection.Out, -1,
+#endif
                         PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 0, 4096,
                         ConfigurationAccess.StatusPipeSecurity())
                     : new NamedPipeServerStream(PipeName(channel), PipeDirection.Out, -1,
@@ -151,7 +155,7 @@ public sealed class LiveWorkerStatus : IDisposable
                 LiveWorkerSnapshot current;
                 lock (gate) current = snapshot;
                 bool terminal = !current.Running;
-                if (current.Revision == lastRevision && (token.IsCancellationRequested || Environment.TickCount64 - lastSent < 500))
+                if (current.Revision == lastRevision && (token.IsCancellationRequested || Stopwatch.GetElapsedTime(lastSent).TotalMilliseconds < 500))
                     continue;
                 using (var deadline = CancellationTokenSource.CreateLinkedTokenSource(token))
                 {
@@ -160,7 +164,7 @@ public sealed class LiveWorkerStatus : IDisposable
                     await writer.FlushAsync().WaitAsync(deadline.Token);
                 }
                 lastRevision = current.Revision;
-                lastSent = Environment.TickCount64;
+                lastSent = Stopwatch.GetTimestamp();
                 if (terminal) break;
             }
         }
