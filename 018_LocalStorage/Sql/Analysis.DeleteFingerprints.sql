@@ -1,0 +1,1 @@
+DELETE FROM analysis.fingerprints WHERE key IN (SELECT key FROM analysis.track_analysis WHERE track_id = $id);

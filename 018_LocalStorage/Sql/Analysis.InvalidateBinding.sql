@@ -1,0 +1,1 @@
+UPDATE analysis.track_analysis SET track_id = NULL;

@@ -1,0 +1,1 @@
+SELECT value FROM analysis.analysis_settings WHERE key = $key;

@@ -1,0 +1,2 @@
+INSERT INTO analysis.analysis_settings(key, value) VALUES($key, $value)
+ON CONFLICT(key) DO UPDATE SET value = excluded.value;

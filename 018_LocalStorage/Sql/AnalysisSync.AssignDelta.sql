@@ -1,0 +1,1 @@
+UPDATE analysis.analysis_outbox SET batch = $batch WHERE delivered_ticks IS NULL;

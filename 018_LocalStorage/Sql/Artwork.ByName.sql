@@ -1,0 +1,3 @@
+SELECT json_extract(a.value, '$.Path')
+FROM tracks t, json_each(t.details_json, '$.Artwork') a
+WHERE t.deleted = 0 AND json_extract(t.metadata, '$.Album') = @Album AND coalesce(json_extract(t.metadata, '$.Artist'), '') = @Artist;

@@ -1,0 +1,1 @@
+CASE WHEN typeof({column}) = 'blob' THEN '[' || length({column}) || ' bytes]' ELSE substr(CAST({column} AS TEXT), 1, 1000) END

@@ -1,0 +1,1 @@
+SELECT key, value, is_protected FROM settings ORDER BY key;

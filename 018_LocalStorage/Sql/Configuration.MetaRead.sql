@@ -1,0 +1,1 @@
+SELECT value FROM settings_meta WHERE key = $key;

@@ -1,0 +1,1 @@
+SELECT value, is_protected FROM settings WHERE key = $key;

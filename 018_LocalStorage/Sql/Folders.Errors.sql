@@ -1,0 +1,1 @@
+SELECT id, path, message FROM scan_errors ORDER BY id;

@@ -1,0 +1,1 @@
+UPDATE scan_runs SET phase = NULL, total = NULL, current = NULL WHERE state <> 'running';

@@ -1,0 +1,1 @@
+SELECT id, path, json_array() FROM sources ORDER BY id;

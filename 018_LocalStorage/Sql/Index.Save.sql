@@ -1,0 +1,1 @@
+UPDATE tracks SET index_state = $json WHERE key = $key;

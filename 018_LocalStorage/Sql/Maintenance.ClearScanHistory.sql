@@ -1,0 +1,3 @@
+DELETE FROM scan_errors;
+DELETE FROM scan_work;
+DELETE FROM scan_runs WHERE state <> 'running';

@@ -1,0 +1,1 @@
+DELETE FROM preview_files WHERE server_id = @Id;

@@ -1,0 +1,1 @@
+UPDATE tracks SET server_id = @ServerId WHERE id = @Id;

@@ -1,0 +1,1 @@
+CREATE TABLE IF NOT EXISTS schema_history(version INTEGER PRIMARY KEY, name TEXT NOT NULL, applied_ticks INTEGER NOT NULL);

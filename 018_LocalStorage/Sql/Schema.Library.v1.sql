@@ -1,0 +1,2 @@
+CREATE TABLE sources(id INTEGER PRIMARY KEY, path TEXT NOT NULL, key TEXT NOT NULL UNIQUE, size INTEGER, modified_ticks INTEGER, seen_scan INTEGER);
+CREATE TABLE tracks(id INTEGER PRIMARY KEY, key TEXT NOT NULL UNIQUE, file_id INTEGER NOT NULL, metadata TEXT, tags TEXT, start REAL, duration REAL, segment TEXT, server_id INTEGER, revision INTEGER NOT NULL DEFAULT 0, deleted INTEGER NOT NULL DEFAULT 0);

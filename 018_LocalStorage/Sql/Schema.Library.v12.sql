@@ -1,0 +1,1 @@
+CREATE INDEX tracks_file ON tracks(file_id);

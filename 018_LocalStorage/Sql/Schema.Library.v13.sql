@@ -1,0 +1,1 @@
+CREATE INDEX sync_outbox_track ON sync_outbox(track_id);

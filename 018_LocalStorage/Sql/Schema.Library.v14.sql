@@ -1,0 +1,1 @@
+CREATE INDEX tracks_server ON tracks(server_id);

@@ -1,0 +1,1 @@
+ALTER TABLE tracks ADD COLUMN index_state TEXT;

@@ -1,0 +1,1 @@
+CREATE TABLE replaygain(track_id INTEGER PRIMARY KEY, size INTEGER NOT NULL, ticks INTEGER NOT NULL, start REAL NOT NULL, duration REAL NOT NULL, album_key TEXT NOT NULL, album_gain REAL NOT NULL, track_gain REAL NOT NULL, album_from_tags INTEGER NOT NULL, track_from_tags INTEGER NOT NULL, needs_sync INTEGER NOT NULL DEFAULT 1);

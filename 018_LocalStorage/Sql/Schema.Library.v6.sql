@@ -1,0 +1,1 @@
+CREATE TABLE preview_work(track_id INTEGER PRIMARY KEY, state TEXT NOT NULL DEFAULT 'pending', revision INTEGER NOT NULL DEFAULT 0, owner TEXT, lease_until INTEGER, next_ticks INTEGER NOT NULL DEFAULT 0, error TEXT);

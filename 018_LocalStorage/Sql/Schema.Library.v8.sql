@@ -1,0 +1,2 @@
+ALTER TABLE sources ADD COLUMN cue_text TEXT;
+ALTER TABLE sources ADD COLUMN cue_ticks INTEGER;

@@ -1,0 +1,1 @@
+CREATE INDEX scan_errors_scan ON scan_errors(scan_id);

@@ -1,0 +1,1 @@
+SELECT cue_ticks FROM sources WHERE key = $key;

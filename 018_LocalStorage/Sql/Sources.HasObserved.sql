@@ -1,0 +1,1 @@
+SELECT EXISTS(SELECT 1 FROM sources WHERE seen_scan IS NOT NULL);

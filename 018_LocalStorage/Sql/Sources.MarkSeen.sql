@@ -1,0 +1,1 @@
+UPDATE sources SET seen_scan = $scan WHERE key = $key;

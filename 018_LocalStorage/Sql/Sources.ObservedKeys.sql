@@ -1,0 +1,1 @@
+SELECT key FROM sources WHERE seen_scan IS NOT NULL ORDER BY key;

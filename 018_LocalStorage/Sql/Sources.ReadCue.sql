@@ -1,0 +1,1 @@
+SELECT cue_text FROM sources WHERE key = $key;

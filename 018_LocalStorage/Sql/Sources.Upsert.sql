@@ -1,0 +1,2 @@
+INSERT INTO sources(path, key) VALUES($path, $key)
+ON CONFLICT(key) DO UPDATE SET path = excluded.path;

@@ -1,0 +1,1 @@
+UPDATE sync_outbox SET batch = $batch WHERE delivered_ticks IS NULL;

@@ -1,0 +1,1 @@
+SELECT EXISTS(SELECT 1 FROM sync_outbox WHERE delivered_ticks IS NULL AND batch IS NULL);

@@ -1,0 +1,1 @@
+SELECT id, key, metadata, tags, revision FROM tracks WHERE key = $key AND deleted = 0;

@@ -1,0 +1,1 @@
+SELECT id FROM tracks WHERE key = $key;

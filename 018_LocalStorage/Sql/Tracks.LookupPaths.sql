@@ -1,0 +1,1 @@
+SELECT key FROM tracks WHERE deleted = 0 ORDER BY key;

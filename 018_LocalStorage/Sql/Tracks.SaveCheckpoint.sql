@@ -1,0 +1,1 @@
+UPDATE tracks SET index_state = $state WHERE id = $id;

@@ -1,0 +1,1 @@
+UPDATE scan_work SET state = 'pending', owner = NULL, lease_until = NULL WHERE state = 'working';
