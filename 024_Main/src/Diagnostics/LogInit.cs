@@ -40,7 +40,7 @@ namespace Enterprise.Diagnostics
 </layout>
 </appender>
 <appender name=""Log_Info"" type=""log4net.Appender.RollingFileAppender"">
-    <file value=""Logs\" + appName + @"\info.log"" />
+    <file value=""" + Path.Combine("Logs", appName, "info.log") + @""" />
     <encoding value = ""utf-8"" />
     <appendToFile value=""true"" />
     <rollingStyle value=""Size""/>
@@ -54,7 +54,7 @@ namespace Enterprise.Diagnostics
     </layout>
 </appender>
 <appender name=""Log_Warn"" type=""log4net.Appender.RollingFileAppender"">
-    <file value=""Logs\" + appName + @"\warn.log"" />
+    <file value=""" + Path.Combine("Logs", appName, "warn.log") + @""" />
     <encoding value = ""utf-8"" />
     <appendToFile value=""true"" />
     <rollingStyle value=""Size""/>
@@ -68,7 +68,7 @@ namespace Enterprise.Diagnostics
     </layout>
 </appender>
 <appender name=""Log_Error"" type=""log4net.Appender.RollingFileAppender"">
-    <file value=""Logs\" + appName + @"\error.log"" />
+    <file value=""" + Path.Combine("Logs", appName, "error.log") + @""" />
     <encoding value = ""utf-8"" />
     <appendToFile value=""true"" />
     <rollingStyle value=""Size""/>

@@ -186,6 +186,8 @@ namespace Enterprise.Net
 
 		public static bool UseDefaultWebProxy => IsInititalized && ProxyUri != null;
 
+		public static int? ProxyPort => ProxyUri?.Port;
+
 		#endregion
 
 	}

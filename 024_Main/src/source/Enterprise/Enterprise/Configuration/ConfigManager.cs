@@ -1,5 +1,4 @@
 using System.Configuration;
-using Enterprise.Utility;
 using Enterprise.Resources;
 
 namespace Enterprise.Configuration
