@@ -326,7 +326,7 @@ public sealed class AnalysisEligibility(Func<string, SourceSnapshot> readSource)
         return repository.CheckBatch(paths);
     }
 
-    public SavedAnalysisState Check(AnalysisCheckRow row, TrackInput input, AnalysisStrength strength = AnalysisStrength.Thorough)
+    public SavedAnalysisState Check(AnalysisCheckRow row, TrackInput input, AnalysisStrength strength = AnalysisStrength.Strong)
     {
         if (row.Version != 1 || row.InputJson is null)
             return SavedAnalysisState.MissingOrOutdated;
@@ -391,7 +391,7 @@ public sealed class AnalysisEngine
         if (resultWriter.IsRejected(input))
             throw new AudioContentException("Audio previously failed analysis; the source must change before retrying.");
 
-        var cached = resultWriter.Find(input, refreshTimestamp: false);
+        var cached = resultWriter.Find(input, requireCurrentSimilarity: false);
         if (cached is not null && AnalysisFormat.IsCurrentAnalysis(cached.Signature, effectiveStrength))
         { cancellation.ThrowIfCancellationRequested(); resultWriter.Save(cached); return cached with { ReusedFromCache = true }; }
 

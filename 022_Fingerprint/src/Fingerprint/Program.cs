@@ -18,8 +18,8 @@ internal static class Program
 			{
 				string audio = Path.GetFullPath(args[2]), source = Path.GetFullPath(args[3]);
 				using var file = TagLib.File.Create(audio);
-				var input = new TrackInput(source, audio, file.Tag.FirstPerformer ?? "", file.Tag.Album ?? "", file.Tag.Title ?? Path.GetFileNameWithoutExtension(audio), file.Tag.JoinedGenres ?? "", (int)file.Tag.Year, file.Properties.Duration.TotalSeconds, 0, 0);
-				Console.WriteLine(new AnalysisEngine(args[1]).Analyze(input).Signature.Fingerprint);
+				var track = new TrackInput(source, audio, file.Tag.FirstPerformer ?? "", file.Tag.Album ?? "", file.Tag.Title ?? Path.GetFileNameWithoutExtension(audio), file.Tag.JoinedGenres ?? "", (int)file.Tag.Year, file.Properties.Duration.TotalSeconds, 0, 0);
+				Console.WriteLine(new AnalysisEngine(args[1]).Analyze(track).Signature.Fingerprint);
 				return 0;
 			}
 			if (args.Length >= 4 && args[0] == "--mix")
@@ -29,7 +29,7 @@ internal static class Program
 			}
 			if (args.Length == 3 && args[0] == "--match")
 			{
-				var signature = JsonSerializer.Deserialize<AudioSignature>(System.IO.File.ReadAllText(args[2])); Console.WriteLine(JsonSerializer.Serialize(new AnalysisEngine(args[1]).Match(signature!))); return 0;
+				var probe = JsonSerializer.Deserialize<AudioSignature>(System.IO.File.ReadAllText(args[2])); Console.WriteLine(JsonSerializer.Serialize(new AnalysisEngine(args[1]).Match(probe!))); return 0;
 			}
 			if (args.Length == 3 && args[0] == "--compare")
 			{
@@ -40,7 +40,7 @@ internal static class Program
 				return 0;
 			}
 			bool json = args.Length > 0 && args[0] == "--json"; int offset = json ? 1 : 0;
-			if (args.Length < offset + 2) { Console.Error.WriteLine("Usage: Fingerprint [--json] source output [seconds] [start] [duration], or --compare left.json right.json; --index directory source libraryPath; --mix directory seedPath count; --match directory signature.json"); return 2; }
+			if (args.Length < offset + 2) { Console.Error.WriteLine("Usage: Fingerprint [--json] source output [seconds] [start] [duration], or --compare left.json right.json; --index media-index.db source libraryPath; --mix media-index.db seedPath count; --match media-index.db signature.json"); return 2; }
 			string sourcePath = Path.GetFullPath(args[offset]), outputPath = Path.GetFullPath(args[offset + 1]);
 			double seconds = args.Length > offset + 2 ? double.Parse(args[offset + 2], CultureInfo.InvariantCulture) : 0;
 			if (seconds <= 0)

@@ -10,6 +10,7 @@ public static class AnalysisFormat
     public const int WindowSize = 2048;
     public const int HopSize = 512;
     public const int FeatureCount = 192;
+    public const int FeatureDimension = FeatureCount;
     public const double MaximumSeconds = 135;
     public const string FingerprintPrefix = "mcafp1:";
 
@@ -17,7 +18,6 @@ public static class AnalysisFormat
         AudioSignature? signature,
         AnalysisStrength strength = AnalysisStrength.Strong) => strength switch
     {
-        AnalysisStrength.Resource => IsNormalSummary(signature) || IsStrongSummary(signature),
         AnalysisStrength.Normal => IsNormalSummary(signature) || IsStrongSummary(signature),
         _ => IsStrongSummary(signature)
     };

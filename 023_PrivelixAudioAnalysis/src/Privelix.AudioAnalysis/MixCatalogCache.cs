@@ -55,7 +55,7 @@ public sealed class MixCatalogCache(MixCatalogRepository repository)
                         features)
                     {
                         Title = Text("Title"),
-                        Style = row.Strength == AnalysisStrength.LibraryMix && row.StyleJson is not null
+                        Style = row.Strength == AnalysisStrength.Strong && row.StyleJson is not null
                             ? JsonSerializer.Deserialize<StyleCharacteristics>(row.StyleJson)
                             : null
                     };
@@ -68,8 +68,8 @@ public sealed class MixCatalogCache(MixCatalogRepository repository)
                 Accumulate(old.Features, -1);
             }
             if (updated is not null &&
-                (row.Strength == AnalysisStrength.Native ||
-                    row.Strength == AnalysisStrength.LibraryMix && !StyleAnalysis.IsValid(updated.Style)))
+                (row.Strength == AnalysisStrength.None ||
+                    row.Strength == AnalysisStrength.Strong && !StyleAnalysis.IsValid(updated.Style)))
             {
                 updated = null;
             }

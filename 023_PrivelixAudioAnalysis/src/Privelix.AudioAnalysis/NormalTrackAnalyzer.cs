@@ -18,7 +18,7 @@ internal static class NormalTrackAnalyzer
             decodedSourcePath = prepareDecodedSource();
         var audio = decoder.Decode(input, cancellation, decodedSourcePath, segmentAlreadyExtracted);
         SimilarityFormat.EnsureEligibleDuration(audio.Length / (double)AnalysisFormat.SampleRate);
-        var acoustic = AcousticAnalyzer.Analyze(audio, cancellation, includeSegmentations: false, includeMusic: false);
+        var acoustic = AcousticAnalyzer.Analyze(audio, cancellation, allowSilence: false, collectStyle: false);
         var analyzed = acoustic.AnalyzedSeconds;
         var duration = SimilarityFormat.Duration(input);
         if (analyzed < 134.5 && (duration <= 0 || analyzed < duration)) duration = analyzed;
@@ -37,7 +37,7 @@ internal static class NormalTrackAnalyzer
                 {
                     continue;
                 }
-                var part = AcousticAnalyzer.Analyze(audio, cancellation, true, includeMusic: false);
+                var part = AcousticAnalyzer.Analyze(audio, cancellation, true, collectStyle: false);
                 for (var index = 0; index < sum.Length; index++) sum[index] += part.Features[index] * part.AnalyzedSeconds;
                 analyzed += part.AnalyzedSeconds;
                 starts.Add(start);
@@ -86,10 +86,10 @@ internal static class NormalTrackAnalyzer
             ChordSections = [],
             AcousticSections = [],
             Music = new(
-                style.Label,
-                style.Confidence,
-                descriptors.Label,
-                descriptors.Confidence,
+                style.Key,
+                style.KeyConfidence,
+                descriptors.Key,
+                descriptors.KeyConfidence,
                 best?.Model ?? "",
                 best?.Labels ?? [],
                 best?.Scores ?? [])

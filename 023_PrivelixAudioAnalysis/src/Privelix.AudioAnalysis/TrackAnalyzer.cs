@@ -7,7 +7,7 @@ using Privelix.LocalStorage;
 namespace Privelix.AudioAnalysis;
 
 /// <summary>Decodes one normalized source into feature-neutral Music and Key samples.</summary>
-public sealed class TrackAnalyzer(FfmpegDecoder decoder, IMusicSemanticAnalyzer? semantics = null, AnalysisStrength strength = AnalysisStrength.Extensive)
+public sealed class TrackAnalyzer(FfmpegDecoder decoder, IMusicSemanticAnalyzer? semantics = null, AnalysisStrength strength = AnalysisStrength.Strong)
 {
     private const double SectionSeconds = 30;
     private const int SemanticRate = 48_000;
@@ -18,7 +18,7 @@ public sealed class TrackAnalyzer(FfmpegDecoder decoder, IMusicSemanticAnalyzer?
         Func<string?>? prepareDecodedSource = null)
     {
         cancellation.ThrowIfCancellationRequested();
-        if (strength == AnalysisStrength.Off) throw new InvalidOperationException("Audio analysis is disabled; existing mixable songs are preserved.");
+        if (strength == AnalysisStrength.None) throw new InvalidOperationException("Audio analysis is disabled; existing mixable songs are preserved.");
         var declaredSeconds = SimilarityFormat.Duration(input);
         if (declaredSeconds > 0) SimilarityFormat.EnsureEligibleDuration(declaredSeconds);
         if (AnalysisFormat.IsCurrentAnalysis(existingFingerprint, strength)) return existingFingerprint!;
@@ -121,7 +121,7 @@ public sealed class TrackAnalyzer(FfmpegDecoder decoder, IMusicSemanticAnalyzer?
             AcousticSections = acousticSections.ToArray(),
             Music = new(key, keyConfidence, texture, textureConfidence, semanticScores?.Model ?? "", semanticScores?.Labels ?? [], semanticScores?.Scores ?? []) { Style = style }
         };
-        return semantics is null || AnalysisFormat.IsCurrentAnalysis(result, AnalysisStrength.Extensive)
+        return semantics is null || AnalysisFormat.IsCurrentAnalysis(result, AnalysisStrength.Strong)
             ? result
             : throw new InvalidDataException("The full-song analysis profile failed validation.");
     }

@@ -26,7 +26,7 @@ public sealed record AudioSignature(
     /// Signatures queued by older clients are solid.
     /// </summary>
     public Privelix.LocalStorage.AnalysisStrength Strength { get; init; } =
-        Privelix.LocalStorage.AnalysisStrength.Solid;
+        Privelix.LocalStorage.AnalysisStrength.Strong;
     /// <summary>Seconds covered by musical overlap, absent from duration-only distance.</summary>
     public double SimilarityAnalyzedSeconds         { get; init; }
     /// <summary>Relative clip starts, used only to align overlapping audio.</summary>

@@ -1,0 +1,1 @@
+SELECT coalesce((SELECT value FROM main.settings WHERE key = 'catalog_identity'), '');

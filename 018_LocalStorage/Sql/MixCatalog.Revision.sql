@@ -1,0 +1,1 @@
+SELECT coalesce(max(mix_revision), 0) FROM main.tracks;
