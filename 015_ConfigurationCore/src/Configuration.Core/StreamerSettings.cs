@@ -506,13 +506,13 @@ namespace Syvolio.HomeDJ.Configuration
 					Crypto r3 = new Crypto(Class1.Sec1);
 					data = r3.DecryptFromBase64(data);
 
-					return JSerializer.Deserialize<KeyValuePair<string, string>>(data);
+					return JsonSerializer.Deserialize<KeyValuePair<string, string>>(data);
 				}
 				return new KeyValuePair<string, string>(string.Empty, string.Empty);
 			}
 			set
 			{
-				string data = JSerializer.Serialize(value);
+				string data = JsonSerializer.Serialize(value);
 
 				Crypto r1 = new Crypto(Class1.Sec1);
 				string clear = r1.EncryptToBase64(data);

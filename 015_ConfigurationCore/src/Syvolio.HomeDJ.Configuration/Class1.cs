@@ -1,6 +1,7 @@
 using System;
 using Syvolio.HomeDJ.ServiceModel.RelayContracts;
 using Enterprise.Diagnostics;
+using Syvolio.HomeDJ.ServiceModel;
 
 namespace Syvolio.HomeDJ.Configuration
 {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization;
-using MP3Analyzer;
 using Enterprise.Diagnostics;
 using Enterprise;
 using Syvolio.HomeDJ.ServiceModel.Utils;

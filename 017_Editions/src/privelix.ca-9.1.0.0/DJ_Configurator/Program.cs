@@ -49,7 +49,7 @@ namespace Syvolio.HomeDJ.Configurator
             Logging.OnLogError += new EventHandler<Enterprise.Diagnostics.LogErrorCallEventArgs>(Logging_OnLogError);
 
             Logging.LogInfo(ClassName, "Main", "Started");
-            String code = "n3PvsXf0X3YiGd9u87XuV8j/Sh+w2AVhH2ERb74QTwWNiEpFRqk3jt1OqUhsIe6e";
+            String code = "rx7Ljr2aRQjKLSehWgajfLeSXjHxCe4WHknDziJXP6UCjNnzve1Fquzovhj88KG8";
             Syvolio.HomeDJ.Configuration.Crypto cr = new Syvolio.HomeDJ.Configuration.Crypto(Syvolio.HomeDJ.Configuration.Class1.Sec2 + Syvolio.HomeDJ.Configuration.Class1.Sec1);
             Syvolio.HomeDJ.Configuration.Crypto crO = new Syvolio.HomeDJ.Configuration.Crypto(Syvolio.HomeDJ.Configuration.Class1.Sec1 + Syvolio.HomeDJ.Configuration.Class1.Sec2);
 

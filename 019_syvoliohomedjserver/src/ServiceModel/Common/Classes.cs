@@ -6,7 +6,7 @@ namespace Syvolio.HomeDJ.ServiceModel
     using System.Runtime.Serialization;
     using System.Collections.Generic;
     using System.Text;
-    using Syvolio.HomeDJ.Infrastructure;
+    using System.Xml.Linq;
     using System.Net;
 
     public class ArtworkStream : MemoryStream

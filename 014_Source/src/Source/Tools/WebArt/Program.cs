@@ -18,18 +18,17 @@ namespace Syvolio.Privelix.WebArt
 	{
 		public static string HashToFileNameCI(string value)
 		{
-			MD5CryptoServiceProvider csp = new MD5CryptoServiceProvider();
-			var asciiValue = Convert.ToBase64String(csp.ComputeHash(Encoding.UTF8.GetBytes(value.ToLower())));
-			string hashString = string.Empty;
-			foreach (char asciiValueChar in asciiValue)
-				if (asciiValueChar >= 'A' && asciiValueChar <= 'Z')
-					hashString += "_" + asciiValueChar;
-				else
-					hashString += asciiValueChar;
-			return hashString.ToLower().Replace("=", "").Replace("\\", "").Replace("/", "").Replace("+", "_");
+			return Crypto.HashToFileNameCI(value);
 		}
 		static string ClassName = "Program";
-		static string format = "https://www.google.com/search?q={0}&safe=active&as_st=y&tbm=isch&source=lnt&tbs=isz:ex,iszw:500,iszh:500";
+		static string format = SearchUrl() + "?q={0}&safe=active&as_st=y&tbm=isch&source=lnt&tbs=isz:ex,iszw:500,iszh:500";
+
+		// PRIVELIX_WEBART_SEARCH (a URL) points the image search at another page, e.g. one of the central-server stand-in.
+		static string SearchUrl()
+		{
+			var setting = Environment.GetEnvironmentVariable("PRIVELIX_WEBART_SEARCH")?.Trim();
+			return string.IsNullOrEmpty(setting) ? "https://www.google.com/search" : setting;
+		}
 
 		static void Main(string[] args)
 		{

@@ -1,0 +1,7 @@
+namespace Syvolio.HomeDJ.Configuration
+{
+    public enum ScanModeEnum
+    {
+        Thorough
+    }
+}

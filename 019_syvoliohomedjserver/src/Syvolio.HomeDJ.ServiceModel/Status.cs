@@ -1,0 +1,6 @@
+namespace Syvolio.HomeDJ.ServiceModel.Security
+{
+    public enum Status
+    {
+    }
+}
