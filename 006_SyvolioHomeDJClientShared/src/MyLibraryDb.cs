@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using Enterprise;
 using Enterprise.Diagnostics;
 using Syvolio.HomeDJ.ServiceModel;
-using Syvolio.HomeDJ.ServiceModel.Extensions;
-using Syvolio.HomeDJ.ServiceModel.Xml;
 using Syvolio.HomeDJ.MIP;
-using Syvolio.HomeDJ.ServiceModel.Contract;
 
 namespace Syvolio.HomeDJ.Client.Shared
 {

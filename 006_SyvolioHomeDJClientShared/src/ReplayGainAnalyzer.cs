@@ -6,6 +6,7 @@ using System.Text;
 using Enterprise;
 using Enterprise.Diagnostics;
 using TagLib;
+using File = System.IO.File;
 using Syvolio.HomeDJ.Client.UnEncrypted;
 using Syvolio.HomeDJ.Configuration;
 using Syvolio.HomeDJ.ServiceModel;
@@ -163,7 +164,7 @@ namespace Syvolio.HomeDJ.Client.Shared
                             using (var src=new LocalSource(file))
                             {
                                 string args2=args.Replace($"\"" + file + "\"", $"\"" + src.Path + "\"");
-                                proc = new BackgroundProcess(string.Format("{0}\\{1}", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "converters"), converter), args2);
+                                proc = new BackgroundProcess(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "converters", converter), args2);
                                 Logging.LogInfo($"Convert '{file}' with args: '{args2}'");
                                 int rc = proc.Start(null, ProcessPriorityClass.Idle);
                                 Logging.LogInfo("Converter RC: " + rc + " FOR: " + file);
@@ -195,7 +196,7 @@ namespace Syvolio.HomeDJ.Client.Shared
                     if (Path.GetExtension(temp).ToLower() == ".mp3")
                     {
                         args = string.Format(ARG_MP3GAIN, temp);
-                        var proc2 = new BackgroundProcess(string.Format("{0}\\{1}", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "converters"), "mp3gain.exe"), args);
+                        var proc2 = new BackgroundProcess(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "converters", "mp3gain.exe"), args);
                         string console = "";
                         using (var output = new MemoryStream())
                         {
@@ -237,7 +238,7 @@ namespace Syvolio.HomeDJ.Client.Shared
                     else
                     {
                         args = string.Format(ARG_METAFLAC, temp);
-                        var proc2 = new BackgroundProcess(string.Format("{0}\\{1}", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "converters"), "metaflac.exe"), args);
+                        var proc2 = new BackgroundProcess(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "converters", "metaflac.exe"), args);
                         proc2.Start(null, ProcessPriorityClass.Idle);
                         using (var f = TagLib.File.Create(temp, ReadStyle.None, null))
                         {

@@ -41,9 +41,9 @@ namespace Syvolio.HomeDJ.Client.Shared
         public static int GetProgressPct(out string action, out int total, out int current)
         {
             var p = IsExists ? ScannerStore.Progress() : null;
-            action = p?.action ?? "Running";
-            total = p?.total ?? 0;
-            current = p?.current ?? 0;
+            action = p?.Phase ?? "Running";
+            total = p?.Total ?? 0;
+            current = p?.Current ?? 0;
             if (p == null) return -1;
             if (total == -2) return -2;
             return total == 0 ? -current : (int)(current * 100L / total);

@@ -3,6 +3,7 @@ using System.ServiceModel;
 using Enterprise;
 using Tracer = Enterprise.Diagnostics;
 using Enterprise.Diagnostics;
+using Enterprise.Net;
 using Syvolio.HomeDJ.Configuration;
 using Microsoft.Practices.Unity;
 using System.IO;

@@ -2,7 +2,7 @@ using SuperSocket.ClientEngine;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text.Json;
+using Syvolio.HomeDJ.ServiceModel;
 using System.Threading;
 using Syvolio.HomeDJ.Client.Shared.Net;
 using Syvolio.HomeDJ.Interfaces;
@@ -178,11 +178,11 @@ namespace Syvolio.HomeDJ.Client.Shared.WSC
 
                     break;
                 case "StartLibraryScan":
-                    response = JsonSerializer.SerializeToBytes(_service.StartLibraryScan(req.Token.ToString()));
+                    _service.StartLibraryScan(req.Token.ToString());
                     break;
                 case "StopConversion":
-                    response = JsonSerializer.SerializeToBytes(_service.StopConversion(req.Token.ToString(),
-                        JsonSerializer.Deserialize<StopConversionRequest>(req.Data).FileName));
+                    _service.StopConversion(req.Token.ToString(),
+                        JsonSerializer.Deserialize<StopConversionRequest>(req.Data).FileName);
                     break;
                 case "ValidateToken":
                     response = JsonSerializer.SerializeToBytes(_service.ValidateToken(req.Token.ToString()));

@@ -1,6 +1,7 @@
 using Enterprise.Diagnostics;
 using System.Runtime.Serialization;
 using Syvolio.HomeDJ.Client.Shared;
+using Syvolio.HomeDJ.ServiceModel;
 using Syvolio.Privelix.Client.Interfaces;
 
 

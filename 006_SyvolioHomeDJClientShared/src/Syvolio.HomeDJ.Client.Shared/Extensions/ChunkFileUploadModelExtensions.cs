@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Syvolio.HomeDJ.Client.Shared;
 using Syvolio.HomeDJ.Configuration;
+using Syvolio.HomeDJ.ServiceModel;
 using Syvolio.Privelix.Client.Interfaces;
 using Syvolio.Privelix.Client.Interfaces.Models;
 

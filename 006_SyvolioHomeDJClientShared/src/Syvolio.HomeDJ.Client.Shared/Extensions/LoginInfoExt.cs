@@ -1,6 +1,7 @@
 using Syvolio.HomeDJ.Client.Shared;
 using Syvolio.HomeDJ.Configuration;
 using Syvolio.HomeDJ.Model.Security;
+using Syvolio.HomeDJ.ServiceModel;
 using Syvolio.Privelix.Client.Interfaces;
 
 namespace Syvolio.HomeDJ.Extensions.Security

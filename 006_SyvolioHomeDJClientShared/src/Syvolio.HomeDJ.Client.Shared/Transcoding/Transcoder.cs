@@ -39,7 +39,7 @@ namespace Syvolio.HomeDJ.Client.Shared.Transcoding
             wav = 3,
             raw = 4
         }
-        private static string _convertersFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Converters\\");
+        private static string _convertersFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Converters") + Path.DirectorySeparatorChar;
         private const string ffmpeg = "ffmpeg.exe";
 
         public string InputFile { get; private set; }
@@ -63,14 +63,14 @@ namespace Syvolio.HomeDJ.Client.Shared.Transcoding
             {
                 _isIso = true;
                 long fNameKey = 0;
-                Crypto.GetFolderEncodedName(Path.GetDirectoryName(inFile), ref fNameKey);
+                Crypto.GetFolderEncodedName(Path.GetDirectoryName(inFile), out fNameKey);
 
                 CueSheet c;
                 string isoCue = LibraryStore.Current.Cue(inFile);
                 if (isoCue == null)
                 {
                     c = IsoExtractor.GetIsoCue(inFile, out int trackTotalCount);
-                    LibraryStore.Current.SaveCue(inFile, c.ToString());
+                    LibraryStore.Current.SaveCue(inFile, c.ToString(), SourceFile.Read<long>(inFile, StreamerSettings.GetCredential(Utilities.GetUNCShare(inFile)), () => new FileInfo(inFile).LastWriteTimeUtc.Ticks));
                 }
                 else
                     c = IsoExtractor.ReadStoredCue(isoCue);
@@ -193,10 +193,10 @@ namespace Syvolio.HomeDJ.Client.Shared.Transcoding
 
             ProcessStartInfo info = new ProcessStartInfo();
             if (useCmd)
-                info.FileName = string.Format("\"{0}{1}\"", _convertersFolder, ffmpeg);
+                info.FileName = string.Format("{0}{1}", _convertersFolder, ffmpeg);
             else
             {
-                info.FileName = string.Format("\"{0}{1}\"", _convertersFolder, ffmpeg);
+                info.FileName = string.Format("{0}{1}", _convertersFolder, ffmpeg);
                 info.Arguments = string.Empty;
             }
 

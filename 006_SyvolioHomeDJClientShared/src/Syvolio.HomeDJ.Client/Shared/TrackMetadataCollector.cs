@@ -19,7 +19,7 @@ namespace Syvolio.HomeDJ.Client.Shared;
 public sealed class TrackMetadataCollector
 {
     private readonly ArtworkStore _artworkStore = new(null);
-    private readonly ConditionalWeakTable<TagLib.File, TrackMetadataSnapshot> _captured = [];
+    private readonly ConditionalWeakTable<TagLib.File, TrackMetadataSnapshot> _captured = new();
 
     public TrackMetadataSnapshot Capture(TagLib.File file) => _captured.GetValue(file, Read);
 
@@ -93,7 +93,7 @@ public sealed class TrackMetadataCollector
         }).ToArray(),
         XiphComment xiph => xiph.Select(key => new { Name = key, Data = Fingerprint(key) || ImageField(key) ? null : xiph.GetField(key), Ignored = Fingerprint(key), Image = ImageField(key) }).ToArray(),
         TagLib.Ape.Tag ape => ape.Select(key => { var item = ape.GetItem(key); return new { Name = key, Type = item.Type.ToString(), item.ReadOnly, Data = Fingerprint(key) || item.Type != ItemType.Text ? null : item.ToStringArray(), Bytes = item.Type == ItemType.Text ? 0 : item.Value.Count, Ignored = Fingerprint(key) }; }).ToArray(),
-        TagLib.Asf.Tag asf => asf.Select(item => new { item.Name, Type = item.Type.ToString(), Data = Fingerprint(item.Name) || item.Type == DataType.Bytes ? null : item.ToString(), Bytes = item.Type == DataType.Bytes ? item.ToByteVector().Count : 0 }).ToArray(),
+        TagLib.Asf.Tag asf => asf.Select(item => new { item.Name, Type = item.Type.ToString(), Data = Fingerprint(item.Name) || item.Type == TagLib.Asf.DataType.Bytes ? null : item.ToString(), Bytes = item.Type == TagLib.Asf.DataType.Bytes ? item.ToByteVector().Count : 0 }).ToArray(),
         AppleTag apple => apple.Select(box => ReadBox(box, 0)).ToArray(),
         ListTag riff => riff.FieldIds.Select(id => new { Name = id.ToString(), Data = Fingerprint(id.ToString()) ? null : riff.GetValuesAsStrings(id) }).ToArray(),
         _ => Properties(tag)

@@ -100,7 +100,7 @@ namespace Syvolio.HomeDJ.Client.Shared
             var startTime = DateTime.Now;
             try
             {
-                string url = "http://api.streaming.example/client/upload/artwork";
+                string url = "http://" + RequestUrls.R("api.streaming.example") + "/client/upload/artwork";
                 using (var webClient = new MyWebClient())
                 {
                     if (Proxy.UseDefaultWebProxy)
@@ -169,7 +169,7 @@ namespace Syvolio.HomeDJ.Client.Shared
         }
         public static string UploadZip(string userName, string filePath, TcpFileUploadTypes type, bool postProcess)
         {
-            string url = "http://api.streaming.example/client/upload/zip";
+            string url = "http://" + RequestUrls.R("api.streaming.example") + "/client/upload/zip";
             long fileSize = 0;
             try
             {
@@ -222,7 +222,7 @@ namespace Syvolio.HomeDJ.Client.Shared
             using (var localFile = new LocalSource(filePath))
             {
 
-                string url = "http://api.streaming.example/client/upload/f";
+                string url = "http://" + RequestUrls.R("api.streaming.example") + "/client/upload/f";
                 Guid uploadId = Guid.NewGuid();
                 long fileSize = 0;
 

@@ -11,7 +11,6 @@ using Enterprise.Diagnostics;
 using Enterprise.Net;
 using Syvolio.HomeDJ.Client.UnEncrypted;
 using System.Net.NetworkInformation;
-using Syvolio.HomeDJ.ServiceModel.Exports;
 using System.Runtime.Serialization.Json;
 using Syvolio.HomeDJ.Client.Shared.Extensions;
 using Syvolio.HomeDJ.Extensions.Library;
@@ -505,7 +504,7 @@ namespace Syvolio.HomeDJ.Client.Shared
             }
 
         }
-        public static void LogUploadMessage(string method, string fileName, string start, string duration, string message, string errorStack)
+        public static void LogUploadMessage(string method, string fileName, string start, string duration, string message, string errorStack = null)
         {
             bool hasError = errorStack != null;
             var m2 = message;

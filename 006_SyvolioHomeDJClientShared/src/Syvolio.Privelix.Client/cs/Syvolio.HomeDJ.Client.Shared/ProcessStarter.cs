@@ -28,7 +28,7 @@ namespace Syvolio.HomeDJ.Client.Shared
 		{
 			foreach (var name in new[] { "Syvolio.HomeDJ.Preview", "Syvolio.HomeDJ.ReplayGain" })
 			{
-				var target = Path.Combine(AppContext.BaseDirectory, name + ".exe");
+				var target = Path.Combine(AppContext.BaseDirectory, name);
 				foreach (var process in Process.GetProcessesByName(name))
 				{
 					using (process)
@@ -47,7 +47,7 @@ namespace Syvolio.HomeDJ.Client.Shared
 
 		static void StartBackgroundJob(string name)
 		{
-			var target = Path.Combine(AppContext.BaseDirectory, name + ".exe");
+			var target = Path.Combine(AppContext.BaseDirectory, name);
 
 			foreach (var existing in Process.GetProcessesByName(name))
 			{
@@ -110,7 +110,7 @@ namespace Syvolio.HomeDJ.Client.Shared
 			}
 
 			var p = new Process();
-			p.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Syvolio.HomeDJ.DbSave.exe");
+			p.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Syvolio.HomeDJ.DbSave");
 
 			switch (dbType)
 			{

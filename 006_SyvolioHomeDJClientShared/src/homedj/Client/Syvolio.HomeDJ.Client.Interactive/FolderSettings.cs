@@ -265,7 +265,11 @@ namespace Syvolio.HomeDJ.Client.Shared
                     ?? throw new InvalidDataException("The configured folder list must be a JSON array.");
                 foreach (string folder in folders)
                 {
+#if NET
                     if (string.IsNullOrWhiteSpace(folder) || !Path.IsPathFullyQualified(folder))
+#else
+                    if (string.IsNullOrWhiteSpace(folder) || !Path.IsPathRooted(folder))
+#endif
                         throw new InvalidDataException("The configured folder list contains an invalid path. Cleanup is deferred.");
                     string resolved = Enterprise.Utilities.GetUNCPath(folder);
                     if (resolved != folder)
@@ -278,7 +282,11 @@ namespace Syvolio.HomeDJ.Client.Shared
             {
                 string[] oldKeys = Folders.Select(global::Privelix.LocalStorage.LocalDatabase.SourceKey).ToArray();
                 var folders = value.Select(f => Enterprise.Utilities.GetUNCPath(f)).ToArray();
+#if NET
                 if (folders.Any(folder => string.IsNullOrWhiteSpace(folder) || !Path.IsPathFullyQualified(folder)))
+#else
+                if (folders.Any(folder => string.IsNullOrWhiteSpace(folder) || !Path.IsPathRooted(folder)))
+#endif
                     throw new InvalidDataException("The configured folder list contains an invalid path.");
                 _settings.WriteValue("media", "folders", System.Text.Json.JsonSerializer.Serialize(folders));
                 var configured = folders.Select(global::Privelix.LocalStorage.LocalDatabase.SourceKey).ToHashSet(System.StringComparer.Ordinal);

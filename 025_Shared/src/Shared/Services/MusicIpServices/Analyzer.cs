@@ -5,6 +5,7 @@ using Enterprise.Diagnostics;
 using System.Diagnostics;
 using System.Threading;
 using System.Linq;
+using Syvolio.HomeDJ.MIP;
 
 namespace Syvolio.HomeDJ.Client.UnEncrypted.MIP
 {

@@ -7,7 +7,6 @@ using System.ServiceModel;
 using System.Xml;
 using Syvolio.HomeDJ.ServiceModel;
 using Enterprise.Diagnostics;
-using Syvolio.HomeDJ.ServiceModel.Entities;
 
 namespace Syvolio.HomeDJ.Client.UnEncrypted.MIP
 {

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Threading;
 using System;
 using System.IO;
+using Syvolio.HomeDJ.MIP;
 
 namespace Syvolio.HomeDJ.Client.UnEncrypted.MIP
 {

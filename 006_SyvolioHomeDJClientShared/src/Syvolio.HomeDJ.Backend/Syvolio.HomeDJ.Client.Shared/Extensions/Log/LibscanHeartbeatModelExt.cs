@@ -2,10 +2,8 @@ namespace Syvolio.HomeDJ.Client.Shared.Extensions.Log
 {
     using Enterprise;
     using Enterprise.Diagnostics;
-    using Syvolio.Homedj.Common.Extensions;
     using Syvolio.HomeDJ.Configuration;
     using Syvolio.HomeDJ.MIP;
-    using Syvolio.HomeDJ.MIP.Extensions;
     using Syvolio.HomeDJ.ServiceModel.Log;
     using Syvolio.Privelix.Client.Interfaces;
     using System;

@@ -1,12 +1,9 @@
 namespace Syvolio.HomeDJ.Client.Shared.Extensions.Log
 {
     using Enterprise.Diagnostics;
-    using Syvolio.Homedj.Common.Extensions;
     using Syvolio.HomeDJ.Configuration;
     using Syvolio.HomeDJ.MIP;
-    using Syvolio.HomeDJ.MIP.Extensions;
     using Syvolio.HomeDJ.ServiceModel;
-    using Syvolio.HomeDJ.ServiceModel.Logging;
     using Syvolio.Privelix.Client.Interfaces;
     using System;
     using System.ServiceModel;
