@@ -110,7 +110,7 @@ namespace Syvolio.HomeDJ.Extensions.Security
                 if (nic.OperationalStatus == OperationalStatus.Up)
                 {
                     foreach (UnicastIPAddressInformation unicast in nic.GetIPProperties().UnicastAddresses)
-                        if (unicast.IsDnsEligible)
+                        if (!OperatingSystem.IsWindows() || unicast.IsDnsEligible)
                         {
                             bool HasGateway = false;
                             foreach (GatewayIPAddressInformation gii in nic.GetIPProperties().GatewayAddresses)
