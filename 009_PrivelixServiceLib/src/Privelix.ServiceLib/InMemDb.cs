@@ -3,12 +3,9 @@ using Enterprise;
 using Syvolio;
 using System.Xml.Serialization;
 using Enterprise.Configuration;
-using Syvolio.HomeDJ.ServiceModel.SearchModels;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.ComponentModel.DataAnnotations;
 using Enterprise.ServiceModel;
-using Syvolio.HomeDJ.ServiceModel.Manage;
-using Syvolio.HomeDJ.ServiceModel.Db;
 
 namespace Syvolio.Privelix.ServiceLib
 {

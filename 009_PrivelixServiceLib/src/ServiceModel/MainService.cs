@@ -1,10 +1,9 @@
 using Enterprise;
 using Enterprise.Diagnostics;
-using Enterprise.Json;
 using Enterprise.Net;
-using Enterprise.Security;
 using Enterprise.ServiceModel;
 using Privelix.LocalStorage;
+using Privelix.Mixing;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -18,18 +17,13 @@ using System.Security.Cryptography;
 using System.Text;
 using Syvolio.HomeDJ;
 using Syvolio.HomeDJ.Client.Shared;
-using Syvolio.HomeDJ.Client.Shared.Library;
-using Syvolio.HomeDJ.Client.Shared.OS;
 using Syvolio.HomeDJ.Client.UnEncrypted;
 using Syvolio.HomeDJ.Client.UnEncrypted.Analysis;
-using Syvolio.HomeDJ.Client.UnEncrypted.Context;
-using Syvolio.HomeDJ.Client.UnEncrypted.Database;
 using Syvolio.HomeDJ.Configuration;
 using Syvolio.HomeDJ.Extensions;
 using Syvolio.HomeDJ.Interfaces;
 using Syvolio.HomeDJ.ServiceModel;
 using Syvolio.HomeDJ.ServiceModel.Exceptions;
-using Syvolio.HomeDJ.ServiceModel.Extensions;
 using Syvolio.HomeDJ.ServiceModel.iTunes;
 using Syvolio.HomeDJ.ServiceModel.RelayContracts;
 using Syvolio.HomeDJ.ServiceModel.Utils;
@@ -1082,7 +1076,7 @@ namespace Syvolio.Privelix.ServiceLib
             }
             else
             {
-                CleanFolder(updatePath + @"\", true);
+                CleanFolder(updatePath + Path.DirectorySeparatorChar, true);
                 Directory.CreateDirectory(updatePath);
             }
 
@@ -1342,7 +1336,7 @@ namespace Syvolio.Privelix.ServiceLib
             
         }
 
-        public string GetData(GetDataPostArgs args)
+        public string GetData(GetDataRequest args)
         {
             ValidateUserToken(args.Token);
             GA.SendEvent("IService", "GetData");

@@ -21,7 +21,6 @@ using Syvolio.HomeDJ.Extensions.Library;
 using Syvolio.HomeDJ.ServiceModel;
 using Syvolio.HomeDJ.ServiceModel.Exceptions;
 using Syvolio.HomeDJ.ServiceModel.Utils;
-using Syvolio.HomeDJ.TagLib;
 
 namespace Syvolio.Privelix.ServiceLib
 {
@@ -36,35 +35,35 @@ namespace Syvolio.Privelix.ServiceLib
         public Transcoder.OutQuality GetSourceQualityForOgg(int sourceBitrate)
         {
             if (sourceBitrate >= 320)
-                return Transcoder.OutQuality.VERY_HIGH;
+                return Transcoder.OutQuality.Highest;
             else if (sourceBitrate >= 256)
-                return Transcoder.OutQuality.HIGH;
+                return Transcoder.OutQuality.High;
             else if (sourceBitrate >= 160)
-                return Transcoder.OutQuality.STANDARD;
+                return Transcoder.OutQuality.Good;
             else if (sourceBitrate >= 128)
-                return Transcoder.OutQuality.MEDIUM;
+                return Transcoder.OutQuality.Fair;
             else if (sourceBitrate >= 96)
-                return Transcoder.OutQuality.LOW;
+                return Transcoder.OutQuality.FM;
             else if (sourceBitrate == 0)
-                return Transcoder.OutQuality.LOSSLESS;
-            return Transcoder.OutQuality.LOW;
+                return Transcoder.OutQuality.Extreme;
+            return Transcoder.OutQuality.FM;
         }
 
         public Transcoder.OutQuality GetSourceQualityForMp3(int sourceBitrate)
         {
             if (sourceBitrate >= 320)
-                return Transcoder.OutQuality.VERY_HIGH;
+                return Transcoder.OutQuality.Highest;
             else if (sourceBitrate >= 256)
-                return Transcoder.OutQuality.HIGH;
+                return Transcoder.OutQuality.High;
             else if (sourceBitrate >= 160)
-                return Transcoder.OutQuality.STANDARD;
+                return Transcoder.OutQuality.Good;
             else if (sourceBitrate >= 128)
-                return Transcoder.OutQuality.MEDIUM;
+                return Transcoder.OutQuality.Fair;
             else if (sourceBitrate >= 96)
-                return Transcoder.OutQuality.LOW;
+                return Transcoder.OutQuality.FM;
             else if (sourceBitrate == 0)
-                return Transcoder.OutQuality.LOSSLESS;
-            return Transcoder.OutQuality.LOW;
+                return Transcoder.OutQuality.Extreme;
+            return Transcoder.OutQuality.FM;
         }
 
         public static string Convert(
@@ -130,7 +129,7 @@ namespace Syvolio.Privelix.ServiceLib
                             {
                                 CreateNoWindow = true,
                                 FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-                                    "Syvolio.HomeDJ.ReplayGain.exe"),
+                                    "Syvolio.HomeDJ.ReplayGain"),
                                 UseShellExecute = false,
                                 WindowStyle = ProcessWindowStyle.Hidden
                             });
@@ -172,7 +171,7 @@ namespace Syvolio.Privelix.ServiceLib
                                 {
                                     CreateNoWindow = true,
                                     FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-                                        "Syvolio.HomeDJ.ReplayGain.exe"),
+                                        "Syvolio.HomeDJ.ReplayGain"),
                                     UseShellExecute = false,
                                     WindowStyle = ProcessWindowStyle.Hidden
                                 });
@@ -225,7 +224,7 @@ namespace Syvolio.Privelix.ServiceLib
                                 {
                                     CreateNoWindow = true,
                                     FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-                                        "Syvolio.HomeDJ.ReplayGain.exe"),
+                                        "Syvolio.HomeDJ.ReplayGain"),
                                     UseShellExecute = false,
                                     WindowStyle = ProcessWindowStyle.Hidden
                                 });
@@ -272,13 +271,13 @@ namespace Syvolio.Privelix.ServiceLib
                     {
                         switch (outQuality)
                         {
-                            case Transcoder.OutQuality.FLAC_16BIT_44KHZ:
+                            case Transcoder.OutQuality.Extreme:
                                 convert = sampleRate > 48000;
                                 break;
-                            case Transcoder.OutQuality.FLAC_24BIT_96KHZ:
+                            case Transcoder.OutQuality.ExtremeHiRes:
                                 convert = sampleRate > 96000;
                                 break;
-                            case Transcoder.OutQuality.FLAC_24BIT_192KHZ:
+                            case Transcoder.OutQuality.ExtremeHD:
                                 convert = sampleRate > 192000;
                                 break;
                         }
@@ -322,7 +321,7 @@ namespace Syvolio.Privelix.ServiceLib
                     outQuality,
                     (int)startTime.TotalSeconds, (int)duration.TotalSeconds, volume, 25);
 
-                if (quality.Codec == CodecEnum.MP3 || quality.Codec == CodecEnum.Ogg)
+                if (quality.Codec == CodecEnum.MP3 || quality.Codec == CodecEnum.OGG)
                 {
                     transcoder.TargetBitrate = quality.Algorithm == BitrateAlgorithmEnum.CBR ? quality.ToBitrate() : 0;                    
                 }
@@ -680,7 +679,7 @@ namespace Syvolio.Privelix.ServiceLib
             out string? previewFilePath)
         {
             string baseDirectory =
-                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Previews\");
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Previews") + Path.DirectorySeparatorChar;
 
             Directory.CreateDirectory(baseDirectory);
 
@@ -775,7 +774,7 @@ namespace Syvolio.Privelix.ServiceLib
                 try
                 {
                     Transcoder transcoder = new Transcoder(false, track.SourceFilePath, workingFile, false
-                        , Transcoder.OutQuality.PREVIEW, song_position, preview_duration, -2000, previewStart);
+                        , Transcoder.OutQuality.Preview, song_position, preview_duration, -2000, previewStart);
                     try
                     {
                         transcoder.Run(-1, null);

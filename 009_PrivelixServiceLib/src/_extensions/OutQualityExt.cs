@@ -10,25 +10,25 @@ namespace Syvolio.Privelix.ServiceLib
 	{
 		public static int ToOggBitrate(this Transcoder.OutQuality instance)
 		{
-			if (instance == Transcoder.OutQuality.QualityHighest)
+			if (instance == Transcoder.OutQuality.ExtremeHD)
 				return 1000;
-			if (instance == Transcoder.OutQuality.QualityNormal)
+			if (instance == Transcoder.OutQuality.ExtremeHiRes)
 				return 1000;
-			if (instance == Transcoder.OutQuality.QualityLow)
+			if (instance == Transcoder.OutQuality.Extreme24)
 				return 1000;
-			if (instance == Transcoder.OutQuality.QualityLowest)
+			if (instance == Transcoder.OutQuality.Extreme)
 				return 1000;
-			if (instance == Transcoder.OutQuality.Quality5)
+			if (instance == Transcoder.OutQuality.Highest)
 				return 320;
-			if (instance == Transcoder.OutQuality.Quality4)
+			if (instance == Transcoder.OutQuality.High)
 				return 256;
-			if (instance == Transcoder.OutQuality.Quality3)
+			if (instance == Transcoder.OutQuality.Good)
 				return 160;
-			if (instance == Transcoder.OutQuality.Quality2)
+			if (instance == Transcoder.OutQuality.Fair)
 				return 128;
-			if (instance == Transcoder.OutQuality.Quality1)
+			if (instance == Transcoder.OutQuality.FM)
 				return 96;
-			if (instance == Transcoder.OutQuality.Quality0)
+			if (instance == Transcoder.OutQuality.Lowest)
 				return 96;
 
             return 320;
@@ -36,25 +36,25 @@ namespace Syvolio.Privelix.ServiceLib
 
 		public static int ToMp3Bitrate(this Transcoder.OutQuality instance)
 		{
-			if (instance == Transcoder.OutQuality.QualityHighest)
+			if (instance == Transcoder.OutQuality.ExtremeHD)
 				return 320;
-			if (instance == Transcoder.OutQuality.QualityNormal)
+			if (instance == Transcoder.OutQuality.ExtremeHiRes)
 				return 320;
-			if (instance == Transcoder.OutQuality.QualityLow)
+			if (instance == Transcoder.OutQuality.Extreme24)
 				return 320;
-			if (instance == Transcoder.OutQuality.QualityLowest)
+			if (instance == Transcoder.OutQuality.Extreme)
 				return 320;
-			if (instance == Transcoder.OutQuality.Quality5)
+			if (instance == Transcoder.OutQuality.Highest)
 				return 320;
-			if (instance == Transcoder.OutQuality.Quality4)
+			if (instance == Transcoder.OutQuality.High)
 				return 256;
-			if (instance == Transcoder.OutQuality.Quality3)
+			if (instance == Transcoder.OutQuality.Good)
 				return 160;
-			if (instance == Transcoder.OutQuality.Quality2)
+			if (instance == Transcoder.OutQuality.Fair)
 				return 128;
-			if (instance == Transcoder.OutQuality.Quality1)
+			if (instance == Transcoder.OutQuality.FM)
 				return 96;
-			if (instance == Transcoder.OutQuality.Quality0)
+			if (instance == Transcoder.OutQuality.Lowest)
 				return 64;
 
             return 320;
@@ -171,27 +171,27 @@ namespace Syvolio.Privelix.ServiceLib
 			switch (targetQuality)
 			{
 				case -6:
-					return Transcoder.OutQuality.QualityHighest;
+					return Transcoder.OutQuality.ExtremeHD;
 				case -5:
-					return Transcoder.OutQuality.QualityNormal;
+					return Transcoder.OutQuality.ExtremeHiRes;
 				case -4:
-					return Transcoder.OutQuality.QualityLow;
+					return Transcoder.OutQuality.Extreme24;
 				case -3:
-					return Transcoder.OutQuality.QualityLowest;
+					return Transcoder.OutQuality.Extreme;
 				case -2:
-					return Transcoder.OutQuality.QualityLowest;
+					return Transcoder.OutQuality.Extreme;
 				case -1:
-					return Transcoder.OutQuality.QualityLowest;
+					return Transcoder.OutQuality.Extreme;
 				case 0:              
-					return Transcoder.OutQuality.Quality5;
+					return Transcoder.OutQuality.Highest;
 				case 1:                
-					return Transcoder.OutQuality.Quality4;
+					return Transcoder.OutQuality.High;
 				case 2:
-					return Transcoder.OutQuality.Quality3;
+					return Transcoder.OutQuality.Good;
 				case 3:
-					return Transcoder.OutQuality.Quality2;
+					return Transcoder.OutQuality.Fair;
 				case 4:
-					return Transcoder.OutQuality.Quality1;
+					return Transcoder.OutQuality.FM;
 				default:
 					throw new ArgumentException(string.Format("Quality value {0} is not understood.",
 						instance.CalculatedQuality));

@@ -218,7 +218,7 @@ internal class PlaylistSync
         }
 
         Crypto c = new Crypto(Class1.Sec2);
-        return JsonSerializer.Deserialize<GetPlaylistsData[]>(c.DecryptFromBase64(encryptedPlayListData));
+        return Syvolio.HomeDJ.ServiceModel.JsonSerializer.Deserialize<GetPlaylistsData[]>(c.DecryptFromBase64(encryptedPlayListData));
     }
 
     private static void WritePlaylistDetails(XmlWriter smilWriter, StreamWriter m3uWriter, StreamWriter foobarWriter, Int32 clientId, Int64 playlistId)

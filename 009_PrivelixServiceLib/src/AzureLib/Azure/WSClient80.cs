@@ -1,5 +1,4 @@
 using Enterprise.Diagnostics;
-using Enterprise.Reflection;
 using Syvolio.HomeDJ.Client.Shared;
 using Newtonsoft.Json;
 using System;
@@ -20,7 +19,6 @@ using System.Net.Http;
 using SuperSocket.ClientEngine;
 using Syvolio.HomeDJ.Extensions;
 using WebSocket4Net;
-using Syvolio.HomeDJ.Client.Interfaces;
 using Syvolio.HomeDJ.Client;
 using Proxy = Enterprise.Net.Proxy;
 using Syvolio.Privelix.Client.Interfaces;

@@ -1,11 +1,6 @@
 using Enterprise;
-using Enterprise.AWS;
-using Enterprise.Data;
 using Enterprise.Diagnostics;
 using Enterprise.Net;
-using Enterprise.Telemetry.RemoteApp;
-using Enterprise.Utils;
-using MctNetCore;
 using System.Diagnostics;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -18,8 +13,6 @@ using Syvolio.HomeDJ.Client.UnEncrypted;
 using Syvolio.HomeDJ.Client.Shared;
 using Syvolio.HomeDJ.Client.Shared.Extensions;
 using Syvolio.HomeDJ.ServiceModel.RelayContracts;
-using Syvolio.HomeDJ.Client.Shared.LSpc;
-using Syvolio.HomeDJ.ServiceModel.RelayResponses;
 using System.Net.Http;
 using Syvolio.HomeDJ.Configuration;
 using System.Net;
@@ -85,7 +78,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                             e.Invoke(() =>
                             {
                                 MainService service = new MainService();
-                                return service.GetData(new GetDataPostArgs()
+                                return service.GetData(new GetDataRequest()
                                 {
                                     Args = request.Args,
                                     Method = request.Method,
@@ -698,7 +691,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                         ///// STEP 4: UPLOAD --------------------------------------------------------
                         //read all and send until EOF reached or cancel...
                         HSrvClient.LogUploadMessage("RepayProcessor.SendTrackUsingChunks", fileInfo.OutFile, track.StartTime, track.Duration, "Calling StreamSong");
-                        new ChunkFileUploadModel().Upload(ChunkFileUploadType.Track, Guid.Parse(header.Token), header.OutFile, s);
+                        new ChunkFileUploadModel().Upload(ChunkFileUploadType.Song, Guid.Parse(header.Token), header.OutFile, s);
                         isConverted = s.IsConverted;
                         totalSent = s.IsConverted ? s.Length : s.Size;
                     }

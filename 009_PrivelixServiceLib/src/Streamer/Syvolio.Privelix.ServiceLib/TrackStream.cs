@@ -9,6 +9,7 @@ using Syvolio.HomeDJ.ServiceModel.RelayContracts;
 using Syvolio.HomeDJ.ServiceModel.Utils;
 using System.Threading;
 using System.Diagnostics;
+using StatusInMemFiles = Syvolio.HomeDJ.Client.Shared.StatusInMemFiles;
 
 namespace Syvolio.Privelix.ServiceLib
 {
@@ -21,7 +22,7 @@ namespace Syvolio.Privelix.ServiceLib
         QualityParser _quality;
         TrackInMemDbItem _track;
         ConverterLock.ConverterLockKey _key;
-        static string _tempFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Temp\");
+        static string _tempFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp") + Path.DirectorySeparatorChar;
         MyThread<string> _thread;
         DateTime _startTime;
         private string _converterErrorFile;

@@ -24,7 +24,6 @@ using WebSocketClient = WebSocket4Net.WebSocket;
 using WebSocketClientTimeoutException = System.TimeoutException;
 using WebSocketState = WebSocket4Net.WebSocketState;
 using WebSocketVersion = WebSocket4Net.WebSocketVersion;
-using _WebSocketOpCode_ = Syvolio.HomeDJ.Interfaces.WebSocketOpCode;
 using Syvolio.HomeDJ.ServiceModel.Exceptions;
 
 namespace Syvolio.Privelix.ServiceLib.Relay

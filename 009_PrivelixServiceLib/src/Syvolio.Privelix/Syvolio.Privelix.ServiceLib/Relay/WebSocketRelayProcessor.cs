@@ -127,7 +127,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                         //Process Web Service Request
                         GetDataRequest r = JsonConvert.DeserializeObject<GetDataRequest>(System.Text.Encoding.UTF8.GetString(e.Command.Data));
 
-                        string result = service.GetData(new GetDataPostArgs
+                        string result = service.GetData(new GetDataRequest
                         {
                             Args = r.Args,
                             Method = r.Method,
