@@ -1,5 +1,6 @@
 using System.ServiceModel;
 using CoreWCF.Web;
+using Syvolio.HomeDJ.ServiceModel;
 
 namespace Syvolio.HomeDJ.Interfaces;
 

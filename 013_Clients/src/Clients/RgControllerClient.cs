@@ -44,10 +44,12 @@ namespace Syvolio.Privelix.RestClients
 			{
 				return false;
 			}
+#if NET
 			if (error is HttpRequestException httpException && httpException.StatusCode.HasValue)
 			{
 				return false;
 			}
+#endif
 			if (error is HttpRequestException || error is IOException)
 			{
 				return true;

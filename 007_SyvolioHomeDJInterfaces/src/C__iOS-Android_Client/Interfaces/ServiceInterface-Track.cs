@@ -1,12 +1,9 @@
 using System;
 using Syvolio.HomeDJ.Interfaces;
 using Syvolio.HomeDJ.ServiceModel;
-using Syvolio.HomeDJ.ServiceModel.Types;
 using Syvolio.HomeDJ.ServiceModel.Mobile;
-using Syvolio.HomeDJ.ServiceModel.Internal;
 using System.Security.Cryptography;
 using System.IO.Compression;
-using Syvolio.HomeDJ.Extensions;
 using System.Runtime.Serialization;
 
 namespace Syvolio.HomeDJ.Interfaces

@@ -1,7 +1,7 @@
 using System.Net;
 namespace Syvolio.Privelix.RestClients
 {
-	using Syvolio.HomeDJ.ServiceModel; using System.Reflection; using Enterprise.ServiceModel.RestClientBase;
+	using Syvolio.HomeDJ.ServiceModel; using System.Reflection;
 	internal class FingerprintControllerClient : ControllerClientBase<Syvolio.Privelix.Client.Interfaces.IFingerprintController>, Syvolio.Privelix.Client.Interfaces.IFingerprintController
 	{
 		Syvolio.HomeDJ.ServiceModel.WebResponse<Syvolio.HomeDJ.ServiceModel.FingerPrint2> Syvolio.Privelix.Client.Interfaces.IFingerprintController.GetAnalysis(string enc)

@@ -15,5 +15,8 @@ namespace Syvolio.HomeDJ.Interfaces
 
         [DataMember]
         public long Position { get; set; }
+
+        [DataMember]
+        public int FaultCode { get; set; }
     }
 }
