@@ -116,7 +116,7 @@ internal static class AlbumReplayGainAnalyzer
 
                 if (Path.GetExtension(track.SourcePath).Equals(".iso", StringComparison.OrdinalIgnoreCase))
                 {
-                    byte[] storedCue = LibraryStore.Current.Cue(track.SourcePath) ?? throw new IOException("No stored ISO track boundaries: " + track.SourcePath);
+                    string storedCue = LibraryStore.Current.Cue(track.SourcePath) ?? throw new IOException("No stored ISO track boundaries: " + track.SourcePath);
                     int trackIndex = IsoExtractor.ReadStoredCue(storedCue).GetIndexByStartTime(TimeSpan.FromSeconds(start));
                     if (trackIndex < 0) throw new IOException("ISO track boundary was not found: " + track.SourcePath);
                     string extractedAudio = Path.Combine(root, track.Id + ".dsf");

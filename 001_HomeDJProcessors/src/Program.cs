@@ -47,7 +47,7 @@ internal class Program
                 Logging.LogError($"Failed to initialize proxy: {x.Message}");
                 throw;
             }
-            foreach (string interrupted in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp"), "*.rgerr"))
+            foreach (string interrupted in Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp")).GetFiles("*.rgerr").Select(file => file.FullName))
             {
                 try { File.Delete(interrupted); } catch { }
             }
@@ -72,7 +72,7 @@ internal class Program
             if (inputFile != null)
             {
                 var message = string.Empty;
-                ReplayGain replayGain = ReplayGainAnalyzer.GetReplayGain(inputFile, trackNumber, segmentIndex, false, ref message);
+                ReplayGain replayGain = ReplayGainAnalyzer.GetReplayGain(inputFile, trackNumber, segmentIndex, false, out message);
                 Syvolio.HomeDJ.ServiceModel.JsonSerializer.SerializeToFile(replayGainTarget, replayGain);
                 return;
             }

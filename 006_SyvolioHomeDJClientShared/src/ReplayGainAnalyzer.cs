@@ -32,11 +32,11 @@ namespace Syvolio.HomeDJ.Client.Shared
                 var ext = Path.GetExtension(file).ToLower();
                 if (ext == ".mp3")
                 {
-                    temp = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TEMP", string.Format("{0}.mp3", Guid.NewGuid()));
+                    temp = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp", string.Format("{0}.mp3", Guid.NewGuid()));
                 }
                 else
                 {
-                    temp = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TEMP", string.Format("{0}.flac", Guid.NewGuid()));
+                    temp = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp", string.Format("{0}.flac", Guid.NewGuid()));
                 }
                 Logging.LogInfo("TEMP FILE: " + temp);
                 ret.FilePath = file;
@@ -61,7 +61,7 @@ namespace Syvolio.HomeDJ.Client.Shared
                         Logging.LogInfo($"Found track index: {tIdx} for ISO cue start: {cueStart}");
                         cueStart = 0;
                         cueDuration = 0;
-                        var isoPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TEMP", Crypto.HashToFileNameCI(Path.GetFileNameWithoutExtension(file)) + "_" + tIdx + "_iso.dff");
+                        var isoPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp", Crypto.HashToFileNameCI(Path.GetFileNameWithoutExtension(file)) + "_" + tIdx + "_iso.dff");
                         if (!File.Exists(isoPath))
                         {
                             IsoExtractor.Extract(file, isoPath, tIdx + 1, false, ProcessPriorityClass.AboveNormal);

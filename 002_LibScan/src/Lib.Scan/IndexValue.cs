@@ -5,7 +5,7 @@ namespace Syvolio.HomeDJ.LibraryScanner;
 
 using System.Runtime.Serialization;
 using Enterprise;
-using Privelix.LocalStorage;
+using global::Privelix.LocalStorage;
 
 [DataContract]
 public class IndexItem

@@ -227,7 +227,7 @@ internal sealed class PreviewGenerationWorker
         if (sourceCopy is null)
         {
             var root = FolderSettings.Folders
-                .Where(f => activeSource.StartsWith(f.TrimEnd('\\') + "\\", StringComparison.OrdinalIgnoreCase))
+                .Where(f => activeSource.StartsWith(f.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 .OrderByDescending(f => f.Length).FirstOrDefault()
                 ?? Path.GetDirectoryName(activeSource);
             if (!string.Equals(activeRoot, root, StringComparison.OrdinalIgnoreCase))

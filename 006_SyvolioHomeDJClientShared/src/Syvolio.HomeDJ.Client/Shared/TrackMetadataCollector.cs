@@ -69,6 +69,7 @@ public sealed class TrackMetadataCollector
             {
                 var item = property.GetValue(value);
                 if (item is null) continue;
+                if (item is double number && (double.IsNaN(number) || double.IsInfinity(number))) continue;
                 if (item is ByteVector bytes) output[property.Name] = new { withheld = true, bytes.Count, item.GetType().Name };
                 else if (item is byte[] raw) output[property.Name] = new { withheld = true, length = raw.Length };
                 else if (item is string or bool or decimal || item.GetType().IsPrimitive) output[property.Name] = item;
