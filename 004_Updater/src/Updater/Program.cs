@@ -56,7 +56,7 @@ namespace updater
                 string baseFolder = AppDomain.CurrentDomain.BaseDirectory.Replace("\\Update\\", "\\");
                 try
                 {
-                    string basePath = AppDomain.CurrentDomain.BaseDirectory + "Data\\Release\\";
+                    string basePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Release") + Path.DirectorySeparatorChar;
 
                     // Move Files
                     foreach (var file in files)
@@ -67,7 +67,7 @@ namespace updater
                         if (File.Exists(dest))
                         {
                             KillFile(dest);
-                            var backupFile = Path.GetDirectoryName(dest) + "\\" + "_backup_" + Path.GetFileName(dest);
+                            var backupFile = Path.Combine(Path.GetDirectoryName(dest), "_backup_" + Path.GetFileName(dest));
 
                             if (File.Exists(backupFile))
                             {
@@ -178,7 +178,7 @@ namespace updater
                         // Start Loader Console
                         try
                         {
-                            Process.Start(baseFolder + "Syvolio.HomeDJ.WinSrv.exe", "run");
+                            Process.Start(baseFolder + "Syvolio.HomeDJ.WinSrv", "run");
                         }
                         catch (Exception exc2)
                         {
@@ -189,7 +189,7 @@ namespace updater
                                 Log(true, "Starting server");
                                 var procStartInfo = new ProcessStartInfo
                                 {
-                                    FileName = baseFolder + "Syvolio.HomeDJ.Server.exe",
+                                    FileName = baseFolder + "Syvolio.HomeDJ.Server",
                                     CreateNoWindow = true,
                                     UseShellExecute = false,
                                     WindowStyle = ProcessWindowStyle.Hidden
@@ -328,8 +328,8 @@ namespace updater
                 if (ze.IsFile)
                 {
                     // Build a filename
-                    string thisFile = AppDomain.CurrentDomain.BaseDirectory + @"Data\" +
-                                      ze.Name.Replace("/", "\\");
+                    string thisFile = AppDomain.CurrentDomain.BaseDirectory + "Data" + Path.DirectorySeparatorChar +
+                                      ze.Name.Replace('/', Path.DirectorySeparatorChar);
 
                     // create directory
                     var folder = Path.GetDirectoryName(thisFile);

@@ -9,6 +9,7 @@ using Syvolio.HomeDJ.Client.Shared;
 using Syvolio.HomeDJ.Client.UnEncrypted;
 using Syvolio.HomeDJ.Client.UnEncrypted.Analysis;
 using Syvolio.HomeDJ.Configuration;
+using Syvolio.HomeDJ.ServiceModel;
 using Syvolio.HomeDJ.ServiceModel.Scan;
 using Syvolio.HomeDJ.Zip;
 using Syvolio.Privelix.RestClients;
@@ -208,7 +209,7 @@ namespace Syvolio.HomeDJ.DbSave
                             process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                             process.StartInfo.CreateNoWindow = true;
                             process.StartInfo.UseShellExecute = false;
-                            process.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Syvolio.HomeDJ.ReplayGain.exe");
+                            process.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Syvolio.HomeDJ.ReplayGain");
                             process.Start();
                         }
                         catch { }

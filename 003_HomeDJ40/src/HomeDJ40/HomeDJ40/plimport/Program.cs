@@ -111,7 +111,7 @@ namespace Syvolio.HomeDJ.PlaylistImport
                     string username = StreamerSettings.UserName;
 
                     Logging.LogInfo(ClassName, "Main", String.Format("Total unique playlists found: {0}", _m3uList.Count));
-                    string json = JsonSerializer.Serialize(_m3uList.ToArray());
+                    string json = System.Text.Json.JsonSerializer.Serialize(_m3uList.ToArray());
 
                     string publishFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "published.pl");
                     string tempFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "to_publish.pl");
