@@ -7,6 +7,7 @@
 //   /HomeDJ/AuthService.svc/DownloadUpdate        the updater's download (data/updates/{version}.zip)
 //   WebSocket on any path (/ws)                   the relay the home server connects to (Relay.cs)
 //   /relay/{command}?item=value                   own route: sends a relay command to the home server
+//   /webart/search?q=...                          014 WebArt's image search page over the uploaded artwork
 //   TCP 127.0.0.1:{--tcp-upload, 65001}           raw TCP uploads
 //   TCP 127.0.0.1:{--tcp-relay, 65002}            the TCP relay (009 RelayClient), the WebSocket relay's alternative
 // It accepts the one user of its settings file and keeps what clients send under its data folder.
@@ -76,6 +77,8 @@ public static class Program
         app.MapPost("/streamer/FileStreamingService.svc", soap.Handle);
         app.MapGet("/HomeDJ/AuthService.svc/DownloadUpdate", (string ip, string version) => DownloadUpdate(store, ip, version));
         app.MapMethods("/relay/{command}", ["GET", "POST"], (HttpContext ctx, string command) => relay.Command(ctx, command));
+        app.MapGet("/webart/search", (string q, string tbs, HttpContext ctx) => WebArtSearch(store, q, tbs, ctx));
+        app.MapGet("/webart/artwork/{file}", (string file) => Results.File(store.PathOf("artwork", Api.Safe(file)), "image/jpeg"));
 
         _ = relay.ListenTcpUpload(ports.TcpUpload);
         _ = relay.ListenTcpRelay(ports.Relay);
@@ -124,6 +127,23 @@ public static class Program
             ? relay.Import(path) : "stored";
         store.Log("uploads", new { Via = "http", Kind = kind, File = path, Size = bytes.Length, values, Result = result });
         return Results.Json(bytes.Length == long.Parse((string)values["FILE_SIZE"] ?? bytes.Length.ToString()) ? result : "ERROR: size mismatch");
+    }
+
+    /// <summary>014 WebArt's image search page: one rg_meta div per uploaded artwork whose artist and album both
+    /// stand in the query, at the size the query asks for (tbs=...,iszw:W,iszh:H).</summary>
+    static IResult WebArtSearch(Store store, string q, string tbs, HttpContext ctx)
+    {
+        var size = (tbs ?? "").Split(',').Select(p => p.Split(':')).Where(p => p.Length == 2).ToDictionary(p => p[0], p => p[1]);
+        var html = new StringBuilder("<html><body>");
+        foreach (var art in store.Load<JObject>("artwork.json").Properties().Select(p => (JObject)p.Value))
+        {
+            string artist = (string)art["ARTIST_NAME"], album = (string)art["ALBUM_NAME"];
+            if (artist == null || album == null || !q.Contains(artist, StringComparison.OrdinalIgnoreCase) || !q.Contains(album, StringComparison.OrdinalIgnoreCase)) continue;
+            var meta = new { oh = int.Parse(size.GetValueOrDefault("iszh", "0")), ow = int.Parse(size.GetValueOrDefault("iszw", "0")),
+                ou = $"http://{ctx.Request.Host}/webart/artwork/{art["File"]}", ity = "jpg" };
+            html.Append("<div class=\"rg_meta\">").Append(JsonConvert.SerializeObject(meta)).Append("</div>");
+        }
+        return Results.Content(html.Append("</body></html>").ToString(), "text/html");
     }
 
     /// <summary>004 hdjupdater: the update package data/updates/{version}.zip, else a short reason text

@@ -37,7 +37,7 @@ public class WebArtTests
         using var central = new StandIn(install);
         string output = Ask(install, "8");
 
-        install.Environment["PRIVELIX_WEBART_SEARCH"] = "http://" + central.Host + "/client/utils/ping";
+        install.Environment["PRIVELIX_WEBART_SEARCH"] = "http://" + central.Host + "/webart/search";
         install.Run("WebArt", "8");
 
         Assert.Equal("", File.ReadAllText(output));

@@ -246,8 +246,8 @@ namespace Syvolio.HomeDJ.Client.Shared
         public static bool IsPartOfPlaylistFolder(string path)
         {
             if (string.IsNullOrEmpty(path)) return false;
-            string m3uroot = PlaylistsFolder + @"\M3U";
-            string wplroot = PlaylistsFolder + @"\WPL";
+            string m3uroot = PlaylistsFolder + Path.DirectorySeparatorChar + "M3U";
+            string wplroot = PlaylistsFolder + Path.DirectorySeparatorChar + "WPL";
             return path.StartsWith(m3uroot, System.StringComparison.CurrentCultureIgnoreCase) || path.StartsWith(wplroot, System.StringComparison.CurrentCultureIgnoreCase);
         }
 
