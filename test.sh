@@ -1,12 +1,13 @@
 #!/usr/bin/env bash
-# Builds every part in the solution's build, then runs all tests; ends with "N passed, N failed".
+# Builds every part in the solution's build, then runs all tests one project at a time (the programs they start
+# look for each other by process name); ends with "N passed, N failed".
 set -uo pipefail
 cd "$(dirname "$0")"
 log=$(mktemp)
 trap 'rm -f "$log"' EXIT
 dotnet build Privelix.sln -nologo -v q -clp:ErrorsOnly || exit 1
 dotnet build tests/Net48.Tests/Net48.Tests.csproj -nologo -v q -clp:ErrorsOnly || exit 1
-dotnet test Privelix.sln --no-build -nologo 2>&1 | tee "$log"
+dotnet test Privelix.sln --no-build -nologo -m:1 2>&1 | tee "$log"
 status=${PIPESTATUS[0]}
 # The net48 tests run under Mono with xunit's console runner; Microsoft.Data.Sqlite there needs libdl.so beside them.
 net48=tests/Net48.Tests/bin/Debug/net48
