@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Builds the programs into one installation folder (default: install/): they find each other, their
+# converters (links to the system's ffmpeg, flac and mp3gain) and their Databases/ beside themselves.
+set -euo pipefail
+cd "$(dirname "$0")"
+dir=$(realpath -m "${1:-install}")
+for p in 011_Common 002_LibScan 001_HomeDJProcessors 020_SyvolioHomeDJPreview 021_Apps 003_HomeDJ40 \
+         004_Updater 014_Source 012_part 022_Fingerprint; do
+  dotnet build "$p" -nologo -v q -clp:ErrorsOnly -o "$dir"
+done
+echo "installed in $dir"
