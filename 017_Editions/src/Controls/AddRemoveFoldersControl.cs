@@ -350,7 +350,7 @@ public partial class AddRemoveFoldersControl : UserControl
 
     private void _addiTunes_Click(object sender, EventArgs e)
     {
-        string iTunesFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyMusic) + @"\iTunes";
+        string iTunesFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic), "iTunes");
         var result = iTunesLibraryImporter.Find(iTunesFolder);
         if (string.IsNullOrWhiteSpace(result))
         {
@@ -372,7 +372,7 @@ public partial class AddRemoveFoldersControl : UserControl
             result = iTunesLibraryImporter.Find(iTunesFolder);
             if (string.IsNullOrEmpty(result))
             {
-                iTunesFolder = iTunesFolder + @"\iTunes";
+                iTunesFolder = Path.Combine(iTunesFolder, "iTunes");
                 result = iTunesLibraryImporter.Find(iTunesFolder);
             }
 

@@ -262,7 +262,8 @@ namespace Syvolio.HomeDJ.Configurator
             }
 
             _doNotRunInstall = true;
-            Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Syvolio.HomeDJ.Configurator.exe"));
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Syvolio.HomeDJ.Configurator.exe");
+            Process.Start(ConfiguratorTheme.IsMono ? new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false } : new ProcessStartInfo(exe));
             Close();
         }
 

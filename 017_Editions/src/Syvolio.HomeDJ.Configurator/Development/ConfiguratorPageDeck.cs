@@ -13,7 +13,7 @@ internal sealed class ConfiguratorPageDeck : TabControl
 	{
 		if (message.Msg == TCM_ADJUSTRECT && !DesignMode)
 		{
-			message.Result = 0;
+			message.Result = IntPtr.Zero;
 			return;
 		}
 

@@ -21,6 +21,15 @@ internal static class ConfiguratorTheme
 	internal static Color Danger => SystemInformation.HighContrast ? Color.Red : ColorTranslator.FromHtml("#f0b8b8");
 	internal static Color Success => SystemInformation.HighContrast ? Color.Green : ColorTranslator.FromHtml("#82d6ac");
 
+	// Mono's WinForms has no Control.DeviceDpi nor DpiChanged* (MissingMethodException): it lays out at 96 dpi.
+	internal static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
+	internal static int DeviceDpi(Control control) => IsMono ? 96 : WindowsDpi(control);
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private static int WindowsDpi(Control control) => control.DeviceDpi;
+	internal static void DpiChangedAfterParent(Control control, EventHandler handler) { if (!IsMono) Subscribe(control, handler); }
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private static void Subscribe(Control control, EventHandler handler) => control.DpiChangedAfterParent += handler;
+
 	internal static void Initialize()
 	{
 		// Each open form is swept whenever the application goes idle; every
@@ -143,12 +152,12 @@ internal static class ConfiguratorTheme
 				check.FlatStyle = FlatStyle.Flat;
 				check.FlatAppearance.BorderSize = 0;
 				check.AutoSize = true;
-				int glyphWidth = (int)Math.Round(34d * check.DeviceDpi / 96d);
-				int glyphGap = (int)Math.Round(8d * check.DeviceDpi / 96d);
+				int glyphWidth = (int)Math.Round(34d * DeviceDpi(check) / 96d);
+				int glyphGap = (int)Math.Round(8d * DeviceDpi(check) / 96d);
 				check.Padding = new Padding(glyphWidth + glyphGap, 2, 4, 2);
 				check.MinimumSize = new Size(
 					glyphWidth + glyphGap + TextRenderer.MeasureText(check.Text, check.Font).Width + 8,
-					Math.Max(check.Font.Height + 4, (int)Math.Round(24d * check.DeviceDpi / 96d)));
+					Math.Max(check.Font.Height + 4, (int)Math.Round(24d * DeviceDpi(check) / 96d)));
 				check.Paint += (_, args) => PaintSwitch(check, args.Graphics);
 				check.CheckedChanged += (_, _) => check.Invalidate();
 				check.EnabledChanged += (_, _) => check.Invalidate();
@@ -225,6 +234,7 @@ internal static class ConfiguratorTheme
 
 	private static void DarkTitleBar(Form form)
 	{
+		if (Environment.OSVersion.Platform != PlatformID.Win32NT) return; // no dwmapi elsewhere
 		int enabled = 1;
 		DwmSetWindowAttribute(form.Handle, 20, ref enabled, sizeof(int));
 	}
@@ -233,7 +243,7 @@ internal static class ConfiguratorTheme
 	{
 		graphics.Clear(check.Parent?.BackColor ?? Background);
 		graphics.SmoothingMode = SmoothingMode.AntiAlias;
-		float scale = check.DeviceDpi / 96f;
+		float scale = DeviceDpi(check) / 96f;
 		float width = 34f * scale;
 		float height = 18f * scale;
 		float top = (check.Height - height) / 2f;

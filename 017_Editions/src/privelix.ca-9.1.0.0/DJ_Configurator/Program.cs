@@ -35,8 +35,10 @@ namespace Syvolio.HomeDJ.Configurator
         [STAThread]
         static void Main(string[] args)
         {
+#if NET
             Application.SetHighDpiMode(HighDpiMode.PerMonitorV2);
             Application.SetDefaultFont(new System.Drawing.Font(Control.DefaultFont.FontFamily, Control.DefaultFont.SizeInPoints + 1F, Control.DefaultFont.Style));
+#endif
             LogInit.Init(System.Reflection.Assembly.GetExecutingAssembly());
             global::Privelix.LocalStorage.LocalDatabase.WriteDiagnostic += message => Logging.LogWarn(message);
             Privelix.RestClients.UnityConfig.Register();

@@ -350,7 +350,7 @@ partial class AddRemoveFoldersControl
     private void SyncRequiredSize()
     {
         var height = panel2.PreferredSize.Height
-            + (int)Math.Round(140 * DeviceDpi / 96.0);
+            + (int)Math.Round(140 * ConfiguratorTheme.DeviceDpi(this) / 96.0);
         if (MinimumSize.Height != height)
         {
             MinimumSize = new Size(0, height);

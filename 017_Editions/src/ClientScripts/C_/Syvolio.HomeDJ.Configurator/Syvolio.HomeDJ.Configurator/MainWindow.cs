@@ -19,6 +19,7 @@ using Syvolio.HomeDJ.Model.Security;
 using Syvolio.HomeDJ.Extensions.Security;
 using Privelix.LocalStorage;
 using System.Diagnostics;
+using JsonSerializer = Syvolio.HomeDJ.ServiceModel.JsonSerializer;
 
 namespace Syvolio.HomeDJ.Configurator
 {
@@ -312,7 +313,7 @@ namespace Syvolio.HomeDJ.Configurator
                 StartPosition = FormStartPosition.Manual;
                 Location = work.Location;
 
-                double scale = DeviceDpi / (double)saved.Dpi;
+                double scale = ConfiguratorTheme.DeviceDpi(this) / (double)saved.Dpi;
                 Size windowChrome = Size - ClientSize;
                 MinimumSize = new Size(Math.Min(LayoutUnits(670) + windowChrome.Width, work.Width),
                                        Math.Min(LayoutUnits(430) + windowChrome.Height, work.Height));
@@ -349,7 +350,7 @@ namespace Syvolio.HomeDJ.Configurator
                     Y = normal.Y - screen.WorkingArea.Y,
                     Width = normal.Width,
                     Height = normal.Height,
-                    Dpi = DeviceDpi,
+                    Dpi = ConfiguratorTheme.DeviceDpi(this),
                     Maximized = WindowState == FormWindowState.Maximized
                 };
                 new ConfigurationSettings().WriteValue("configurator", "windowplacement",
@@ -1047,7 +1048,7 @@ namespace Syvolio.HomeDJ.Configurator
 
         int LayoutUnits(int value)
         {
-            return (int)Math.Round(value * DeviceDpi / 96.0);
+            return (int)Math.Round(value * ConfiguratorTheme.DeviceDpi(this) / 96.0);
         }
 
         TableLayoutPanel PageLayout(TabPage page, params RowStyle[] rows)
@@ -1366,7 +1367,7 @@ namespace Syvolio.HomeDJ.Configurator
                 shell.RowStyles[1].Height = rowHeight + progressHeight;
             }
             _scanMessage.FontChanged += (object sender, EventArgs e) => FitFooter();
-            _scanMessage.DpiChangedAfterParent += (object sender, EventArgs e) => FitFooter();
+            ConfiguratorTheme.DpiChangedAfterParent(_scanMessage, (object sender, EventArgs e) => FitFooter());
             FitFooter();
             Controls.Add(shell);
 

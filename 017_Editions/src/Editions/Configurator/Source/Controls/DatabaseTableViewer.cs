@@ -8,7 +8,7 @@ internal sealed class DatabaseTableViewer : UserControl {
 	private readonly IDatabaseBrowserRepository repository = new DatabaseBrowserRepository(null);
 	private readonly ComboBox database = new() { DropDownStyle = ComboBoxStyle.DropDownList, Width = 100 };
 	private readonly ComboBox table = new() { DropDownStyle = ComboBoxStyle.DropDownList, Width = 180 };
-	private readonly TextBox search = new() { Width = 180, PlaceholderText = "Search table…" };
+	private readonly TextBox search = new() { Width = 180, AccessibleName = "Search table…" };
 	private readonly Label status = new() { Dock = DockStyle.Bottom, Height = 26, Text = "Read-only. Select a database and table." };
 	private readonly Label rowCount = new() { Dock = DockStyle.Top, Height = 25, Text = "Total rows: 0", Padding = new Padding(4, 3, 0, 0) };
 	private readonly DataGridView grid = new() { Dock = DockStyle.Fill, ReadOnly = true, VirtualMode = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersVisible = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.None };
