@@ -1,6 +1,8 @@
 #!/usr/bin/env bash
 # Builds the programs into one installation folder (default: install/): they find each other, their
 # converters (links to the system's ffmpeg, flac and mp3gain) and their Databases/ beside themselves.
+# The configurator (net48, run by Mono) goes into its own Configurator/ subfolder, whose parent is its
+# installation root, since its libraries are other builds of the same names.
 set -euo pipefail
 cd "$(dirname "$0")"
 dir=$(realpath -m "${1:-install}")
@@ -8,4 +10,5 @@ for p in 011_Common 002_LibScan 001_HomeDJProcessors 020_SyvolioHomeDJPreview 02
          004_Updater 014_Source 012_part 022_Fingerprint; do
   dotnet build "$p" -nologo -v q -clp:ErrorsOnly -o "$dir"
 done
+dotnet build 017_Editions -nologo -v q -clp:ErrorsOnly -o "$dir/Configurator"
 echo "installed in $dir"

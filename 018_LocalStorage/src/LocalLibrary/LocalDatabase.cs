@@ -12,7 +12,7 @@ using Microsoft.Data.Sqlite;
 namespace Privelix.LocalStorage;
 public static class LocalDatabase {
   internal const int LockTimeoutSeconds=1;
-  public static string InstallationRoot=>Path.GetFileName(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory)).Equals("Update",StringComparison.OrdinalIgnoreCase)?Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory))!:AppContext.BaseDirectory;
+  public static string InstallationRoot=>Path.GetFileName(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory)) is var folder&&(folder.Equals("Update",StringComparison.OrdinalIgnoreCase)||folder.Equals("Configurator",StringComparison.OrdinalIgnoreCase))?Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory))!:AppContext.BaseDirectory;
   public static string DirectoryPath=>Path.Combine(InstallationRoot,"Databases");
   public static string SettingsPath=>Path.Combine(DirectoryPath,"settings.db");
   public static string LibraryPath=>Path.Combine(DirectoryPath,"media-index.db");

@@ -113,7 +113,7 @@ namespace Syvolio.HomeDJ.Configurator.Controls
         {
             try
             {
-                string stopFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "stop.txt");
+                string stopFile = Path.Combine(global::Privelix.LocalStorage.LocalDatabase.InstallationRoot, "stop.txt");
                 if (!File.Exists(stopFile))
                     File.CreateText(stopFile).Close();
             }

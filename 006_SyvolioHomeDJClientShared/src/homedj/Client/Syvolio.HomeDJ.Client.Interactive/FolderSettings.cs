@@ -107,7 +107,7 @@ namespace Syvolio.HomeDJ.Client.Shared
         private static List<System.IO.FileSystemWatcher> _folderMonitors;
         private static global::Privelix.LocalStorage.ConfigurationSettings _settings = Syvolio.HomeDJ.Configuration.StreamerSettings.Settings;
         private static string changeFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "changed.txt");
-        private static string plChangeFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plchanged.txt");
+        private static string plChangeFile = Path.Combine(global::Privelix.LocalStorage.LocalDatabase.InstallationRoot, "plchanged.txt");
         private static System.Threading.Timer _settingsWatcher;
         private static string _lastSettingsStamp;
         private static string _lastFolders = string.Empty;
