@@ -23,10 +23,7 @@ public sealed class CentralServer
 
     CentralServer()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        int port = Loopback.FreePort();
         listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         listener.Start();
         Environment.SetEnvironmentVariable("PRIVELIX_CENTRAL_HOST", "127.0.0.1:" + port);

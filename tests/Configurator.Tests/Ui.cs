@@ -86,9 +86,9 @@ static class Central
         while (!Directory.Exists(Path.Combine(repo, "stubs")))
             repo = Path.GetDirectoryName(repo);
         string stub = Path.Combine(repo, "stubs", "CentralServer", "bin", "Debug", "net10.0");
-        int port = FreePort();
+        int port = Loopback.FreePort();
         server = Process.Start(new ProcessStartInfo(Path.Combine(stub, "CentralServer"),
-            $"--port {port} --tcp-upload {FreePort()} --tcp-relay {FreePort()} --data \"{Data}\" --settings \"{Path.Combine(stub, "settings.json")}\"")
+            $"--port {port} --tcp-upload {Loopback.FreePort()} --tcp-relay {Loopback.FreePort()} --data \"{Data}\" --settings \"{Path.Combine(stub, "settings.json")}\"")
         { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
         server.OutputDataReceived += (_, _) => { };
         server.ErrorDataReceived += (_, _) => { };
@@ -109,14 +109,6 @@ static class Central
         }
     }
 
-    static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
 
     static bool Listening(int port)
     {

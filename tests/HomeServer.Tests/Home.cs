@@ -35,12 +35,12 @@ public sealed class Home : IDisposable
         var user = JObject.Parse(File.ReadAllText(Path.Combine(Root, "settings.json")));
         StreamerSettings.UserName = (string)user["UserName"];
         StreamerSettings.Password = (string)user["Password"];
-        new MixServiceSettings().Write("InitialPort", FreePort().ToString());
+        new MixServiceSettings().Write("InitialPort", Loopback.FreePort().ToString());
 
-        int port = FreePort();
+        int port = Loopback.FreePort();
         Central = Path.Combine(Root, "central");
         Http = new HttpClient(new SocketsHttpHandler { UseProxy = false }) { BaseAddress = new Uri($"http://127.0.0.1:{port}/"), Timeout = TimeSpan.FromMinutes(3) };
-        Start("CentralServer", "--port", port.ToString(), "--tcp-upload", FreePort().ToString(), "--tcp-relay", FreePort().ToString(),
+        Start("CentralServer", "--port", port.ToString(), "--tcp-upload", Loopback.FreePort().ToString(), "--tcp-relay", Loopback.FreePort().ToString(),
             "--data", Central, "--settings", Path.Combine(Root, "settings.json"));
         Until(() => { try { using var c = new TcpClient("127.0.0.1", port); return true; } catch (SocketException) { return false; } }, 30);
         Start("Syvolio.HomeDJ.Server");
@@ -100,18 +100,7 @@ public sealed class Home : IDisposable
 
     /// <summary>A tagged tone made with ffmpeg.</summary>
     public string Tone(string folder, string name, string artist, string album, int seconds, int hz = 440)
-    {
-        string path = Path.Combine(Directory.CreateDirectory(Path.Combine(Root, "music", folder)).FullName, name + ".mp3");
-        var start = new ProcessStartInfo("ffmpeg") { RedirectStandardError = true };
-        foreach (var a in new[] { "-nostdin", "-v", "error", "-y", "-f", "lavfi", "-i", $"sine=frequency={hz}:duration={seconds}",
-                     "-metadata", "title=" + name, "-metadata", "artist=" + artist, "-metadata", "album=" + album, "-ac", "1", "-ar", "44100", path })
-            start.ArgumentList.Add(a);
-        using var p = Process.Start(start)!;
-        string error = p.StandardError.ReadToEnd();
-        p.WaitForExit();
-        Assert.True(p.ExitCode == 0, error);
-        return path;
-    }
+        => Tones.Make(Directory.CreateDirectory(Path.Combine(Root, "music", folder)).FullName, name + ".mp3", name, artist, album, null, seconds, hz);
 
     /// <summary>The length of an audio file in seconds, as ffprobe reads it.</summary>
     public static double Seconds(string path)
@@ -125,14 +114,6 @@ public sealed class Home : IDisposable
         return double.Parse(output, System.Globalization.CultureInfo.InvariantCulture);
     }
 
-    public static int FreePort()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
-    }
 
     public void Dispose()
     {

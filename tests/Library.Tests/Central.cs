@@ -17,11 +17,11 @@ sealed class Central : IDisposable
         data = Directory.CreateDirectory(Path.Combine(install.Root, "central")).FullName;
         File.WriteAllText(Path.Combine(data, "settings.json"), "{\"UserName\":\"demo\",\"Password\":\"demo-password\"}");
         File.WriteAllText(Path.Combine(data, "sessions.json"), "{\"" + Token + "\":{\"UserName\":\"demo\"}}");
-        int port = FreePort();
+        int port = Loopback.FreePort();
         Host = "127.0.0.1:" + port;
         var start = new ProcessStartInfo(Path.Combine(install.Root, "CentralServer"))
         { WorkingDirectory = data, RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var a in new[] { "--port", port.ToString(), "--tcp-upload", FreePort().ToString(), "--settings", Path.Combine(data, "settings.json"), "--data", data })
+        foreach (var a in new[] { "--port", port.ToString(), "--tcp-upload", Loopback.FreePort().ToString(), "--settings", Path.Combine(data, "settings.json"), "--data", data })
             start.ArgumentList.Add(a);
         process = Process.Start(start)!;
         process.StandardOutput.ReadToEndAsync();
@@ -34,14 +34,6 @@ sealed class Central : IDisposable
         }
     }
 
-    static int FreePort()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
-    }
 
     public void Dispose()
     {

@@ -59,22 +59,3 @@ public sealed class Install : IDisposable
 
 [CollectionDefinition("install")]
 public class InstallCollection : ICollectionFixture<Install> { }
-
-// Short tagged tones made with ffmpeg.
-static class Audio
-{
-    public static string Tone(string folder, string file, string title, string artist, string album, int track, int seconds = 3, int hz = 440)
-    {
-        string path = Path.Combine(folder, file);
-        var start = new ProcessStartInfo("ffmpeg") { RedirectStandardError = true };
-        foreach (var a in new[] { "-v", "error", "-y", "-f", "lavfi", "-i", $"sine=frequency={hz}:duration={seconds}",
-                     "-metadata", "title=" + title, "-metadata", "artist=" + artist, "-metadata", "album=" + album,
-                     "-metadata", "track=" + track, "-ac", "1", "-ar", "44100", path })
-            start.ArgumentList.Add(a);
-        using var p = Process.Start(start)!;
-        string error = p.StandardError.ReadToEnd();
-        p.WaitForExit();
-        Assert.True(p.ExitCode == 0, error);
-        return path;
-    }
-}

@@ -14,8 +14,8 @@ public class WorkerTests(Install install)
         string album = Directory.CreateDirectory(Path.Combine(music, "Album")).FullName;
         var files = new[]
         {
-            Audio.Tone(album, "01.flac", "Low", "Artist", "Album", 1, hz: 220),
-            Audio.Tone(album, "02.flac", "High", "Artist", "Album", 2, seconds: 4, hz: 3000)
+            Tones.Make(album, "01.flac", "Low", "Artist", "Album", 1, hz: 220),
+            Tones.Make(album, "02.flac", "High", "Artist", "Album", 2, seconds: 4, hz: 3000)
         };
         FolderSettings.Folders = new[] { music };
         Assert.Equal(0, install.Run("libscan"));

@@ -96,7 +96,7 @@ public class DbSaveTests
         // The TCP upload goes to the fixed port 65001: here the stand-in listens elsewhere, so nothing
         // answers there, or another program that does not know this user.
         using var install = new Install();
-        using var central = new StandIn(install, tcpUpload: Install.FreePort());
+        using var central = new StandIn(install, tcpUpload: Loopback.FreePort());
         Scan(install, "tcp", "one");
 
         install.Run("Syvolio.HomeDJ.DbSave");

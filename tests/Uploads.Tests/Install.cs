@@ -67,14 +67,6 @@ sealed class Install : IDisposable
         return File.Exists(file);
     }
 
-    public static int FreePort()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
-    }
 }
 
 // The central-server stand-in (stubs/CentralServer) on 127.0.0.1, keeping what it receives under Data.
@@ -89,7 +81,7 @@ sealed class StandIn : IDisposable
     public StandIn(Install install, int tcpUpload = 65001)
     {
         Data = install["central"];
-        int port = Install.FreePort();
+        int port = Loopback.FreePort();
         Host = "127.0.0.1:" + port;
         install.Environment["PRIVELIX_CENTRAL_HOST"] = Host;
         var settings = JObject.Parse(File.ReadAllText(install["settings.json"]));

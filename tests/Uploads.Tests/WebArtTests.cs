@@ -24,7 +24,7 @@ public class WebArtTests
         File.WriteAllLines(Cache(install), ["http://images.example/a.jpg", "http://images.example/b.png"]);
 
         // A search would fail here (nothing listens), so an answer can only come from the cache.
-        install.Environment["PRIVELIX_WEBART_SEARCH"] = "http://127.0.0.1:" + Install.FreePort() + "/search";
+        install.Environment["PRIVELIX_WEBART_SEARCH"] = "http://127.0.0.1:" + Loopback.FreePort() + "/search";
         install.Run("WebArt", "7");
 
         Assert.Equal(["http://images.example/a.jpg", "http://images.example/b.png"], File.ReadAllLines(output));
