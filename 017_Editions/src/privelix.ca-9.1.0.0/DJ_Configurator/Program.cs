@@ -18,7 +18,7 @@ namespace Syvolio.HomeDJ.Configurator
             int seconds = 0;
             while (prs.Length != 0)
             {
-                prs = Process.GetProcessesByName(processName);
+                prs = Type.GetType("Mono.Runtime") == null ? Process.GetProcessesByName(processName) : MonoProcesses();
                 if (prs.Length > 1) //There wil always be 1
                 {
                     Thread.Sleep(2000);
@@ -30,6 +30,17 @@ namespace Syvolio.HomeDJ.Configurator
                     return false; //This process only
             }
             return prs.Length == 0;
+        }
+
+        // Mono names other mono processes after the runtime ("mono-sgen"); their command lines name the program.
+        private static Process[] MonoProcesses()
+        {
+            string exe = Path.GetFileName(System.Reflection.Assembly.GetEntryAssembly().Location);
+            return Process.GetProcesses().Where(p =>
+            {
+                try { return File.ReadAllText($"/proc/{p.Id}/cmdline").Split('\0').Skip(1).Any(a => Path.GetFileName(a) == exe); }
+                catch (IOException) { return false; }
+            }).ToArray();
         }
 
         [STAThread]
