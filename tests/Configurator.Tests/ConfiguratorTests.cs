@@ -6,6 +6,7 @@ using Syvolio.HomeDJ.Configurator.Controls;
 using Syvolio.HomeDJ.Configurator.Wizard;
 using Syvolio.HomeDJ.Extensions.Security;
 using Syvolio.HomeDJ.Model.Security;
+using Privelix.LocalStorage;
 
 namespace Configurator.Tests;
 
@@ -191,5 +192,126 @@ public class ConfiguratorTests
 
         Ui.Do(() => viewer.Field<TextBox>("search").Text = "no such setting");
         Ui.Until(() => viewer.Field<Label>("rowCount").Text == "Matching rows: 0" && grid.RowCount == 0);
+    }
+
+    [Fact]
+    public void ASecondConfiguratorWaitsUntilTheFirstHasEnded()
+    {
+        using var install = new Install();
+        StreamerSettings.UserName = "demo";
+        bool firstStarted = false, secondStarted = false;
+        Process Start(Action started)
+        {
+            var process = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(Install.Root, "Syvolio.HomeDJ.Configurator.exe")}\"")
+            { UseShellExecute = false, RedirectStandardOutput = true });
+            process.OutputDataReceived += (_, e) => { if (e.Data?.Contains("Main->Started") == true) started(); };
+            process.BeginOutputReadLine();
+            return process;
+        }
+        var first = Start(() => firstStarted = true);
+        try
+        {
+            Ui.Until(() => firstStarted);
+            var second = Start(() => secondStarted = true);
+            try
+            {
+                Thread.Sleep(4000);
+                Assert.False(secondStarted);
+                first.Kill();
+                Ui.Until(() => secondStarted, 10);
+            }
+            finally { second.Kill(); }
+        }
+        finally
+        {
+            if (!first.HasExited) first.Kill();
+        }
+    }
+
+    [Fact]
+    public void LibraryStatusFollowsReplayGainThenTheScan()
+    {
+        using var install = new Install();
+        StreamerSettings.EnableReplayGainScan = true;
+        ScannerStore.SetSetting("replaygain_counts", "10 4");
+        var window = Open();
+        using (new Worker("Syvolio.HomeDJ.ReplayGain"))
+            Ui.Until(() => window.Field<Label>("_aReplayGainLabel").Text == "RG: 4 / 10" && window.Field<ProgressBar>("_aReplayGainProgress").Value == 40, 30);
+
+        ScanFile.StartLibraryScan();
+        ScannerStore.Begin("full"); // as libscan does
+        ScanFile.WriteProgress("Scanning", 10, 4);
+        using (new Worker("libscan"))
+        {
+            var status = window.Field<SyncStatusControl>("syncStatusControl1");
+            Ui.Until(() => status.Find<Label>("_status").Text == "Scanning: 4 of 10" && window.Field<ProgressBar>("progressBar1").Value == 4);
+        }
+    }
+
+    [Fact]
+    public void StartScanWaitsForLibscanAndStopScanCancelsTheRequest()
+    {
+        using var install = new Install();
+        ScanFile.Delete("test");
+        var window = Open();
+        Page(window, "_foldersTab");
+        var start = window.Field<Button>("_scanStart");
+        Ui.Until(() => start.Enabled);
+        Ui.Post(start.PerformClick);
+        var wait = Ui.Window("Privelix");
+        Assert.True(ScanFile.IsExists); // the request the home server starts libscan on
+        using (new Worker("libscan"))
+        {
+            Ui.Until(() => !wait.Visible);
+            var stop = window.Field<Button>("_scanStop");
+            Ui.Until(() => stop.Enabled);
+            Ui.Post(stop.PerformClick);
+            wait = Ui.Window("Privelix");
+            Assert.False(ScanFile.IsExists);
+        }
+        Ui.Until(() => !wait.Visible);
+    }
+
+    [Fact]
+    public void UpdateNoticeAndMyPrivelixLinkComeFromTheServer()
+    {
+        using var install = new Install();
+        var settings = new ConfigurationSettings();
+        settings.WriteValue("configurator", "lastnotifiedversion", "");
+        var window = Open();
+        Ui.Press(Ui.Window("Privelix update available"), "OK");
+        Assert.Equal(Central.NewVersion, settings.ReadValue("configurator", "lastnotifiedversion"));
+        Assert.True(Ui.Get(() => window.Find<Control>("UpdateAvailableCard").Visible));
+        Ui.Until(() => window.Find<Control>("MyPrivelixCard").Visible && window.Find<LinkLabel>("MyPrivelixLink").Text == "My Privelix (local stand-in) ↗");
+    }
+
+    [Fact]
+    public void AboutShowsTheVersionAndStoresTheDiagnosticsChoice()
+    {
+        using var install = new Install();
+        StreamerSettings.EnableDiag = StreamerSettings.EnableAnalytics = false;
+        var window = Open();
+        Page(window, "_about");
+        Assert.Equal("Current version: " + Class1.Version, Ui.Get(() => window.Find<Label>("_version").Text));
+        Ui.Do(() => window.Find<CheckBox>("_enableDiag").Checked = true);
+        Assert.True(StreamerSettings.EnableDiag && StreamerSettings.EnableAnalytics);
+    }
+
+    [Fact]
+    public void MaintenanceClearsTheScanHistoryAfterConfirmation()
+    {
+        using var install = new Install();
+        new ScanStateRepository().Error("/music/bad.mp3", "unreadable");
+        var window = Open();
+        var tabs = window.Find<TabControl>("_tabs");
+        Ui.Do(() => tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().First(p => p.Text == "Maintenance"));
+        var panel = Ui.Get(() => tabs.SelectedTab.Controls[0]);
+        Ui.Do(() => panel.Field<ComboBox>("cleanup").SelectedIndex = 2);
+        Ui.Post(() => panel.Controls[0].Controls.OfType<Button>().First(b => b.Text == "Run selected cleanup…").PerformClick());
+        Ui.Press(Ui.Window("Database cleanup"), "Yes");
+        var status = panel.Field<Label>("status");
+        Ui.Until(() => status.Text.StartsWith("Cleanup completed. Safety backup: "));
+        Assert.True(File.Exists(Ui.Get(() => status.Text).Substring("Cleanup completed. Safety backup: ".Length)));
+        Assert.Equal(0, new DatabaseBrowserRepository().Count(LocalDatabaseSelection.Scanner, "scan_errors", "", CancellationToken.None));
     }
 }

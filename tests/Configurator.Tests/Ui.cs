@@ -76,6 +76,7 @@ static class Central
 {
     static readonly string Data = Path.Combine(Path.GetTempPath(), "configurator-tests-central-" + Guid.NewGuid().ToString("N"));
     static Process server;
+    public const string NewVersion = "9.2.0.0";
 
     public static void Start()
     {
@@ -87,8 +88,11 @@ static class Central
             repo = Path.GetDirectoryName(repo);
         string stub = Path.Combine(repo, "stubs", "CentralServer", "bin", "Debug", "net10.0");
         int port = Loopback.FreePort();
+        // the stand-in's settings with a newer published version, for the update notice
+        string settings = Path.Combine(Directory.CreateDirectory(Data).FullName, "settings.json");
+        File.WriteAllText(settings, File.ReadAllText(Path.Combine(stub, "settings.json")).Replace("\"LatestVersion\": \"9.1.0.0\"", $"\"LatestVersion\": \"{NewVersion}\""));
         server = Process.Start(new ProcessStartInfo(Path.Combine(stub, "CentralServer"),
-            $"--port {port} --tcp-upload {Loopback.FreePort()} --tcp-relay {Loopback.FreePort()} --data \"{Data}\" --settings \"{Path.Combine(stub, "settings.json")}\"")
+            $"--port {port} --tcp-upload {Loopback.FreePort()} --tcp-relay {Loopback.FreePort()} --data \"{Data}\" --settings \"{settings}\"")
         { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
         server.OutputDataReceived += (_, _) => { };
         server.ErrorDataReceived += (_, _) => { };
@@ -136,6 +140,8 @@ public sealed class Install : IDisposable
         AppDomain.CurrentDomain.SetData("APP_CONTEXT_BASE_DIRECTORY", Root + Path.DirectorySeparatorChar);
         var setup = (AppDomainSetup)typeof(AppDomain).GetMethod("getSetup", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(AppDomain.CurrentDomain, null);
         setup.ApplicationBase = Root + Path.DirectorySeparatorChar; // Mono's AppDomain.BaseDirectory
+        // the update notice is shown once per version: only the test of it clears this
+        new Privelix.LocalStorage.ConfigurationSettings().WriteValue("configurator", "lastnotifiedversion", Central.NewVersion);
         AppDomain.CurrentDomain.ProcessExit += (_, _) =>
         {
             SqliteConnection.ClearAllPools();
@@ -147,4 +153,27 @@ public sealed class Install : IDisposable
 
     public void Dispose() =>
         Ui.Do(() => { foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList()) form.Dispose(); });
+}
+
+// A process under a worker's name (a copy of sleep): the configurator follows its workers by process name.
+public sealed class Worker : IDisposable
+{
+    readonly Process process;
+
+    public Worker(string name)
+    {
+        string exe = Path.Combine(Install.Root, "workers", name);
+        if (!File.Exists(exe))
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(exe));
+            Process.Start("cp", $"/bin/sleep \"{exe}\"").WaitForExit();
+        }
+        process = Process.Start(exe, "600");
+    }
+
+    public void Dispose()
+    {
+        process.Kill();
+        process.WaitForExit();
+    }
 }
