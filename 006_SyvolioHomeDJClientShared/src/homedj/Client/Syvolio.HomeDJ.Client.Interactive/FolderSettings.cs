@@ -216,7 +216,7 @@ namespace Syvolio.HomeDJ.Client.Shared
                     _playlistFolder = _settings.ReadValue("media", "playlistslocation");
                     if (string.IsNullOrEmpty(_playlistFolder))
                     {
-                        _playlistFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Playlists");
+                        _playlistFolder = Path.Combine(global::Privelix.LocalStorage.LocalDatabase.InstallationRoot, "Playlists");
                     }
                 }
 				return _playlistFolder;
