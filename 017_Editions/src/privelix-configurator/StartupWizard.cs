@@ -138,6 +138,8 @@ namespace Syvolio.HomeDJ.Configurator
                 _wait.Canceled += _waitInstall_Canceled;
 
                 _wait.ShowAsDialog("Finalizing Configuration.");
+                if (_doNotRunInstall)
+                    Close();
             }
             else
             {
@@ -242,6 +244,8 @@ namespace Syvolio.HomeDJ.Configurator
 
         private void _installWorker_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
+            // While the wait box is modal the wizard closes after it (Mono's Application.Run goes on for a main form closed inside it).
+            bool waiting = _wait.Visible;
             _wait.Close();
 
             if (e.Cancelled)
@@ -264,7 +268,8 @@ namespace Syvolio.HomeDJ.Configurator
             _doNotRunInstall = true;
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Syvolio.HomeDJ.Configurator.exe");
             Process.Start(ConfiguratorTheme.IsMono ? new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false } : new ProcessStartInfo(exe));
-            Close();
+            if (!waiting)
+                Close();
         }
 
         private void wizard1_CloseFromCancel(object sender, System.ComponentModel.CancelEventArgs e)
