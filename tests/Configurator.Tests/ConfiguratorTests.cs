@@ -19,36 +19,27 @@ public class ConfiguratorTests
         using var install = new Install();
         StreamerSettings.UserName = ""; // as on a fresh install
         ScanFile.Delete("test");
-        // in a message loop of its own, as Program.Main runs it
-        StartupWizard wizard = null;
-        using var shown = new ManualResetEventSlim();
-        var run = new Thread(() => { wizard = new StartupWizard(); wizard.Shown += (_, _) => shown.Set(); Application.Run(wizard); }) { IsBackground = true };
-        run.SetApartmentState(ApartmentState.STA);
-        run.Start();
-        shown.Wait();
+        var wizard = Ui.Get(() => { var w = new StartupWizard(); w.Show(); return w; });
+        var next = wizard.Find<Button>("_next");
+        Ui.Do(next.PerformClick);
+        var login = wizard.Field<LoginInfoControl>("_loginInfo");
+        Ui.Do(() => { login.Find<TextBox>("_userName").Text = "demo"; login.Find<TextBox>("_password").Text = "wrong"; });
+
+        Ui.Post(next.PerformClick);
+        Ui.Press(Ui.Window("Authentication Failed."), "OK");
+        Assert.True(Ui.Get(() => wizard.Find<WizardPage>("_loginPage").Visible));
+
+        Ui.Do(() => login.Find<TextBox>("_password").Text = "demo-password");
+        Ui.Post(next.PerformClick);
+        Ui.Until(() => wizard.Find<WizardPage>("_foldersPage").Visible);
         string music = Directory.CreateDirectory(Path.Combine(Install.Root, "Wizard Music")).FullName;
-        using (Ui.On(wizard))
-        {
-            var next = wizard.Find<Button>("_next");
-            Ui.Do(next.PerformClick);
-            var login = wizard.Field<LoginInfoControl>("_loginInfo");
-            Ui.Do(() => { login.Find<TextBox>("_userName").Text = "demo"; login.Find<TextBox>("_password").Text = "wrong"; });
+        Ui.Do(() => { var list = wizard.Find<AddRemoveFoldersControl>("_folders").Field<ListBox>("_folders"); list.Items.Clear(); list.Items.Add(music); });
+        Ui.Do(next.PerformClick);
+        Ui.Do(next.PerformClick);
+        Assert.Equal("Finish", Ui.Get(() => next.Text));
+        Ui.Post(next.PerformClick);
 
-            Ui.Post(next.PerformClick);
-            Ui.Press(Ui.Window("Authentication Failed."), "OK");
-            Assert.True(Ui.Get(() => wizard.Find<WizardPage>("_loginPage").Visible));
-
-            Ui.Do(() => login.Find<TextBox>("_password").Text = "demo-password");
-            Ui.Post(next.PerformClick);
-            Ui.Until(() => wizard.Find<WizardPage>("_foldersPage").Visible);
-            Ui.Do(() => { var list = wizard.Find<AddRemoveFoldersControl>("_folders").Field<ListBox>("_folders"); list.Items.Clear(); list.Items.Add(music); });
-            Ui.Do(next.PerformClick);
-            Ui.Do(next.PerformClick);
-            Assert.Equal("Finish", Ui.Get(() => next.Text));
-            Ui.Post(next.PerformClick);
-
-            Assert.True(run.Join(TimeSpan.FromSeconds(90))); // Finish ends the wizard's Application.Run
-        }
+        Ui.Until(() => wizard.IsDisposed, 90);
         // through mono, from the installation root
         string exe = Path.Combine(Install.Root, "Syvolio.HomeDJ.Configurator.exe");
         string relaunched = null;

@@ -13,7 +13,7 @@ namespace Configurator.Tests;
 // that opens a modal box, Do/Get for the rest, which also run while a modal box is open).
 public static class Ui
 {
-    static Control host;
+    static Form host;
 
     static Ui()
     {
@@ -30,19 +30,6 @@ public static class Ui
         thread.Start();
         ready.Wait();
         host = form;
-    }
-
-    /// <summary>Until disposed, Get/Do/Post run on the thread of this form's own message loop.</summary>
-    public static IDisposable On(Form form)
-    {
-        var before = host;
-        host = form;
-        return new Back(() => host = before);
-    }
-
-    sealed class Back(Action back) : IDisposable
-    {
-        public void Dispose() => back();
     }
 
     public static T Get<T>(Func<T> get) => (T)host.Invoke(get);
