@@ -18,7 +18,7 @@ namespace Syvolio.HomeDJ.Configurator
             int seconds = 0;
             while (prs.Length != 0)
             {
-                prs = Type.GetType("Mono.Runtime") == null ? Process.GetProcessesByName(processName) : MonoProcesses();
+                prs = ConfiguratorTheme.IsMono ? MonoProcesses() : Process.GetProcessesByName(processName);
                 if (prs.Length > 1) //There wil always be 1
                 {
                     Thread.Sleep(2000);
