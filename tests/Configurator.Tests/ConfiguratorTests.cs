@@ -245,6 +245,11 @@ public class ConfiguratorTests
         {
             var status = window.Field<SyncStatusControl>("syncStatusControl1");
             Ui.Until(() => status.Find<Label>("_status").Text == "Scanning: 4 of 10" && window.Field<ProgressBar>("progressBar1").Value == 4);
+            using (LiveWorkerStatus.Start("libscan"))
+            {
+                ScanFile.WriteProgress("Scanning library", -2, 7); // live, before libscan knows the total
+                Ui.Until(() => status.Find<Label>("_status").Text == "Scanning library…" && window.Field<ProgressBar>("progressBar1").Style == ProgressBarStyle.Marquee);
+            }
         }
     }
 

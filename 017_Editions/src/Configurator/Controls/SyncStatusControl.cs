@@ -53,8 +53,8 @@ public class SyncStatusControl : UserControl
         {
             running = ScanFile.IsRunning;
             ScanFile.GetProgressPct(out action, out _total, out _current);
-            _total = Math.Max(0, _total); // -2: total not known yet
         }
+        _total = Math.Max(0, _total); // -2: total not known yet
         string text = !running ? "Library scan is not running."
             : _total > 0 ? $"{action}: {_current:N0} of {_total:N0}" : action + "…";
         if (text == _shown)
