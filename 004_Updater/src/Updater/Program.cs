@@ -39,7 +39,7 @@ namespace updater
 
                 // kill Service
                 Log(false, "About to kill processes...");
-                var exeDest = files.Where(m => m.EndsWith(".exe", StringComparison.CurrentCultureIgnoreCase)).ToArray();
+                var exeDest = files.Select(m => m.EndsWith(".exe", StringComparison.CurrentCultureIgnoreCase) ? m : m + ".exe").ToArray();
                 foreach (string exe in exeDest)
                     KillProcess(Path.GetFileNameWithoutExtension(exe));
                 KillProcess("Syvolio.HomeDJ.SysTray");
