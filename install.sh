@@ -2,7 +2,8 @@
 # Builds the programs into one installation folder (default: install/): they find each other, their
 # converters (links to the system's ffmpeg, flac and mp3gain) and their Databases/ beside themselves.
 # The configurator (net48, run by Mono) goes into its own Configurator/ subfolder, whose parent is its
-# installation root, since its libraries are other builds of the same names.
+# installation root, since its libraries are other builds of the same names. The installer helper shortcuts
+# goes beside it: it makes the configurator's shortcuts from its own folder.
 set -euo pipefail
 cd "$(dirname "$0")"
 dir=$(realpath -m "${1:-install}")
@@ -11,4 +12,5 @@ for p in 011_Common 002_LibScan 001_HomeDJProcessors 020_SyvolioHomeDJPreview 02
   dotnet build "$p" -nologo -v q -clp:ErrorsOnly -o "$dir"
 done
 dotnet build 017_Editions -nologo -v q -clp:ErrorsOnly -o "$dir/Configurator"
+dotnet build 010_shortcuts -nologo -v q -clp:ErrorsOnly -o "$dir/Configurator"
 echo "installed in $dir"
