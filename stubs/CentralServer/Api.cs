@@ -96,7 +96,7 @@ public class Api(Store store, Ports ports)
             case "library/gettracks":
                 return Tokened(Q("token"), () => Find(Q("artist"), L("albumHash"), Q("album"), Q("name")).Select(Store.ToTrack).ToArray());
             case "library/getfilepath":
-                return Tokened(Q("token"), () => (string)Find(Q("artist"), L("albumHash"), Q("album"), Q("name")).FirstOrDefault()?["FilePath"]);
+                return Tokened(Q("token"), () => Find(Q("artist"), L("albumHash"), Q("album"), Q("name")).Select(Store.ToItem).FirstOrDefault()?.SourceFilePath);
             case "library/gettrackinmemdbitem":
                 return Tokened(Q("token"), () => Store.ToItem(TrackById(L("trackId"))
                     ?? throw new KeyNotFoundException("Track " + Q("trackId") + " is not in the library.")));
@@ -250,7 +250,7 @@ public class Api(Store store, Ports ports)
     IEnumerable<JObject> Find(string artist, long albumHash, string album, string name) =>
         store.Tracks.Cast<JObject>().Where(t => Same(t["Artist"], artist) &&
             (albumHash == 0 || (long?)t["AlbumID"] == albumHash || Same(t["Album"], album)) &&
-            (album == null || Same(t["Album"], album)) && (name == null || Same(t["Name"], name)));
+            (album == null || Same(t["Album"], album)) && (string.IsNullOrEmpty(name) || Same(t["Name"], name)));
 
     JObject TrackById(long id) => store.Tracks.Cast<JObject>().FirstOrDefault(t => (long)t["TrackID"] == id);
 

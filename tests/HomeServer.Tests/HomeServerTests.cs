@@ -59,6 +59,16 @@ public class HomeServerTests(Home home) : IClassFixture<Home>
     }
 
     [Fact]
+    public async Task GetArtworkAnswersTheAlbumFoldersCover()
+    {
+        string cover = Tones.Picture(Path.Combine(Path.GetDirectoryName(Publish(104, "artwork", 3))!, "cover.jpg"), 100, 100);
+
+        byte[] data = await home.RelayData("GetArtwork", "artist=Artist&album=Album&thumb=false&nocache=true");
+
+        Assert.Equal(File.ReadAllBytes(cover), data);
+    }
+
+    [Fact]
     public async Task StreamFileUploadsTheConvertedTrackToTheCentralServer()
     {
         Publish(102, "stream", 20);

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using Xunit;
 
-// Short tagged tones made with ffmpeg.
+// Short tagged tones and one-colour pictures made with ffmpeg.
 static class Tones
 {
     public static string Make(string folder, string file, string title, string artist, string album, int? track = null, int seconds = 3, int hz = 440)
@@ -13,10 +13,25 @@ static class Tones
             start.ArgumentList.Add(a);
         if (track != null) { start.ArgumentList.Add("-metadata"); start.ArgumentList.Add("track=" + track); }
         foreach (var a in new[] { "-ac", "1", "-ar", "44100", path }) start.ArgumentList.Add(a);
+        Run(start);
+        return path;
+    }
+
+    /// <summary>A JPEG of the given size.</summary>
+    public static string Picture(string path, int width, int height)
+    {
+        var start = new ProcessStartInfo("ffmpeg") { RedirectStandardError = true };
+        foreach (var a in new[] { "-nostdin", "-v", "error", "-y", "-f", "lavfi", "-i", $"color=c=red:s={width}x{height}", "-frames:v", "1", path })
+            start.ArgumentList.Add(a);
+        Run(start);
+        return path;
+    }
+
+    static void Run(ProcessStartInfo start)
+    {
         using var p = Process.Start(start)!;
         string error = p.StandardError.ReadToEnd();
         p.WaitForExit();
         Assert.True(p.ExitCode == 0, error);
-        return path;
     }
 }
