@@ -161,7 +161,8 @@ public class Store
         }
     }
 
-    static string Key(JObject t) => (string)t["FilePath"] + "|" + (string)t["StartTime"];
+    /// <summary>An analysis upload's "..._final.mp3" is the track the library upload sent as "..._toprocess.mp3".</summary>
+    static string Key(JObject t) => ((string)t["FilePath"])?.Replace("_final.mp3", "_toprocess.mp3") + "|" + (string)t["StartTime"];
 
     public static Track ToTrack(JObject t) => t.ToObject<Track>();
 

@@ -88,6 +88,7 @@ public class DbSaveTests
         Assert.Equal(("two", "Library/album1\\two_final.mp3"), ((string)analysed["Name"]!, (string)analysed["FilePath"]!));
         Assert.Equal(fingerprint, System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((string)analysed["MusicIpPrint"]!)));
         Assert.Null((string?)analysed["HomeDJPrint"]);
+        Assert.Equal(2, JArray.Parse(central.Read("library.json")).Count);
     }
 
     [Fact]
