@@ -77,7 +77,7 @@ public static class Program
         app.MapPost("/streamer/FileStreamingService.svc", soap.Handle);
         app.MapGet("/HomeDJ/AuthService.svc/DownloadUpdate", (string ip, string version) => DownloadUpdate(store, ip, version));
         app.MapMethods("/relay/{command}", ["GET", "POST"], (HttpContext ctx, string command) => relay.Command(ctx, command));
-        app.MapGet("/webart/search", (string q, string tbs, HttpContext ctx) => WebArtSearch(store, q, tbs, ctx));
+        app.MapGet("/webart/search", (string q, HttpContext ctx) => WebArtSearch(store, q, ctx));
         app.MapGet("/webart/artwork/{file}", (string file) => Results.File(store.PathOf("artwork", Api.Safe(file)), "image/jpeg"));
 
         _ = relay.ListenTcpUpload(ports.TcpUpload);
@@ -130,16 +130,16 @@ public static class Program
     }
 
     /// <summary>014 WebArt's image search page: one rg_meta div per uploaded artwork whose artist and album both
-    /// stand in the query, at the size the query asks for (tbs=...,iszw:W,iszh:H).</summary>
-    static IResult WebArtSearch(Store store, string q, string tbs, HttpContext ctx)
+    /// stand in the query, with the image's own height and width.</summary>
+    static IResult WebArtSearch(Store store, string q, HttpContext ctx)
     {
-        var size = (tbs ?? "").Split(',').Select(p => p.Split(':')).Where(p => p.Length == 2).ToDictionary(p => p[0], p => p[1]);
         var html = new StringBuilder("<html><body>");
         foreach (var art in store.Load<JObject>("artwork.json").Properties().Select(p => (JObject)p.Value))
         {
             string artist = (string)art["ARTIST_NAME"], album = (string)art["ALBUM_NAME"];
             if (artist == null || album == null || !q.Contains(artist, StringComparison.OrdinalIgnoreCase) || !q.Contains(album, StringComparison.OrdinalIgnoreCase)) continue;
-            var meta = new { oh = int.Parse(size.GetValueOrDefault("iszh", "0")), ow = int.Parse(size.GetValueOrDefault("iszw", "0")),
+            using var image = System.Drawing.Image.FromFile(store.PathOf("artwork", (string)art["File"]));
+            var meta = new { oh = image.Height, ow = image.Width,
                 ou = $"http://{ctx.Request.Host}/webart/artwork/{art["File"]}", ity = "jpg" };
             html.Append("<div class=\"rg_meta\">").Append(JsonConvert.SerializeObject(meta)).Append("</div>");
         }

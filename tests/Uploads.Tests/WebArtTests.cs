@@ -1,3 +1,4 @@
+using Newtonsoft.Json.Linq;
 using Syvolio.HomeDJ.Configuration;
 
 namespace Uploads.Tests;
@@ -42,5 +43,25 @@ public class WebArtTests
 
         Assert.Equal("", File.ReadAllText(output));
         Assert.False(File.Exists(Cache(install)));
+    }
+
+    [Fact]
+    public void TakesOnlyTheImagesOfAtLeast300Pixels()
+    {
+        using var install = new Install();
+        using var central = new StandIn(install);
+        string output = Ask(install, "9");
+        var index = new JObject();
+        foreach (int size in new[] { 200, 500 })
+        {
+            Tones.Picture(Path.Combine(Directory.CreateDirectory(Path.Combine(central.Data, "artwork")).FullName, size + ".jpg"), size, size);
+            index[size.ToString()] = new JObject { ["ARTIST_NAME"] = "Artist", ["ALBUM_NAME"] = "Album", ["File"] = size + ".jpg" };
+        }
+        File.WriteAllText(Path.Combine(central.Data, "artwork.json"), index.ToString());
+
+        install.Environment["PRIVELIX_WEBART_SEARCH"] = "http://" + central.Host + "/webart/search";
+        install.Run("WebArt", "9");
+
+        Assert.Equal(["http://" + central.Host + "/webart/artwork/500.jpg"], File.ReadAllLines(output));
     }
 }
