@@ -23,6 +23,7 @@ public class EditUserForm : Form
         save.Click += (_, _) => _user.IsFullDownload = _download.Checked;
         var grid = LayoutGrid.Create(LayoutGrid.Fill());
         grid.Padding = new Padding(12);
+        grid.Dock = DockStyle.None; // the form sizes itself around the grid; Mono leaves a top-docked one out (1 px wide)
         LayoutGrid.Put(grid, _userName, 0, 0);
         LayoutGrid.Put(grid, _download, 1, 0);
         LayoutGrid.Put(grid, LayoutGrid.Commands(save, delete, cancel), 2, 0);

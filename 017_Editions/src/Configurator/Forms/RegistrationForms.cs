@@ -69,6 +69,7 @@ public class WhyUnregisterForm : Form
         };
         var grid = LayoutGrid.Create(LayoutGrid.Fill());
         grid.Padding = new Padding(12);
+        grid.Dock = DockStyle.None; // the form sizes itself around the grid; Mono leaves a top-docked one out (1 px wide)
         LayoutGrid.Put(grid, new Label { Text = "Please tell us why you unregister (optional):", AutoSize = true }, 0, 0);
         LayoutGrid.Put(grid, why, 1, 0);
         LayoutGrid.Put(grid, LayoutGrid.Commands(unregister, cancel), 2, 0);

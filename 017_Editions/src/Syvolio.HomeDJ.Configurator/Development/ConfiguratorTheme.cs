@@ -106,6 +106,10 @@ internal static class ConfiguratorTheme
 				link.ActiveLinkColor = Text;
 				link.VisitedLinkColor = Accent;
 				link.DisabledLinkColor = Muted;
+				if (IsMono) link.TextAlign = ContentAlignment.MiddleLeft; // Mono draws a centred or right-aligned link only in part
+				break;
+			case Label label when IsMono && !label.AutoSize && label.Height < label.Font.Height:
+				label.MinimumSize = new Size(0, label.Font.Height + 4); // Mono draws nothing in a label lower than its text
 				break;
 			case Button button:
 				bool startScan = button.Name == "_scanStart";
