@@ -1,4 +1,3 @@
-using System.Xml;
 using Enterprise;
 
 namespace Syvolio.HomeDJ.Client.Shared.iTunes;
@@ -47,14 +46,8 @@ public class iTunesProcessStatus
     private static List<string> ReadShares(string xmlFile)
     {
         var shares = new List<string>();
-        var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
-        using var reader = XmlReader.Create(xmlFile, settings);
-        while (reader.ReadToFollowing("key"))
+        foreach (string path in iTunesLibraryReader.Locations(xmlFile))
         {
-            if (reader.ReadElementContentAsString() != "Location" || !reader.IsStartElement("string"))
-                continue;
-            // file://localhost//server/share/... is a track on a network share
-            string path = Uri.UnescapeDataString(reader.ReadElementContentAsString().Replace("file://localhost", "")).Replace('/', '\\');
             string share = path.GetUNCShare();
             if (share != null && !shares.Contains(share, StringComparer.OrdinalIgnoreCase))
                 shares.Add(share);
