@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO.Enumeration;
 using System.Net;
 using System.Runtime.Versioning;
+using Syvolio.HomeDJ.Client.Shared.iTunes;
 namespace Syvolio.HomeDJ.LibraryScanner;
 internal static class SourceDiscoveryPipeline
 {
@@ -51,6 +52,8 @@ internal static class SourceDiscoveryPipeline
                                 {
                                     var entries = SourceFile.Read(directory, credential, () =>
                                     {
+                                        if (File.Exists(directory)) // an iTunes library file: the files its tracks name
+                                            return iTunesLibraryReader.Locations(directory).Select(path => new FileInfo(path.Replace('\\', Path.DirectorySeparatorChar))).Where(file => supported.Contains(file.Extension)).ToArray<FileSystemInfo>();
                                         var enumerator = new FileSystemEnumerable<FileSystemInfo>(directory, static (ref entry) => entry.ToFileSystemInfo(), new EnumerationOptions { IgnoreInaccessible = false, AttributesToSkip = FileAttributes.None, BufferSize = 16 * 1024 })
                                         {
                                             ShouldIncludePredicate = (ref entry) => entry.IsDirectory || (!entry.FileName.StartsWith("._", StringComparison.Ordinal) && supported.Contains(Path.GetExtension(entry.FileName).ToString()))
@@ -102,6 +105,8 @@ internal static class SourceDiscoveryPipeline
                                 pending.Enqueue(subdirectory.FullName);
                             }
                             var matched = entries.OfType<FileInfo>().ToArray();
+                            foreach (var missing in matched.Where(file => !file.Exists)) unavailable(missing.FullName, new FileNotFoundException("File not found.", missing.FullName));
+                            matched = matched.Where(file => file.Exists).ToArray();
                             files += matched.Length;
                             if (selectFiles is not null) matched = selectFiles(matched);
                             if (matched.Length is 0) continue;
