@@ -285,7 +285,7 @@ public class ConfiguratorTests
         settings.WriteValue("configurator", "lastnotifiedversion", "");
         var window = Open();
         Ui.Press(Ui.Window("Privelix update available"), "OK");
-        Assert.Equal(Central.NewVersion, settings.ReadValue("configurator", "lastnotifiedversion"));
+        Ui.Until(() => settings.ReadValue("configurator", "lastnotifiedversion") == Central.NewVersion); // stored once the box has closed
         Assert.True(Ui.Get(() => window.Find<Control>("UpdateAvailableCard").Visible));
         Ui.Until(() => window.Find<Control>("MyPrivelixCard").Visible && window.Find<LinkLabel>("MyPrivelixLink").Text == "My Privelix (local stand-in) ↗");
     }
