@@ -35,6 +35,7 @@ public class UpdaterTests
         Assert.Equal(library, File.ReadAllBytes(Path.Combine(install.Root, "plugins", "library.bin")));
         Assert.True(running.HasExited);
         Assert.Equal("new", File.ReadAllText(install[program]));
+        Assert.True(File.GetUnixFileMode(install[program]).HasFlag(UnixFileMode.UserExecute));
         Assert.Empty(Directory.GetFiles(install.Root, "_backup_*", SearchOption.AllDirectories));
         Assert.False(File.Exists(install["startupdate.txt"]));
         Assert.True(Install.Appears(server), run.Output);

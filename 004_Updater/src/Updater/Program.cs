@@ -64,10 +64,10 @@ namespace updater
                         string dest = AppDomain.CurrentDomain.BaseDirectory.Replace("\\Update\\", "\\") + file.Replace(basePath, String.Empty);
 
                         // Backup it previous is there
+                        var backupFile = Path.Combine(Path.GetDirectoryName(dest), "_backup_" + Path.GetFileName(dest));
                         if (File.Exists(dest))
                         {
                             KillFile(dest);
-                            var backupFile = Path.Combine(Path.GetDirectoryName(dest), "_backup_" + Path.GetFileName(dest));
 
                             if (File.Exists(backupFile))
                             {
@@ -96,6 +96,8 @@ namespace updater
                         }
 
                         File.Copy(file, dest, true);
+                        if (!OperatingSystem.IsWindows() && File.Exists(backupFile))
+                            File.SetUnixFileMode(dest, File.GetUnixFileMode(backupFile)); // the unpacked copy has no execute bit: a program keeps its own
 
                         Log(false, $"Done {file} -> {dest}");
                     }
