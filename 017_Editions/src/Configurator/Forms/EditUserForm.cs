@@ -11,23 +11,14 @@ public class EditUserForm : Form
 
     public EditUserForm()
     {
-        Text = "Edit User";
-        FormBorderStyle = FormBorderStyle.FixedDialog;
-        MinimizeBox = MaximizeBox = ShowInTaskbar = false;
-        StartPosition = FormStartPosition.CenterParent;
-        AutoSize = true;
-        AutoSizeMode = AutoSizeMode.GrowAndShrink;
         var save = new Button { Name = "_save", Text = "Save", DialogResult = DialogResult.OK };
         var delete = new Button { Name = "_delete", Text = "Delete User", AutoSize = true, DialogResult = DialogResult.Abort };
         var cancel = new Button { Name = "_cancel", Text = "Cancel", DialogResult = DialogResult.Cancel };
         save.Click += (_, _) => _user.IsFullDownload = _download.Checked;
-        var grid = LayoutGrid.Create(LayoutGrid.Fill());
-        grid.Padding = new Padding(12);
-        grid.Dock = DockStyle.None; // the form sizes itself around the grid; Mono leaves a top-docked one out (1 px wide)
+        var grid = LayoutGrid.Dialog(this, "Edit User");
         LayoutGrid.Put(grid, _userName, 0, 0);
         LayoutGrid.Put(grid, _download, 1, 0);
         LayoutGrid.Put(grid, LayoutGrid.Commands(save, delete, cancel), 2, 0);
-        Controls.Add(grid);
         AcceptButton = save;
         CancelButton = cancel;
     }

@@ -42,12 +42,6 @@ public class WhyUnregisterForm : Form
 
     public WhyUnregisterForm()
     {
-        Text = "Unregister";
-        FormBorderStyle = FormBorderStyle.FixedDialog;
-        MinimizeBox = MaximizeBox = ShowInTaskbar = false;
-        StartPosition = FormStartPosition.CenterParent;
-        AutoSize = true;
-        AutoSizeMode = AutoSizeMode.GrowAndShrink;
         var why = new TextBox { Name = "_why", Multiline = true, Width = 320, Height = 80 };
         var unregister = new Button { Name = "_unregister", Text = "Unregister", AutoSize = true };
         var cancel = new Button { Name = "_cancel", Text = "Cancel", DialogResult = DialogResult.Cancel };
@@ -67,13 +61,10 @@ public class WhyUnregisterForm : Form
                 MessageBox.Show(this, ex.Message, "Unregister failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         };
-        var grid = LayoutGrid.Create(LayoutGrid.Fill());
-        grid.Padding = new Padding(12);
-        grid.Dock = DockStyle.None; // the form sizes itself around the grid; Mono leaves a top-docked one out (1 px wide)
+        var grid = LayoutGrid.Dialog(this, "Unregister");
         LayoutGrid.Put(grid, new Label { Text = "Please tell us why you unregister (optional):", AutoSize = true }, 0, 0);
         LayoutGrid.Put(grid, why, 1, 0);
         LayoutGrid.Put(grid, LayoutGrid.Commands(unregister, cancel), 2, 0);
-        Controls.Add(grid);
         CancelButton = cancel;
     }
 }

@@ -30,6 +30,22 @@ internal static class LayoutGrid
             grid.SetColumnSpan(control, columnSpan);
     }
 
+    /// <summary>Makes the form a fixed dialog that sizes itself around the returned grid.</summary>
+    public static TableLayoutPanel Dialog(Form form, string title)
+    {
+        form.Text = title;
+        form.FormBorderStyle = FormBorderStyle.FixedDialog;
+        form.MinimizeBox = form.MaximizeBox = form.ShowInTaskbar = false;
+        form.StartPosition = FormStartPosition.CenterParent;
+        form.AutoSize = true;
+        form.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+        var grid = Create(Fill());
+        grid.Padding = new Padding(12);
+        grid.Dock = DockStyle.None; // Mono leaves a top-docked grid out of the form's size (1 px wide)
+        form.Controls.Add(grid);
+        return grid;
+    }
+
     public static void Group(GroupBox group, Control content)
     {
         content.Dock = DockStyle.Top;
