@@ -98,8 +98,7 @@ public class Api(Store store, Ports ports)
             case "library/getfilepath":
                 return Tokened(Q("token"), () => Find(Q("artist"), L("albumHash"), Q("album"), Q("name")).Select(Store.ToItem).FirstOrDefault()?.SourceFilePath);
             case "library/gettrackinmemdbitem":
-                return Tokened(Q("token"), () => Store.ToItem(TrackById(L("trackId"))
-                    ?? throw new KeyNotFoundException("Track " + Q("trackId") + " is not in the library.")));
+                return Tokened(Q("token"), () => TrackById(L("trackId")) is JObject t ? Store.ToItem(t) : null);
             case "library/getsongcount":
                 return store.IsUser(Store.Decrypt(Class1.Sec2, Q("enc"))) ? store.Tracks.Count : -1L;
 

@@ -59,6 +59,17 @@ public class HomeServerTests(Home home) : IClassFixture<Home>
     }
 
     [Fact]
+    public async Task GetPreviewOfAnUnknownTrackAnswersNotFoundAtOnce()
+    {
+        var clock = Stopwatch.StartNew();
+
+        var reply = await home.Relay("GetPreview", "id=999");
+
+        Assert.Contains("Track 999 not found.", (string?)reply["ErrorMessage"]);
+        Assert.InRange(clock.Elapsed.TotalSeconds, 0, 20);
+    }
+
+    [Fact]
     public async Task GetArtworkAnswersTheAlbumFoldersCover()
     {
         string cover = Tones.Picture(Path.Combine(Path.GetDirectoryName(Publish(104, "artwork", 3))!, "cover.jpg"), 100, 100);
