@@ -171,6 +171,11 @@ public class ConfiguratorTests
         }
         Edit("_save");
         Ui.Until(() => users.Visible && users.Rows.Count == 1 && (bool)users.Rows[0].Cells[2].Value);
+        string stored = Path.Combine(Central.Data, "users.json"), saved = File.ReadAllText(stored);
+        File.WriteAllText(stored, "[]"); // the user is gone from the server: it answers "ERROR"
+        Edit("_save");
+        Ui.Press(Ui.Window("Error"), "OK");
+        File.WriteAllText(stored, saved);
         Edit("_delete");
         Ui.Until(() => users.Visible && users.Rows.Count == 0);
     }

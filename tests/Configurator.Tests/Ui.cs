@@ -74,7 +74,7 @@ public static class Ui
 // the one user of its settings (demo / demo-password).
 static class Central
 {
-    static readonly string Data = Path.Combine(Path.GetTempPath(), "configurator-tests-central-" + Guid.NewGuid().ToString("N"));
+    public static readonly string Data = Path.Combine(Path.GetTempPath(), "configurator-tests-central-" + Guid.NewGuid().ToString("N"));
     static Process server;
     public const string NewVersion = "9.2.0.0";
 

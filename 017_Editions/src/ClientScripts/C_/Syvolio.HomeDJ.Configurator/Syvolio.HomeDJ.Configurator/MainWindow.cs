@@ -792,10 +792,10 @@ namespace Syvolio.HomeDJ.Configurator
 
                 string json = JsonSerializer.Serialize(user);
                 string encryptedResult = new Crypto(Class1.Sec2).EncryptToBase64(json);
-                HSrvClient.updateUser(StreamerSettings.Token, encryptedResult);
-                if (encryptedResult == null || encryptedResult == "ERROR")
+                string result = HSrvClient.updateUser(StreamerSettings.Token, encryptedResult);
+                if (result == null || result == "ERROR")
                 {
-                    new ServiceReturnedErrorException("Failed to update user.");
+                    throw new ServiceReturnedErrorException("Failed to update user.");
                 }
             }
             catch (InvalidTokenException ex)
@@ -844,10 +844,10 @@ namespace Syvolio.HomeDJ.Configurator
 
                 string json = JsonSerializer.Serialize(user);
                 string encryptedResult = new Crypto(Class1.Sec2).EncryptToBase64(json);
-                HSrvClient.deleteUser(StreamerSettings.Token, encryptedResult);
-                if (encryptedResult == null || encryptedResult == "ERROR")
+                string result = HSrvClient.deleteUser(StreamerSettings.Token, encryptedResult);
+                if (result == null || result == "ERROR")
                 {
-                    new ServiceReturnedErrorException("Failed to delete user.");
+                    throw new ServiceReturnedErrorException("Failed to delete user.");
                 }
             }
             catch (InvalidTokenException ex)
