@@ -36,8 +36,10 @@ internal static class ConfiguratorTheme
 		// control is themed only once.
 		Application.Idle += (_, _) =>
 		{
+			// Mono's message box is a Form of its own that draws its text in black: it keeps its system colours.
 			foreach (Form form in Application.OpenForms)
-				Apply(form);
+				if (!(IsMono && form.GetType().Name == "MessageBoxForm"))
+					Apply(form);
 		};
 	}
 
