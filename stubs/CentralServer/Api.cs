@@ -240,8 +240,7 @@ public class Api(Store store, Ports ports)
     {
         if (!store.IsToken(token))
             return new WebResponse<T> { ErrorType = "InvalidTokenException", ErrorMessage = "Invalid token" };
-        try { return new WebResponse<T>(value()); }
-        catch (KeyNotFoundException ex) { return new WebResponse<T> { ErrorType = "NotFoundException", ErrorMessage = ex.Message }; }
+        return new WebResponse<T>(value());
     }
 
     static bool Same(JToken a, string b) => string.Equals(((string)a ?? "").Trim(), (b ?? "").Trim(), StringComparison.OrdinalIgnoreCase);
