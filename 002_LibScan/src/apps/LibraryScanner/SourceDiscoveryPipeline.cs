@@ -100,7 +100,7 @@ internal static class SourceDiscoveryPipeline
                             }
                             var entries = listing.Entries;
                             submitted++;
-                            foreach (var subdirectory in entries.OfType<DirectoryInfo>())
+                            foreach (var subdirectory in entries.OfType<DirectoryInfo>().Where(entry => (entry.Attributes & FileAttributes.ReparsePoint) == 0 || entry.ResolveLinkTarget(true) is not { } target || !entry.FullName.StartsWith(target.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal)))
                             {
                                 pending.Enqueue(subdirectory.FullName);
                             }
@@ -124,8 +124,9 @@ internal static class SourceDiscoveryPipeline
                     {
                         if (!done) stopped.Cancel();
                         directoryWork.CompleteAdding();
-                        try { Task.WaitAll(listingReaders); }
-                        finally { work.CompleteAdding(); Task.WaitAll(directoryReaders); }
+                        work.CompleteAdding();
+                        try { Task.WaitAll([.. listingReaders, .. directoryReaders]); }
+                        catch (AggregateException error) when (!done && error.InnerExceptions.All(inner => inner is OperationCanceledException)) { }
                     }
                     return new DiscoveryStatistics(submitted, files, stopwatch.Elapsed, session.LogonCount, session.OpenCount, session.OpenSeconds, session.MetadataReads, session.MetadataSeconds); // Caller receives structured accounting with no raw endpoint data.
                 }
