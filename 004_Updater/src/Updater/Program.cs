@@ -53,7 +53,7 @@ namespace updater
                 KillProcess("Syvolio.HomeDJ.SysTray");
 
                 // Ready to copy/move files.
-                string baseFolder = AppDomain.CurrentDomain.BaseDirectory.Replace("\\Update\\", "\\");
+                string baseFolder = AppDomain.CurrentDomain.BaseDirectory.Replace($"{Path.DirectorySeparatorChar}Update{Path.DirectorySeparatorChar}", $"{Path.DirectorySeparatorChar}");
                 try
                 {
                     string basePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Release") + Path.DirectorySeparatorChar;
@@ -61,7 +61,7 @@ namespace updater
                     // Move Files
                     foreach (var file in files)
                     {
-                        string dest = AppDomain.CurrentDomain.BaseDirectory.Replace("\\Update\\", "\\") + file.Replace(basePath, String.Empty);
+                        string dest = AppDomain.CurrentDomain.BaseDirectory.Replace($"{Path.DirectorySeparatorChar}Update{Path.DirectorySeparatorChar}", $"{Path.DirectorySeparatorChar}") + file.Replace(basePath, String.Empty);
 
                         // Backup it previous is there
                         var backupFile = Path.Combine(Path.GetDirectoryName(dest), "_backup_" + Path.GetFileName(dest));
