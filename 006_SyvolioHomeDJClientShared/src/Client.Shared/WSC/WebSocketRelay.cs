@@ -68,8 +68,14 @@ namespace Syvolio.HomeDJ.Client.Shared.WSC
                     throw new Exception(string.Format("Failed to connected to '{0}'. Error: {1}", url, _exception.Exception.Message));
                 }
             }
+            catch
+            {
+                Dispose();
+                throw;
+            }
             finally
             {
+                _event = null;
                 if (e != null)
                 {
                     e.Dispose();
@@ -81,7 +87,15 @@ namespace Syvolio.HomeDJ.Client.Shared.WSC
         public static WebSocketRelay Connect(string url, Guid token, IService service)
         {
             var client = new WebSocketRelay(url, service);
-            client.Authorize(token);
+            try
+            {
+                client.Authorize(token);
+            }
+            catch
+            {
+                client.Dispose();
+                throw;
+            }
             return client;
         }
 
@@ -104,6 +118,7 @@ namespace Syvolio.HomeDJ.Client.Shared.WSC
             }
             finally
             {
+                _event = null;
                 if (e != null)
                 {
                     e.Dispose();
@@ -210,28 +225,49 @@ namespace Syvolio.HomeDJ.Client.Shared.WSC
 
         private void _client_Opened(object sender, EventArgs e)
         {
-            if (_event != null)
+            var ev = _event;
+            if (ev != null)
             {
-                _event.Set();
+                try
+                {
+                    ev.Set();
+                }
+                catch (ObjectDisposedException)
+                {
+                }
             }
         }
 
         private void _client_Error(object sender, ErrorEventArgs e)
         {
-            if (_event != null)
+            var ev = _event;
+            if (ev != null)
             {
                 _exception = e;
-                _event.Set();
+                try
+                {
+                    ev.Set();
+                }
+                catch (ObjectDisposedException)
+                {
+                }
             }
         }
 
         private void _client_MessageReceived(object sender, MessageReceivedEventArgs e)
         {
 
-            if (_event != null)
+            var ev = _event;
+            if (ev != null)
             {
                 _msg = e.Message;
-                _event.Set();
+                try
+                {
+                    ev.Set();
+                }
+                catch (ObjectDisposedException)
+                {
+                }
             }
         }
     }
