@@ -171,6 +171,7 @@ namespace Syvolio.HomeDJ.Client.Shared
                 Logging.LogError(ex.Message, ex);
 
                 // dispose
+                if (_tcp != null) _tcp.Close();
                 this.Dispose();
 
                 // throw
