@@ -53,7 +53,8 @@ namespace Syvolio.HomeDJ.Client.Shared
         {
             get
             {
-                return _t != null && _t.IsBackground;
+                var t = _t;
+                return t != null && t.IsBackground;
             }
             set
             {
@@ -139,11 +140,12 @@ namespace Syvolio.HomeDJ.Client.Shared
         {
             get
             {
-                if (_t == null)
+                var t = _t;
+                if (t == null)
                 {
                     return false;
                 }
-                return _t.IsAlive;
+                return t.IsAlive;
             }
         }
 
