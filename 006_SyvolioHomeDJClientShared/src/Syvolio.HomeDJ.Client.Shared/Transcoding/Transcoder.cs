@@ -143,7 +143,7 @@ namespace Syvolio.HomeDJ.Client.Shared.Transcoding
                             {
                                 return new FileInfo(inFile).Length;
                             });
-                            _sourceBitrate = (int)(fileSize * 8 / ((int)tagFile.Properties.Duration.TotalSeconds) / 1000);
+                            _sourceBitrate = (int)(fileSize * 8 / tagFile.Properties.Duration.TotalSeconds / 1000);
                         }
                     }
 
@@ -433,7 +433,7 @@ namespace Syvolio.HomeDJ.Client.Shared.Transcoding
             else
             {
                 int targetBitrate = TargetBitrate;
-                if (_sourceBitrate < targetBitrate)
+                if (_sourceBitrate > 0 && _sourceBitrate < targetBitrate)
                     targetBitrate = _sourceBitrate;
                 args = string.Format(codec, targetBitrate * 1000);
             }
@@ -696,7 +696,7 @@ namespace Syvolio.HomeDJ.Client.Shared.Transcoding
                 
 
                 int targetBitrate = TargetBitrate;
-                if (_sourceBitrate < targetBitrate)
+                if (_sourceBitrate > 0 && _sourceBitrate < targetBitrate)
                     targetBitrate = _sourceBitrate;
                 args = string.Format(codec, targetBitrate * 1000) + " \"" + output + "\"";
             }
