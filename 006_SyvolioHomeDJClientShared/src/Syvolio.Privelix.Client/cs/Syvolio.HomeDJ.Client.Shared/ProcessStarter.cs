@@ -109,7 +109,7 @@ namespace Syvolio.HomeDJ.Client.Shared
 				}
 			}
 
-			var p = new Process();
+			using var p = new Process();
 			p.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Syvolio.HomeDJ.DbSave");
 
 			switch (dbType)
