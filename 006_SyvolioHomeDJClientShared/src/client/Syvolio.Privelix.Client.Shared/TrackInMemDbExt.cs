@@ -54,7 +54,7 @@ namespace Syvolio.HomeDJ.Client.Shared
             var remoteFile = splits[1];
             var start = splits[2];
             var duration = splits[3];
-            long trackId =  Int32.Parse(splits[4]);
+            long trackId =  Int64.Parse(splits[4]);
             var seconds = Int32.Parse(splits[5]);
             var sourceBitrate = Int32.Parse(splits[6]);
             var seekable = true;
