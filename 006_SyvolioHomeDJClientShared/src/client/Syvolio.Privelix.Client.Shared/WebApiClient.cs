@@ -262,9 +262,11 @@ namespace Syvolio.HomeDJ.Client.Shared
                 string url = "http://localhost/Syvolio.Privelix.WebApi.Client/upload/filetest";
                 using (var webClient = new MyWebStreamClient())
                 {
-                    var source = System.IO.File.OpenRead(filePath);
+                    using (var source = System.IO.File.OpenRead(filePath))
+                    {
                     var buffer = new byte[100000];
-                    var dest = webClient.OpenWrite(new Uri(url), "POST");
+                    using (var dest = webClient.OpenWrite(new Uri(url), "POST"))
+                    {
                     int bytesRead = source.Read(buffer, 0, buffer.Length);
                     while (bytesRead > 0)
                     {
@@ -273,6 +275,8 @@ namespace Syvolio.HomeDJ.Client.Shared
                         bytesRead = source.Read(buffer, 0, buffer.Length);
                     }
                     dest.Close();
+                    }
+                    }
                                 
                     var rev = "sdf";
                     return rev;
