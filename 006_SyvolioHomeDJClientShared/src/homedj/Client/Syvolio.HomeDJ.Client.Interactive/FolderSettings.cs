@@ -130,7 +130,7 @@ namespace Syvolio.HomeDJ.Client.Shared
                 {
                     if (_changeQueueMonitorThread == null)
                     {
-                        _changeQueueMonitorThread = new System.Threading.Thread(() => ChangeQueueMonitor());
+                        _changeQueueMonitorThread = new System.Threading.Thread(() => ChangeQueueMonitor()) { IsBackground = true };
                         _changeQueueMonitorThread.Start();
                     }
 
@@ -168,7 +168,7 @@ namespace Syvolio.HomeDJ.Client.Shared
                     }
                     catch { }
                 }
-            }).Start();
+            }) { IsBackground = true }.Start();
         }
 
         private static void CheckSettingsChanged(object state)
@@ -234,7 +234,8 @@ namespace Syvolio.HomeDJ.Client.Shared
             {
                 string mon = _settings.ReadValue("media", "monitor");
                 bool result = true;
-                System.Boolean.TryParse(mon, out result);
+                if (!System.Boolean.TryParse(mon, out result))
+                    result = true;
                 return result;
             }
             set
@@ -280,7 +281,9 @@ namespace Syvolio.HomeDJ.Client.Shared
 
             set
             {
-                string[] oldKeys = Folders.Select(global::Privelix.LocalStorage.LocalDatabase.SourceKey).ToArray();
+                string[] oldKeys;
+                try { oldKeys = Folders.Select(global::Privelix.LocalStorage.LocalDatabase.SourceKey).ToArray(); }
+                catch (System.Exception) { oldKeys = null; }
                 var folders = value.Select(f => Enterprise.Utilities.GetUNCPath(f)).ToArray();
 #if NET
                 if (folders.Any(folder => string.IsNullOrWhiteSpace(folder) || !Path.IsPathFullyQualified(folder)))
@@ -290,7 +293,7 @@ namespace Syvolio.HomeDJ.Client.Shared
                     throw new InvalidDataException("The configured folder list contains an invalid path.");
                 _settings.WriteValue("media", "folders", System.Text.Json.JsonSerializer.Serialize(folders));
                 var configured = folders.Select(global::Privelix.LocalStorage.LocalDatabase.SourceKey).ToHashSet(System.StringComparer.Ordinal);
-                if (oldKeys.Any(folder => !configured.Contains(folder)))
+                if (oldKeys == null || oldKeys.Any(folder => !configured.Contains(folder)))
                     ScanFile.StartLibraryScan();
             }
         }
@@ -483,7 +486,8 @@ namespace Syvolio.HomeDJ.Client.Shared
                     {
                         foreach (var proc in System.Diagnostics.Process.GetProcessesByName("plimport"))
                         {
-                            proc.Kill();
+                            using (proc)
+                                proc.Kill();
                         }
                     }
                     catch { }
@@ -611,7 +615,7 @@ namespace Syvolio.HomeDJ.Client.Shared
                         try
                         {
                             // Disable timer
-                            _timer.Enabled = false;
+                            ((System.Timers.Timer)timerElapsedSender).Enabled = false;
 
                             // Stop old scan.
                             while (ScanFile.IsRunning)
@@ -630,11 +634,12 @@ namespace Syvolio.HomeDJ.Client.Shared
                         catch { }
                         finally
                         {
-                            try { _timer.Stop(); }
+                            var elapsedTimer = (System.Timers.Timer)timerElapsedSender;
+                            try { elapsedTimer.Stop(); }
                             catch { }
-                            try { _timer.Dispose(); }
+                            try { elapsedTimer.Dispose(); }
                             catch { }
-                            _timer = null;
+                            System.Threading.Interlocked.CompareExchange(ref _timer, null, elapsedTimer);
                         }
                     };
                     _timer.Start();
