@@ -11,7 +11,7 @@ namespace Syvolio.HomeDJ.Interfaces;
 public interface IAuthService
 {
     [OperationContract]
-    [WebInvoke(UriTemplate = "/dbUploadTest/{HammerTime}", BodyStyle = WebMessageBodyStyle.Bare)]
+    [WebInvoke(UriTemplate = "/dbUploadTest?HammerTime={HammerTime}", BodyStyle = WebMessageBodyStyle.Bare)]
     string TestDbUpload(int Step, bool HammerTime);
 
 
@@ -28,7 +28,7 @@ public interface IAuthService
     string Register(string username, string name);
 
     [OperationContract]
-    [WebInvoke(UriTemplate = "/download?resumePos={resumePos}")]
+    [WebInvoke(UriTemplate = "/download")]
     Stream Download(Guid streamKey);
 
     [OperationContract]
@@ -68,7 +68,7 @@ public interface IAuthService
     string GetCacheID(string username);
 
     [OperationContract]
-    [WebInvoke(Method = "GET", UriTemplate = "/mixRequest", ResponseFormat = WebMessageFormat.Json,
+    [WebInvoke(Method = "GET", UriTemplate = "/mixRequest?username={username}&key={key}&seedID={seedID}&count={count}&invertMatch={invertMatch}&genreCount={genreCount}&artistCount={artistCount}", ResponseFormat = WebMessageFormat.Json,
         RequestFormat = WebMessageFormat.Json, BodyStyle = WebMessageBodyStyle.WrappedRequest)]
     MixResponse CreateMix(string username, string key, int seedID, int count, bool invertMatch,
         int genreCount, int artistCount);
@@ -82,7 +82,7 @@ public interface IAuthService
     string UpdatePlayCount(string username, long trackServiceID, string deviceName, string userAgent);
 
     [OperationContract]
-    [WebInvoke(Method = "GET", UriTemplate = "/random/{numTracks}")]
+    [WebInvoke(Method = "GET", UriTemplate = "/random?username={username}&numTracks={numTracks}")]
     RandomTrackInfo[] GetRandomSongs(string username, int numTracks);
 
     [OperationContract]
@@ -100,7 +100,7 @@ public interface IAuthService
     bool ClientHeartbeat(string username);
 
     [OperationContract]
-    [WebInvoke(Method = "GET", UriTemplate = "/checkConnection", ResponseFormat = WebMessageFormat.Json,
+    [WebInvoke(Method = "GET", UriTemplate = "/checkConnection?username={username}&cacheID={cacheID}&serverVersion={serverVersion}", ResponseFormat = WebMessageFormat.Json,
         RequestFormat = WebMessageFormat.Json, BodyStyle = WebMessageBodyStyle.WrappedRequest)]
     ServiceCallResult<int> CheckConnection(string username, string cacheID, int serverVersion = -1);
 
@@ -114,7 +114,7 @@ public interface IAuthService
     string IP();
 
     [OperationContract]
-    [WebInvoke(Method = "GET", UriTemplate = "/checkUserName", ResponseFormat = WebMessageFormat.Json,
+    [WebInvoke(Method = "GET", UriTemplate = "/checkUserName?username={username}", ResponseFormat = WebMessageFormat.Json,
         RequestFormat = WebMessageFormat.Json, BodyStyle = WebMessageBodyStyle.WrappedRequest)]
     int CheckUserName(string username);
 }
