@@ -107,6 +107,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                     Thread.Sleep(2000);
                     if (!_openedEvent.WaitOne(ClientSettings.Current.WebSocket80OpenTimeoutMs))
                     {
+                        Dispose();
                         throw new TimeoutException("Timeout after " + ClientSettings.Current.WebSocket80OpenTimeoutMs + " ms. while trying to connect to: " + socketUri);
                     }
                 }
@@ -171,9 +172,19 @@ namespace Syvolio.Privelix.ServiceLib.Relay
         {
             var c = new WSClient80(who);
 
-            var errMsg = c.Authorize(token);            
+            string errMsg;
+            try
+            {
+                errMsg = c.Authorize(token);
+            }
+            catch
+            {
+                c.Dispose();
+                throw;
+            }
             if (!String.IsNullOrEmpty(errMsg))
             {
+                c.Dispose();
                 throw new AuthenticationFailedException(errMsg);
             }
             return c;
@@ -198,8 +209,10 @@ namespace Syvolio.Privelix.ServiceLib.Relay
 
                 if (!RequestEvent.WaitOne(60 * 1000))
 				{
+					RequestEvent = null;
 					return $"Timeout while authorizing {token}. Last Message: {_lastMsg}";
 				}
+				RequestEvent = null;
 			}
 
 			if (_lastMsg != "OK")
@@ -213,12 +226,14 @@ namespace Syvolio.Privelix.ServiceLib.Relay
         private void webSocketClient_Error(object sender, SuperSocket.ClientEngine.ErrorEventArgs e)
         {
             _lastMsg = $"Socket Error: {e.Exception.Message}";
+            RequestEvent?.Set();
             onFailed(e);
         }
 
         void webSocketClient_Closed(object sender, EventArgs e)
         {
             _lastMsg = $"Closed";
+            RequestEvent?.Set();
             onClose(e);            
         }
 
