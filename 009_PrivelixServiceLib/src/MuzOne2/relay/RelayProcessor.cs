@@ -805,6 +805,10 @@ namespace Syvolio.Privelix.ServiceLib.Relay
             /// </summary>
             public void Dispose()
             {
+                if (_isInQueue)
+                {
+                    return;
+                }
                 lock (_uploaders)
                 {
                     for (int i = 0; i < _uploaders.Count; i++)
