@@ -169,6 +169,7 @@ namespace Syvolio.Privelix.ServiceLib
                 else
                 {
                     Logging.LogInfo(ClassName, "Kill", String.Format("Nothing to kill for [{0}]",trackId));
+                    lock (_converters)
                     foreach (var m in _converters)
                     {
 
