@@ -739,7 +739,8 @@ namespace Syvolio.Privelix.ServiceLib
                     if (image.Width <= width && image.Height <= height)
                         return saveJpeg(image, 100);
 
-                    return saveJpeg(image.Resize((int)width, (int)height), 100);
+                    using (var resized = image.Resize((int)width, (int)height))
+                        return saveJpeg(resized, 100);
                 }
             }
         }
@@ -1160,7 +1161,7 @@ namespace Syvolio.Privelix.ServiceLib
             if (artworkFromApi == null || artworkFromApi.Length < 1000)
             {
                 Logging.LogInfo(ClassName, "GetArtwork2", "Calling _getArtwork for artist and/ album.");
-                artworkFromApi = getFolderArtwork(filePath, cachedArtwork, artist, albumKey, size);
+                artworkFromApi = getFolderArtwork(filePath, cachedArtwork, artist, albumName, size);
             }
 
             if (artworkFromApi != null && artworkFromApi.Length > 1000)
@@ -1291,6 +1292,10 @@ namespace Syvolio.Privelix.ServiceLib
                         if (aa != null)
                         {
                             aa = aa.Replace("100x100", "600x600");
+                        }
+                        else
+                        {
+                            return new MemoryStream(new byte[] { });
                         }
 
                         var uri = new Uri(aa);
