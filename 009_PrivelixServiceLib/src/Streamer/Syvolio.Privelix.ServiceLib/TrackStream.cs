@@ -341,6 +341,12 @@ namespace Syvolio.Privelix.ServiceLib
             }
             catch (OperationCanceledException)
             {
+                if (!this.IsCanceled && File.Exists(_converterErrorFile))
+                {
+                    this._analyticsFailed = true;
+                    Logging.LogError(string.Format("Failed to send '{0}' due to a conversion error", this._track.Name));
+                    throw new IOException("Conversion failed for " + this._toFile);
+                }
                 this._analyticsCancelled = true;
                 Logging.LogInfo(this._toFile + " is canceled");
                 return 0;
