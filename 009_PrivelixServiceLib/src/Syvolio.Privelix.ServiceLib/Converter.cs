@@ -421,8 +421,6 @@ namespace Syvolio.Privelix.ServiceLib
 
                         Logging.LogInfo("IS KILLED? " + ConverterLock.IsKilled(track.TrackId).ToString());
 
-                        transcoder.Close();
-
                         if (ConverterLock.IsKilled(track.TrackId))
                         {
                             throw new OperationCanceledException();
@@ -464,6 +462,10 @@ namespace Syvolio.Privelix.ServiceLib
                     {
                         File.WriteAllText(ctlFile + ".err", err.Message);
                         throw;
+                    }
+                    finally
+                    {
+                        transcoder.Close();
                     }
                 }
                 else
@@ -537,6 +539,10 @@ namespace Syvolio.Privelix.ServiceLib
                         throw;
                     }
                 }
+            }
+            else if (transcoder != null)
+            {
+                transcoder.Close();
             }
 
             if (ConverterLock.IsKilled(track.TrackId))
