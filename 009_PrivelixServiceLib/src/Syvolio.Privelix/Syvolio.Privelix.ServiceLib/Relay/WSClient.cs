@@ -66,7 +66,13 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                 _client.Opened += (sender, e) =>
                 {
                     _HomeServerServices_.LogPortOpeningProcess(0, _RequestUrls_.WSS_HOST, string.Empty, port, "Opening Web Socket Connection");
-                    OpenedEvent.Set();
+                    try
+                    {
+                        OpenedEvent.Set();
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                    }
                 };
                 new _MyThread_("WSClient_Open", arg => _client.Open()).Start(0);
 
@@ -74,6 +80,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                 {
                     if (_Proxy_.ProxyUri == null)
                     {
+                        Dispose();
                         throw new WebSocketClientTimeoutException(string.Format("Timeout while trying to connect to {0}", port));
                     }
                     timeout = true;
@@ -99,7 +106,13 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                     _client.MessageReceived += new EventHandler<MessageReceivedEventArgs>(webSocketClient_MessageReceived);
                     _client.Opened += (sender, e) =>
                     {
-                        OpenedEvent.Set();
+                        try
+                        {
+                            OpenedEvent.Set();
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                        }
                     };
                     new _MyThread_("WSClient_Open2", arg =>
                     {
@@ -109,6 +122,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
 
                     if (!OpenedEvent.WaitOne(60000))
                     {
+                        Dispose();
                         throw new WebSocketClientTimeoutException(string.Format("Timeout while trying to connect to {0}", port));
                     }
                 }
@@ -123,6 +137,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
             if (!string.IsNullOrEmpty(message))
             {
                 //Get Error Message
+                client.Dispose();
                 throw new AuthenticationFailedException(message);
             }
             return client;
@@ -152,8 +167,10 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                 }
                 if (!this.RequestEvent.WaitOne(60000))
                 {
+                    this.RequestEvent = null;
                     return string.Format("Timeout while authorizing {0}. Last Message: {1}", token, this._lastMsg);
                 }
+                this.RequestEvent = null;
             }
             if ("OK" != this._lastMsg)
             {
@@ -165,12 +182,14 @@ namespace Syvolio.Privelix.ServiceLib.Relay
         private void webSocketClient_Error(object sender, ErrorEventArgs e)
         {
             this._lastMsg = string.Format("Socket Error: {0}", e.Exception.Message);
+            this.RequestEvent?.Set();
             onFailed(e);
         }
 
         private void webSocketClient_Closed(object sender, EventArgs e)
         {
             this._lastMsg = "Closed";
+            this.RequestEvent?.Set();
             onClose(e);
         }
 
