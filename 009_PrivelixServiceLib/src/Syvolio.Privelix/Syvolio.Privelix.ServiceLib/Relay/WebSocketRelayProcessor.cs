@@ -304,8 +304,9 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                             {
                                 try
                                 {
-                                    byte[] buffer = new byte[1000000];
-                                    int bytesRead = file.Read(buffer, 0, buffer.Length);
+                                    byte[] buffer;
+                                    using (MemoryStream ms = new MemoryStream()) { file.CopyTo(ms); buffer = ms.ToArray(); }
+                                    int bytesRead = buffer.Length;
 
                                     Logging.LogInfo(ClassName, "_client_OnCommand", string.Format("Preview size is {0} bytes.", bytesRead));
 
