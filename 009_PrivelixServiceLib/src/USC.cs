@@ -108,7 +108,10 @@ namespace Syvolio.Privelix.ServiceLib
 			var response = connection.ConnectSocket(playerId);
 
 			if (!Lang.Blank(response))
+			{
+				connection.CloseWeb();
 				throw JsonSerialization.DeserializeWithException(response);
+			}
 
 			return connection;
 
@@ -150,11 +153,12 @@ namespace Syvolio.Privelix.ServiceLib
 			}
 			finally
 			{
+				this.SocketConnected = null;
 				if(waiter != null) waiter.Close();
 			}
 
 
-            if(StringIs.Like(m_sLastMessage, "Welcome"))
+            if(!StringIs.Like(m_sLastMessage, "Welcome"))
 				return m_sLastMessage;
 
 			return string.Empty;
