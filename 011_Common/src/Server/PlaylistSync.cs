@@ -95,7 +95,7 @@ internal class PlaylistSync
                 try
                 {
                     GetPlaylistsData[] arory = GetPlaylistList();
-                    Logging.LogInfo(ClassName, "Start", $"Found {arory.Length} playlists to sync");
+                    Logging.LogInfo(ClassName, "Start", $"Found {arory?.Length ?? 0} playlists to sync");
                     if (arory is not null)
                     {
                         String m3u_Folder = $"{_folder}\\M3U";
@@ -152,7 +152,7 @@ internal class PlaylistSync
                             {
                                 using (StreamWriter PlaylistFoobarStream = new StreamWriter(ShareOutput.CreateFile(Native), Encoding.UTF8))
                                 {
-                                    Stream WPLFoobarStream = ShareOutput.CreateFile(SMIL);
+                                    using Stream WPLFoobarStream = ShareOutput.CreateFile(SMIL);
                                     XmlWriterSettings SettingsFoobarCreateSMIL = new XmlWriterSettings();
                                     SettingsFoobarCreateSMIL.OmitXmlDeclaration = true;
                                     SettingsFoobarCreateSMIL.NewLineHandling = NewLineHandling.Replace;
@@ -236,7 +236,7 @@ internal class PlaylistSync
             {
                 throw new Exception($"Failed to get playlist {playlistId} details.");
             }
-            else if (arory.Length == 0)
+            else if (arory is null || arory.Length == 0)
             {
                 break;
             }
