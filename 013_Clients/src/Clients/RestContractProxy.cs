@@ -63,7 +63,15 @@ namespace Syvolio.HomeDJ.Client.Shared
             }
 
             HttpResponseMessage response = _client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead).GetAwaiter().GetResult();
-            response.EnsureSuccessStatusCode();
+            try
+            {
+                response.EnsureSuccessStatusCode();
+            }
+            catch
+            {
+                response.Dispose();
+                throw;
+            }
             if (typeof(Stream).IsAssignableFrom(method.ReturnType))
             {
                 return response.Content.ReadAsStreamAsync().GetAwaiter().GetResult();
