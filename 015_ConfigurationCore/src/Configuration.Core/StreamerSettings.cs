@@ -82,7 +82,7 @@ namespace Syvolio.HomeDJ.Configuration
 		{
 			get
 			{
-				return UserName.Length > 0 && Password.Length > 0;
+				return !string.IsNullOrEmpty(UserName) && Password.Length > 0;
 			}
 		}
 
