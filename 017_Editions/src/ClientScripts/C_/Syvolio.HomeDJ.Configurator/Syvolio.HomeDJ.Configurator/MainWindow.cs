@@ -903,8 +903,7 @@ namespace Syvolio.HomeDJ.Configurator
         {
             try
             {
-                Process[] processes = Process.GetProcessesByName("Syvolio.HomeDJ.DbSave");
-                bool dbSaveIsRunning = processes.Length > 0;
+                bool dbSaveIsRunning = IsWorkerProcessRunning("Syvolio.HomeDJ.DbSave");
                 dbState.UserFolderForTags = !dbSaveIsRunning;
                 if (dbState.UserFolderForTags)
                 {
