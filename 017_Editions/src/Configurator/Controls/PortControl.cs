@@ -40,7 +40,8 @@ namespace Syvolio.HomeDJ.Configurator.Controls
             {
                 try
                 {
-                    return Convert.ToInt32(_port.Text);
+                    int port = Convert.ToInt32(_port.Text);
+                    return port <= 65535 ? port : 0;
                 }
                 catch
                 {
@@ -94,7 +95,8 @@ namespace Syvolio.HomeDJ.Configurator.Controls
         {
             if (_loading)
                 return;
-            if (!string.IsNullOrEmpty(_port.Text))
+            int port;
+            if (!string.IsNullOrEmpty(_port.Text) && int.TryParse(_port.Text, out port) && port > 0 && port <= 65535)
             {
                 IsChanged = true;
                 if (Changed != null)
