@@ -144,6 +144,10 @@ public partial class AddRemoveFoldersControl : UserControl
                                         valid = false; // tell non-itunes method we're done
                                     }
                                 }
+                                else
+                                {
+                                    valid = false;
+                                }
                                 break;
                             case DialogResult.No:
                                 break;
