@@ -58,6 +58,7 @@ namespace Syvolio.HomeDJ.Configurator
 
         private void _loginPage_CloseFromNext(object sender, PageEventArgs e)
         {
+            if (_checkUserWorker.IsBusy) { e.PageIndex = -1; return; }
             _failed = false;
             _user = _loginInfo.UserName;
             _pwd = StreamerSettings.EncPassword(_loginInfo.Password);
@@ -74,7 +75,9 @@ namespace Syvolio.HomeDJ.Configurator
 
         private void _wait_Canceled(object sender, EventArgs e)
         {
+            _failed = true;
             _checkUserWorker.CancelAsync();
+            _wait.Close();
         }
 
         void wait_Shown(object sender, EventArgs e)
@@ -167,12 +170,16 @@ namespace Syvolio.HomeDJ.Configurator
             if (!_folders.Save())
             {
                 _installWorker.CancelAsync();
+                e.Cancel = true;
                 return; // user clicked cancel in windows folder browser dialog
             }
 
             Thread.Sleep(1000);
             if (_installWorker.CancellationPending)
+            {
+                e.Cancel = true;
                 return;
+            }
 
             _installWorker.ReportProgress((int)InstallProgressEnum.OpeningPorts);
             try
@@ -199,7 +206,10 @@ namespace Syvolio.HomeDJ.Configurator
                 Thread.Sleep(1000);
 
                 if (_installWorker.CancellationPending)
+                {
+                    e.Cancel = true;
                     return;
+                }
 
                 _installWorker.ReportProgress((int)InstallProgressEnum.StartFolderScan);
                 AddRemoveFoldersControl.StartScan(this);
@@ -212,7 +222,10 @@ namespace Syvolio.HomeDJ.Configurator
 
             Thread.Sleep(1000);
             if (_installWorker.CancellationPending)
+            {
+                e.Cancel = true;
                 return;
+            }
 
             _installWorker.ReportProgress((int)InstallProgressEnum.Done);
         }
@@ -263,6 +276,7 @@ namespace Syvolio.HomeDJ.Configurator
             if (e.Error != null)
             {
                 Logging.LogError(string.Format("Configuration completed with errors. {0}", e.Error.Message));
+                MessageBox.Show(this, string.Format("Configuration completed with errors. {0}", e.Error.Message), "Configuration error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
             _doNotRunInstall = true;
