@@ -21,6 +21,7 @@ namespace Syvolio.HomeDJ.Configurator
 
         private void _cancel_Click(object sender, System.EventArgs e)
         {
+            _connectionCheck.RunWorkerCompleted -= new RunWorkerCompletedEventHandler(_connectionCheck_Completed);
             Close();
         }
 
