@@ -34,13 +34,22 @@ namespace Syvolio.HomeDJ.ServiceModel
             return -1;
         }
 
+        private static uint StableHash(string s)
+        {
+            using (MD5 md5Hash = MD5.Create())
+            {
+                byte[] b = md5Hash.ComputeHash(Encoding.UTF8.GetBytes(s));
+                return (uint)(b[0] | (b[1] << 8) | (b[2] << 16) | (b[3] << 24));
+            }
+        }
+
         public void SetTrackIdFromPath(string path)
         {
             try
             {
-                UInt64 directoryHash = (uint)Path.GetFileName(Path.GetDirectoryName(path)).GetHashCode();
+                UInt64 directoryHash = StableHash(Path.GetFileName(Path.GetDirectoryName(path)));
 
-                UInt64 fileHash = (uint)Path.GetFileNameWithoutExtension(path).Replace("_final",string.Empty).Replace("_toprocess", string.Empty).GetHashCode();
+                UInt64 fileHash = StableHash(Path.GetFileNameWithoutExtension(path).Replace("_final",string.Empty).Replace("_toprocess", string.Empty));
 
                 UInt64 hash = (directoryHash << 32) + fileHash;
 
