@@ -46,7 +46,8 @@ public static class AnalysisFormat
         && signature.SimilarityStartsSeconds.All(s => double.IsFinite(s) && s >= 0);
 
     private static bool IsStrongSummary(AudioSignature? signature) =>
-        signature!.Strength == AnalysisStrength.Strong
+        IsValidSummary(signature)
+        && signature!.Strength == AnalysisStrength.Strong
         && signature.Features.Length == FeatureCount
         && signature.Music
             is { SemanticModel.Length: > 0 } music
