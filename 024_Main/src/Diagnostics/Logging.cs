@@ -87,7 +87,13 @@ namespace Enterprise.Diagnostics
                 return;
 
             if (!isConfigured)
-                Configure();
+            {
+                lock (_lock)
+                {
+                    if (!isConfigured)
+                        Configure();
+                }
+            }
 
             if (_disabled)
                 return;
@@ -111,7 +117,10 @@ namespace Enterprise.Diagnostics
         /// <summary>
         /// In case that calling LogException causes an exception which trigger another log exception and causes a stack overflow
         /// </summary>
-        static bool IsConfiguring { get; set; } = false;
+        static bool IsConfiguring { get { return _isConfiguring; } set { _isConfiguring = value; } }
+
+        [ThreadStatic]
+        static bool _isConfiguring;
 
         #endregion
 
