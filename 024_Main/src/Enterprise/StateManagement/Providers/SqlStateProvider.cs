@@ -192,7 +192,7 @@ namespace Enterprise.StateManagement.Providers
 			// Create default binary array.
 			byte[] itemData = new byte[0] ; 
 			
-			using ( SqlCommand cmd = new SqlCommand("StateSessions_GetValue", this.Connection) )
+			using ( SqlCommand cmd = new SqlCommand("StateSessions_GetValue", this.Connection, _trans) )
 			{
 				cmd.CommandType = CommandType.StoredProcedure ;
 
@@ -272,7 +272,7 @@ namespace Enterprise.StateManagement.Providers
 		/// </summary>
 		protected override void OnDeleteState()
 		{
-			using ( SqlCommand cmd = new SqlCommand("StateSessions_DeleteSession", _conn ) )
+			using ( SqlCommand cmd = new SqlCommand("StateSessions_DeleteSession", _conn, _trans ) )
 			{
 				cmd.CommandType = CommandType.StoredProcedure ;
 
