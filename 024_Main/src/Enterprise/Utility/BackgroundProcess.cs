@@ -21,6 +21,7 @@ namespace Enterprise
         private byte[] _writeStdInBuffer = null;
         private byte[] _readStdOutBuffer = null;
         public string ErrorText = null;
+        private readonly System.Threading.ManualResetEventSlim _readStdOutDone = new System.Threading.ManualResetEventSlim(true);
 
 		public BackgroundProcess(string execuablePath, string arguments)
 		{
@@ -107,8 +108,10 @@ namespace Enterprise
         public void ReadFromStdOut(Stream outStream)
         {
             _readStdOutBuffer = new byte[READ_BUFFER_SIZE];
+            _readStdOutDone.Reset();
             _process.StandardOutput.BaseStream.BeginRead(_readStdOutBuffer, 0, _readStdOutBuffer.Length, new AsyncCallback(ReadStdOutBuffer), outStream);
             this.ErrorText = _process.StandardError.ReadToEnd();
+            _readStdOutDone.Wait();
         }
 
         public int Start(NetworkCredential cred, ProcessPriorityClass priority = ProcessPriorityClass.Normal, Stream? stdInStream = null, Stream? stdOutStream = null)
@@ -158,7 +161,7 @@ namespace Enterprise
                     }
                     else
                     {
-                        this.ErrorText = _process.StandardError.ReadToEnd();
+                        this.ReadFromStdOut(Stream.Null);
                     }
 
                     rc = this.WaitForExit();
@@ -232,13 +235,13 @@ namespace Enterprise
                             outStream.Flush();
                             _process.StandardOutput.BaseStream.BeginRead(_readStdOutBuffer, 0, _readStdOutBuffer.Length, new AsyncCallback(ReadStdOutBuffer), outStream);
                         }
-                        catch{}
+                        catch { _readStdOutDone.Set(); }
                     }
                     else
-                        return;
+                        _readStdOutDone.Set();
                 }
             }
-            catch { }
+            catch { _readStdOutDone.Set(); }
 		}
 
 		private void WriteStdInBuffer(IAsyncResult ar)
