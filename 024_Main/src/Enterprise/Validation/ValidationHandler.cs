@@ -100,7 +100,7 @@ namespace Enterprise.Validation
 			{
 				this.CheckForNullReference(variable, variableName, customMessage ) ;
 
-				if ( variable.Length == 0 )
+				if ( variable != null && variable.Length == 0 )
 					throw new ArgumentException( (customMessage == null? Strings.EmptyString( variableName ) : customMessage )) ;	
 			}
 			catch (Exception ex ) 
@@ -149,7 +149,7 @@ namespace Enterprise.Validation
 			{
 				this.CheckForNullReference( bytes, variableName, customMessage ) ;
 
-				if ( bytes.Length == 0 )
+				if ( bytes != null && bytes.Length == 0 )
 					throw new ArgumentException( (customMessage == null ? Strings.ByteArrayValueMustBeGreaterThanZeroBytes : customMessage), variableName.ToString()) ;
 			}
 			catch ( Exception ex ) 
@@ -170,7 +170,7 @@ namespace Enterprise.Validation
 			{
 				this.CheckForNullReference( list, variableName, customMessage ) ;
 
-				if ( list.Count == 0 )
+				if ( list != null && list.Count == 0 )
 					throw new ArgumentException( (customMessage == null? Strings.ListitemCountMustBeGreaterThanZero( variableName ) : customMessage) ) ;
 			}
 			catch ( Exception ex )
@@ -194,7 +194,7 @@ namespace Enterprise.Validation
 			{
 				this.CheckForNullReference( variable, variableName, customMessage ) ;
 
-				if ( !type.IsAssignableFrom( variable.GetType() ) )
+				if ( variable != null && !type.IsAssignableFrom( variable.GetType() ) )
 					throw new ArgumentException( (customMessage == null? Strings.UnexpectedType( variableName, type.FullName ) : customMessage )) ;
 			}
 			catch ( Exception ex ) 
@@ -218,8 +218,10 @@ namespace Enterprise.Validation
 			{
 				this.CheckForNullReference( variable, variableName, customMessage ) ;
 				
-				if ( !Enum.IsDefined( enumType, variable ) ) 
+				if ( variable != null && !Enum.IsDefined( enumType, variable ) ) 
 					throw new ArgumentException( (customMessage == null ? Strings.EnumerationNotDefined( variable.ToString(), enumType.FullName ) : customMessage ), variableName.ToString()) ;
+				else if ( variable == null )
+					return ;
 			}
 			catch ( Exception ex)
 			{ 
@@ -261,8 +263,11 @@ namespace Enterprise.Validation
 			{
 				this.CheckForNullReference( variable, variableName, customMessage ) ;
 
-				if ( variable.Length < minLength ) 
+				if ( variable != null && variable.Length < minLength ) 
 					throw new ArgumentException( (customMessage == null? Strings.InvalidMinSize( variableName, minLength ) : customMessage )) ;
+
+				if ( variable == null )
+					return ;
 
 				if ( variable.Length > maxLength )
 					throw new ArgumentException( (customMessage == null? Strings.InvalidMaxSize( variableName, maxLength ) : customMessage)) ;
