@@ -44,7 +44,7 @@ namespace Enterprise.Configuration
 			{
 				return;
 			}
-			FieldInfo fiInfo = tRemotingConfigHandler.GetField("Info");
+			FieldInfo fiInfo = tRemotingConfigHandler.GetField("Info", BindingFlags.Static | BindingFlags.NonPublic);
 			if (fiInfo == null)
 			{
 				return;
