@@ -18,8 +18,8 @@ namespace Enterprise.Diagnostics.Monitoring.Samples
 				runStatuses[i] = (RunStatusEnum) Enum.Parse(typeof(RunStatusEnum),statuses[i]);
 			}
 			
-			int secondsSinceEpoch = DateTime.Now.Second;
-			int currentSlot = secondsSinceEpoch / intervalInSeconds;
+			long secondsSinceEpoch = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+			int currentSlot = (int)((secondsSinceEpoch / intervalInSeconds) % runStatuses.Length);
 			currentSlot = currentSlot % runStatuses.Length;
 
 			RunStatusEnum currentRunStatus = runStatuses[currentSlot];
