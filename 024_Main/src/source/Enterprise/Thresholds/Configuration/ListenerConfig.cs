@@ -135,7 +135,7 @@ namespace Enterprise.Diagnostics.Monitoring.Configuration
     {
       foreach( ResultManagerConfig config in GetMonitoringConfig().ResultManagers )
       {
-        if ( config.Location.Equals( location.ToString() ) )
+        if ( location.ToString().Equals( config.Location ) )
           return config;
       }
       return null;
@@ -167,26 +167,32 @@ namespace Enterprise.Diagnostics.Monitoring.Configuration
 
     private static object _resultProfileConfigsMutext = new object();
     private static Hashtable _resultProfileConfigs = null;
+    private static Hashtable _resultProfileConfigsByLocation = new Hashtable();
     public static ResultProfileConfig GetResultProfileConfig( ResultManagerLocationEnum location, IMonitorResult result )
     {
       // ensure that we have instances of all the config's we need
-      if ( _resultProfileConfigs == null )
+      Hashtable profiles = _resultProfileConfigsByLocation[ location ] as Hashtable;
+      if ( profiles == null )
       {
         lock( _resultProfileConfigsMutext )
         {
-          if ( _resultProfileConfigs == null )
+          profiles = _resultProfileConfigsByLocation[ location ] as Hashtable;
+          if ( profiles == null )
           {
             ResultManagerConfig resultManagerConfig = GetResultManagerConfig( location );
-            if ( resultManagerConfig != null && resultManagerConfig.NotificationManager != null )
-              SetupResultProfileConfigs( resultManagerConfig.ResultProfiles );
+            if ( resultManagerConfig == null || resultManagerConfig.NotificationManager == null )
+              return null;
+            SetupResultProfileConfigs( resultManagerConfig.ResultProfiles );
+            profiles = _resultProfileConfigs;
+            _resultProfileConfigsByLocation[ location ] = profiles;
           }
         }
       }
 
       // now that we have the instances, get the one that we need
-      if ( _resultProfileConfigs.ContainsKey( result.ResultProfile ) )
-        return _resultProfileConfigs[ result.ResultProfile ] as ResultProfileConfig;
-      return _resultProfileConfigs[ "default" ] as ResultProfileConfig;
+      if ( profiles.ContainsKey( result.ResultProfile ) )
+        return profiles[ result.ResultProfile ] as ResultProfileConfig;
+      return profiles[ "default" ] as ResultProfileConfig;
     }
     private static void SetupResultProfileConfigs( ResultProfileConfig[] configs )
     {
