@@ -113,6 +113,7 @@ namespace Syvolio.HomeDJ.Client.UnEncrypted.MIP
 			catch (Exception ex)
 			{
 				Logging.LogError(string.Format("Failed to initialize Analyzer Server. {0}", ex.Message), ex);
+				throw;
 			}
 		}
 		public override void Reload(Action<ServerState> callback)
