@@ -39,6 +39,8 @@ namespace Syvolio.HomeDJ.Client.UnEncrypted.MIP
 		{
 			string port = ReadIniValue("services", "port");
 			int portNum = DefaultPort;
+			if (string.IsNullOrEmpty(port))
+				return portNum;
 			if (!int.TryParse(port, out portNum))
 				throw new FormatException(string.Format("Failed to part port number '{0}' to integer.", port));
 			return portNum;
@@ -138,6 +140,8 @@ namespace Syvolio.HomeDJ.Client.UnEncrypted.MIP
 			}
 			catch (WebException ex)
 			{
+				if (ex.Response != null)
+					ex.Response.Close();
 				// Web exception... just try to kill it like  windows service would
 				if (method == "shutdown")
 				{
