@@ -46,6 +46,13 @@ namespace Syvolio.HomeDJ.Client.UnEncrypted.MIP
 
 		public static void Reset()
 		{
+			try
+			{
+				if (musicIpServer != null)
+				{
+					musicIpServer.Kill();
+				}
+			} catch {}
 			musicIpServer = null;
 		}
 
