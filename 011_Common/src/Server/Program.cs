@@ -114,14 +114,14 @@ internal static class Program
             }
 
             string updateFile = Path.Combine(AppContext.BaseDirectory, "startupdate.txt");
-            if (File.Exists(updateFile) && File.GetLastWriteTimeUtc(updateFile) != _updateRequested && Process.GetProcessesByName("hdjupdater").Length == 0)
+            if (File.Exists(updateFile) && File.GetLastWriteTimeUtc(updateFile) != _updateRequested && !IsRunning("hdjupdater"))
             {
                 _updateRequested = File.GetLastWriteTimeUtc(updateFile);
                 Start("hdjupdater", $"{_ip} {File.ReadAllText(updateFile).Trim()}");
             }
 
             string playlistFile = Path.Combine(AppContext.BaseDirectory, "plchanged.txt");
-            if (File.Exists(playlistFile) && Process.GetProcessesByName("plimport").Length == 0)
+            if (File.Exists(playlistFile) && !IsRunning("plimport"))
             {
                 File.Delete(playlistFile);
                 Start("plimport", string.Empty);
@@ -131,6 +131,14 @@ internal static class Program
         {
             Logging.LogError("Failed to check the signal files: " + ex.Message, ex);
         }
+    }
+
+    private static bool IsRunning(string name)
+    {
+        Process[] processes = Process.GetProcessesByName(name);
+        foreach (Process process in processes)
+            process.Dispose();
+        return processes.Length > 0;
     }
 
     private static void Start(string name, string arguments)
