@@ -36,8 +36,15 @@ public partial class AddRemoveFoldersControl : UserControl
         if (!_libscanMonitor.Enabled)
             _libscanMonitor.Enabled = true;
 
-        if (FolderSettings.Folders.Length > 0)
-            _folders.Items.AddRange(FolderSettings.Folders);
+        try
+        {
+            if (FolderSettings.Folders.Length > 0)
+                _folders.Items.AddRange(FolderSettings.Folders);
+        }
+        catch (Exception ex)
+        {
+            Logging.LogError("The stored folder list can't be read; saving the folders replaces it. " + ex.Message, ex);
+        }
 
         int iCPUs = Math.Max(1, Utilities.GetNumberOfCPUCores());
         for (int i = 1; i <= iCPUs; i++)
