@@ -203,7 +203,7 @@ namespace Syvolio.HomeDJ.DbSave
 
                     if (Process.GetProcessesByName("Syvolio.HomeDJ.ReplayGain").Length == 0 && StreamerSettings.EnableReplayGainScan)
                     {
-                        Process process = new Process();
+                        using Process process = new Process();
                         try
                         {
                             process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
