@@ -59,6 +59,19 @@ public class HomeServerTests(Home home) : IClassFixture<Home>
     }
 
     [Fact]
+    public async Task GetPreviewConvertsATrackShorterThanASecond()
+    {
+        string source = Publish(105, "short", 1);
+        Tones.Make(Path.GetDirectoryName(source)!, "short.mp3", "short", "Artist", "Album", seconds: 0.5);
+
+        byte[] data = await home.RelayData("GetPreview", "id=105");
+
+        string preview = Path.Combine(home.Root, "Previews", "105.preview");
+        Assert.Equal(File.ReadAllBytes(preview), data);
+        Assert.InRange(Home.Seconds(preview), 0.4, 0.7);
+    }
+
+    [Fact]
     public async Task GetPreviewOfAnUnknownTrackAnswersNotFoundAtOnce()
     {
         var clock = Stopwatch.StartNew();

@@ -4,11 +4,11 @@ using Xunit;
 // Short tagged tones and one-colour pictures made with ffmpeg.
 static class Tones
 {
-    public static string Make(string folder, string file, string title, string artist, string album, int? track = null, int seconds = 3, int hz = 440)
+    public static string Make(string folder, string file, string title, string artist, string album, int? track = null, double seconds = 3, int hz = 440)
     {
         string path = Path.Combine(folder, file);
         var start = new ProcessStartInfo("ffmpeg") { RedirectStandardError = true };
-        foreach (var a in new[] { "-nostdin", "-v", "error", "-y", "-f", "lavfi", "-i", $"sine=frequency={hz}:duration={seconds}",
+        foreach (var a in new[] { "-nostdin", "-v", "error", "-y", "-f", "lavfi", "-i", FormattableString.Invariant($"sine=frequency={hz}:duration={seconds}"),
                      "-metadata", "title=" + title, "-metadata", "artist=" + artist, "-metadata", "album=" + album })
             start.ArgumentList.Add(a);
         if (track != null) { start.ArgumentList.Add("-metadata"); start.ArgumentList.Add("track=" + track); }
