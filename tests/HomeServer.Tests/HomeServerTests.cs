@@ -103,6 +103,15 @@ public class HomeServerTests(Home home) : IClassFixture<Home>
         Assert.EndsWith(".mp3", outFile);
         Home.Until(() => home.Log("uploads").Any(u => (string?)u["Action"] == "StreamSong"), 60);
         Assert.InRange(Home.Seconds(Path.Combine(home.Central, "uploads", "tracks", outFile)), 19, 21);
+
+        // A central server's stream token names the file and a track id past int's range.
+        string token = new Crypto(Class1.SecStream).EncryptToBase64(string.Join("@SEP@", "", home.Tone("published", "hashed", "Artist", "Album", 5), "0", "5", "4294967296", "5", "128"));
+        reply = await home.Relay("StreamFile", "artist=HASHED&album=&bitrate=203&start=0&track=" + Uri.EscapeDataString(System.Web.HttpUtility.UrlEncode(token)));
+
+        Assert.Null((string?)reply["ErrorMessage"]);
+        outFile = Path.Combine(home.Central, "uploads", "tracks", (string)reply["Data"]!["OutFile"]!);
+        Home.Until(() => home.Log("uploads").Any(u => (string?)u["File"] == outFile), 60);
+        Assert.InRange(Home.Seconds(outFile), 4, 6);
     }
 
     [Fact]
