@@ -12,5 +12,5 @@ for p in 011_Common Syvolio.HomeDJ.LibraryScanner Syvolio.HomeDJ.ReplayGainProce
   dotnet build "$p" -nologo -v q -clp:ErrorsOnly -o "$dir"
 done
 dotnet build 017_Editions -nologo -v q -clp:ErrorsOnly -o "$dir/Configurator"
-dotnet build 010_shortcuts -nologo -v q -clp:ErrorsOnly -o "$dir/Configurator"
+dotnet build shortcuts -nologo -v q -clp:ErrorsOnly -o "$dir/Configurator"
 echo "installed in $dir"
