@@ -8,7 +8,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 dir=$(realpath -m "${1:-install}")
 for p in Syvolio.HomeDJ.Server Syvolio.HomeDJ.LibraryScanner Syvolio.HomeDJ.ReplayGainProcessor Syvolio.HomeDJ.Preview Syvolio.HomeDJ.DbSave Syvolio.HomeDJ.PlaylistImport \
-         hdjupdater 014_Source Syvolio.Privelix.MixServer Syvolio.HomeDJ.Fingerprint; do
+         hdjupdater Syvolio.Privelix.WebArt Syvolio.Privelix.MixServer Syvolio.HomeDJ.Fingerprint; do
   dotnet build "$p" -nologo -v q -clp:ErrorsOnly -o "$dir"
 done
 dotnet build 017_Editions -nologo -v q -clp:ErrorsOnly -o "$dir/Configurator"
