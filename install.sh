@@ -11,6 +11,6 @@ for p in Syvolio.HomeDJ.Server Syvolio.HomeDJ.LibraryScanner Syvolio.HomeDJ.Repl
          hdjupdater Syvolio.Privelix.WebArt Syvolio.Privelix.MixServer Syvolio.HomeDJ.Fingerprint; do
   dotnet build "$p" -nologo -v q -clp:ErrorsOnly -o "$dir"
 done
-dotnet build 017_Editions -nologo -v q -clp:ErrorsOnly -o "$dir/Configurator"
+dotnet build Syvolio.HomeDJ.Configurator -nologo -v q -clp:ErrorsOnly -o "$dir/Configurator"
 dotnet build shortcuts -nologo -v q -clp:ErrorsOnly -o "$dir/Configurator"
 echo "installed in $dir"

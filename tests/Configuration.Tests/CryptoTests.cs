@@ -14,9 +14,9 @@ public class CryptoTests
     static string SelfCheckLiteral()
     {
         var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!Directory.Exists(Path.Combine(dir.FullName, "017_Editions")))
+        while (!Directory.Exists(Path.Combine(dir.FullName, "Syvolio.HomeDJ.Configurator")))
             dir = dir.Parent!;
-        string source = File.ReadAllText(Path.Combine(dir.FullName, "017_Editions", "src", "privelix.ca-9.1.0.0", "DJ_Configurator", "Program.cs"));
+        string source = File.ReadAllText(Path.Combine(dir.FullName, "Syvolio.HomeDJ.Configurator", "Program.cs"));
         return Regex.Match(source, "String code = \"([^\"]+)\"").Groups[1].Value;
     }
 
