@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Threading;
 using Enterprise.Diagnostics;
 using SuperSocket.ClientEngine;
@@ -18,10 +19,6 @@ using _WebSocketAuthorizationRequestExt = Syvolio.HomeDJ.Configuration.WebSocket
 using _WebSocketCommandExt = Syvolio.HomeDJ.Extensions.WebSocketCommandExt;
 using _WebSocketResponseExt = Syvolio.HomeDJ.Extensions.WebSocketResponseExt;
 using ErrorEventArgs = SuperSocket.ClientEngine.ErrorEventArgs;
-using ProxyEndPoint = System.Net.EndPoint;
-using ProxyIPEndPoint = System.Net.IPEndPoint;
-using WebSocketClient = WebSocket4Net.WebSocket;
-using WebSocketClientTimeoutException = System.TimeoutException;
 using WebSocketState = WebSocket4Net.WebSocketState;
 using WebSocketVersion = WebSocket4Net.WebSocketVersion;
 using Syvolio.HomeDJ.ServiceModel.Exceptions;
@@ -43,12 +40,12 @@ namespace Syvolio.Privelix.ServiceLib.Relay
             _HomeServerServices_.LogPortOpeningProcess(0, string.Empty, string.Empty, port, string.Format("{0} - WEBSOCKET SETUP", who));
             _ProxyUtility_.Init();
 
-            _client = new WebSocketClient(string.Format("ws://{0}:{1}/", _RequestUrls_.WSS_HOST, port), string.Empty, version);
+            _client = new WebSocket(string.Format("ws://{0}:{1}/", _RequestUrls_.WSS_HOST, port), string.Empty, version);
 
             if (_Proxy_.IsInititalized && _Proxy_.ProxyUri != null)
             {
                 _HomeServerServices_.LogPortOpeningProcess(0, string.Empty, string.Empty, port, string.Format("{0} - SETUP WEBSOCKET WITH PROXY '{1}' '{2}", who, _Proxy_.ProxyUri, _Proxy_.ProxyAddress));
-                _MyHttpConnectProxy_ proxy2 = new _MyHttpConnectProxy_(new ProxyIPEndPoint(_Proxy_.ProxyAddress, _Proxy_.ProxyUri.Port));
+                _MyHttpConnectProxy_ proxy2 = new _MyHttpConnectProxy_(new IPEndPoint(_Proxy_.ProxyAddress, _Proxy_.ProxyUri.Port));
 
                 _client.Proxy = proxy2;
             }
@@ -81,7 +78,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                     if (_Proxy_.ProxyUri == null)
                     {
                         Dispose();
-                        throw new WebSocketClientTimeoutException(string.Format("Timeout while trying to connect to {0}", port));
+                        throw new TimeoutException(string.Format("Timeout while trying to connect to {0}", port));
                     }
                     timeout = true;
 
@@ -99,7 +96,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                 using (AutoResetEvent OpenedEvent = new AutoResetEvent(false))
                 {
                     _HomeServerServices_.LogPortOpeningProcess(0, string.Empty, string.Empty, port, "STARTING RELAY WITHOUT PROXY");
-                    _client = new WebSocketClient(string.Format("ws://{0}:{1}/", _RequestUrls_.WSS_HOST, port), string.Empty, version);
+                    _client = new WebSocket(string.Format("ws://{0}:{1}/", _RequestUrls_.WSS_HOST, port), string.Empty, version);
                     _client.Error += new EventHandler<ErrorEventArgs>(webSocketClient_Error);
                     _client.Closed += new EventHandler(webSocketClient_Closed);
                     _client.DataReceived += new EventHandler<DataReceivedEventArgs>(webSocketClient_DataReceived);
@@ -123,7 +120,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                     if (!OpenedEvent.WaitOne(60000))
                     {
                         Dispose();
-                        throw new WebSocketClientTimeoutException(string.Format("Timeout while trying to connect to {0}", port));
+                        throw new TimeoutException(string.Format("Timeout while trying to connect to {0}", port));
                     }
                 }
                 #endregion
