@@ -6,18 +6,18 @@ using Enterprise.Diagnostics;
 using SuperSocket.ClientEngine;
 using Syvolio.HomeDJ.ServiceModel.RelayContracts;
 using WebSocket4Net;
-using _Class1_ = Syvolio.HomeDJ.Configuration.Class1;
-using _CommonProxy_ = Syvolio.HomeDJ.Client.Shared.CommonProxy;
-using _ExceptionExt_ = Syvolio.HomeDJ.Client.UnEncrypted.ExceptionExt;
-using _HomeServerServices_ = Syvolio.HomeDJ.Client.Shared.HomeServerServicesClient;
-using _MyHttpConnectProxy_ = Syvolio.HomeDJ.Client.Shared.Net.MyHttpConnectProxy;
-using _MyThread_ = Syvolio.HomeDJ.Client.Shared.MyThread<int>;
-using _Proxy_ = Enterprise.Net.Proxy;
-using _ProxyUtility_ = Syvolio.HomeDJ.Client.Shared.ProxyUtility;
-using _RequestUrls_ = Syvolio.HomeDJ.Client.UnEncrypted.RequestUrls;
-using _WebSocketAuthorizationRequestExt = Syvolio.HomeDJ.Configuration.WebSocketAuthorizationRequestExt;
-using _WebSocketCommandExt = Syvolio.HomeDJ.Extensions.WebSocketCommandExt;
-using _WebSocketResponseExt = Syvolio.HomeDJ.Extensions.WebSocketResponseExt;
+using Class1 = Syvolio.HomeDJ.Configuration.Class1;
+using CommonProxy = Syvolio.HomeDJ.Client.Shared.CommonProxy;
+using ExceptionExt = Syvolio.HomeDJ.Client.UnEncrypted.ExceptionExt;
+using HomeServerServicesClient = Syvolio.HomeDJ.Client.Shared.HomeServerServicesClient;
+using MyHttpConnectProxy = Syvolio.HomeDJ.Client.Shared.Net.MyHttpConnectProxy;
+using MyThread = Syvolio.HomeDJ.Client.Shared.MyThread<int>;
+using Proxy = Enterprise.Net.Proxy;
+using ProxyUtility = Syvolio.HomeDJ.Client.Shared.ProxyUtility;
+using RequestUrls = Syvolio.HomeDJ.Client.UnEncrypted.RequestUrls;
+using WebSocketAuthorizationRequestExt = Syvolio.HomeDJ.Configuration.WebSocketAuthorizationRequestExt;
+using WebSocketCommandExt = Syvolio.HomeDJ.Extensions.WebSocketCommandExt;
+using WebSocketResponseExt = Syvolio.HomeDJ.Extensions.WebSocketResponseExt;
 using ErrorEventArgs = SuperSocket.ClientEngine.ErrorEventArgs;
 using WebSocketState = WebSocket4Net.WebSocketState;
 using WebSocketVersion = WebSocket4Net.WebSocketVersion;
@@ -37,15 +37,15 @@ namespace Syvolio.Privelix.ServiceLib.Relay
         {
             this.AnalyticsTransport = "ws";
             this._port = port;
-            _HomeServerServices_.LogPortOpeningProcess(0, string.Empty, string.Empty, port, string.Format("{0} - WEBSOCKET SETUP", who));
-            _ProxyUtility_.Init();
+            HomeServerServicesClient.LogPortOpeningProcess(0, string.Empty, string.Empty, port, string.Format("{0} - WEBSOCKET SETUP", who));
+            ProxyUtility.Init();
 
-            _client = new WebSocket(string.Format("ws://{0}:{1}/", _RequestUrls_.WSS_HOST, port), string.Empty, version);
+            _client = new WebSocket(string.Format("ws://{0}:{1}/", RequestUrls.WSS_HOST, port), string.Empty, version);
 
-            if (_Proxy_.IsInititalized && _Proxy_.ProxyUri != null)
+            if (Proxy.IsInititalized && Proxy.ProxyUri != null)
             {
-                _HomeServerServices_.LogPortOpeningProcess(0, string.Empty, string.Empty, port, string.Format("{0} - SETUP WEBSOCKET WITH PROXY '{1}' '{2}", who, _Proxy_.ProxyUri, _Proxy_.ProxyAddress));
-                _MyHttpConnectProxy_ proxy2 = new _MyHttpConnectProxy_(new IPEndPoint(_Proxy_.ProxyAddress, _Proxy_.ProxyUri.Port));
+                HomeServerServicesClient.LogPortOpeningProcess(0, string.Empty, string.Empty, port, string.Format("{0} - SETUP WEBSOCKET WITH PROXY '{1}' '{2}", who, Proxy.ProxyUri, Proxy.ProxyAddress));
+                MyHttpConnectProxy proxy2 = new MyHttpConnectProxy(new IPEndPoint(Proxy.ProxyAddress, Proxy.ProxyUri.Port));
 
                 _client.Proxy = proxy2;
             }
@@ -62,7 +62,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
             {
                 _client.Opened += (sender, e) =>
                 {
-                    _HomeServerServices_.LogPortOpeningProcess(0, _RequestUrls_.WSS_HOST, string.Empty, port, "Opening Web Socket Connection");
+                    HomeServerServicesClient.LogPortOpeningProcess(0, RequestUrls.WSS_HOST, string.Empty, port, "Opening Web Socket Connection");
                     try
                     {
                         OpenedEvent.Set();
@@ -71,11 +71,11 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                     {
                     }
                 };
-                new _MyThread_("WSClient_Open", arg => _client.Open()).Start(0);
+                new MyThread("WSClient_Open", arg => _client.Open()).Start(0);
 
                 if (!OpenedEvent.WaitOne(60000))
                 {
-                    if (_Proxy_.ProxyUri == null)
+                    if (Proxy.ProxyUri == null)
                     {
                         Dispose();
                         throw new TimeoutException(string.Format("Timeout while trying to connect to {0}", port));
@@ -87,16 +87,16 @@ namespace Syvolio.Privelix.ServiceLib.Relay
             }
             #endregion
 
-            if (timeout && _Proxy_.ProxyUri != null)
+            if (timeout && Proxy.ProxyUri != null)
             {
-                _HomeServerServices_.LogPortOpeningProcess(0, string.Empty, string.Empty, port, "RELAY WITH PROXY TIMEOUT");
+                HomeServerServicesClient.LogPortOpeningProcess(0, string.Empty, string.Empty, port, "RELAY WITH PROXY TIMEOUT");
                 Dispose();
 
                 #region TIMEOUT with PROXY, Try again WITHOUT PROXY
                 using (AutoResetEvent OpenedEvent = new AutoResetEvent(false))
                 {
-                    _HomeServerServices_.LogPortOpeningProcess(0, string.Empty, string.Empty, port, "STARTING RELAY WITHOUT PROXY");
-                    _client = new WebSocket(string.Format("ws://{0}:{1}/", _RequestUrls_.WSS_HOST, port), string.Empty, version);
+                    HomeServerServicesClient.LogPortOpeningProcess(0, string.Empty, string.Empty, port, "STARTING RELAY WITHOUT PROXY");
+                    _client = new WebSocket(string.Format("ws://{0}:{1}/", RequestUrls.WSS_HOST, port), string.Empty, version);
                     _client.Error += new EventHandler<ErrorEventArgs>(webSocketClient_Error);
                     _client.Closed += new EventHandler(webSocketClient_Closed);
                     _client.DataReceived += new EventHandler<DataReceivedEventArgs>(webSocketClient_DataReceived);
@@ -111,9 +111,9 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                         {
                         }
                     };
-                    new _MyThread_("WSClient_Open2", arg =>
+                    new MyThread("WSClient_Open2", arg =>
                     {
-                        _HomeServerServices_.LogPortOpeningProcess(0, _RequestUrls_.WSS_HOST, string.Empty, port, "Opening Web Socket Connection");
+                        HomeServerServicesClient.LogPortOpeningProcess(0, RequestUrls.WSS_HOST, string.Empty, port, "Opening Web Socket Connection");
                         _client.Open();
                     }).Start(0);
 
@@ -149,7 +149,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                 RequestTime = DateTime.Now,
             };
 
-            string value = _WebSocketAuthorizationRequestExt.Encrypt(request);
+            string value = WebSocketAuthorizationRequestExt.Encrypt(request);
 
             using (this.RequestEvent = new AutoResetEvent(false))
             {
@@ -227,7 +227,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                     Logging.LogInfo(ClassName, "webSocketClient_DataReceived", string.Format("Received {0} bytes", e.Data.Length));
 
                     //De-serialize
-                    WebSocketCommand command = _WebSocketCommandExt.FromBytes(new WebSocketCommand(), e.Data, _Class1_.Sec2);
+                    WebSocketCommand command = WebSocketCommandExt.FromBytes(new WebSocketCommand(), e.Data, Class1.Sec2);
                     requestId = command.RequestID;
                     cmd = command.Command;
 
@@ -241,7 +241,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
 
                     if (ce.Response != null)
                     {
-                        data = _WebSocketResponseExt.ToByteArray(ce.Response);
+                        data = WebSocketResponseExt.ToByteArray(ce.Response);
                     }
 
                     if (data == null)
@@ -254,9 +254,9 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                     Logging.LogError(string.Format("WebSocket failed to process command: {0}. Error: {1}", cmd, ex.Message), ex);
                     if (requestId != Guid.Empty)
                     {
-                        data = _WebSocketResponseExt.ToByteArray(new WebSocketResponse(requestId)
+                        data = WebSocketResponseExt.ToByteArray(new WebSocketResponse(requestId)
                         {
-                            ErrorMessage = "#" + _ExceptionExt_.GetName(ex) + ":" + ex.Message,
+                            ErrorMessage = "#" + ExceptionExt.GetName(ex) + ":" + ex.Message,
                         });
                     }
                 }

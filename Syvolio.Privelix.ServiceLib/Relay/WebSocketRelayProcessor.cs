@@ -9,7 +9,7 @@ using Syvolio.HomeDJ.Interfaces;
 using Syvolio.HomeDJ.ServiceModel;
 using Syvolio.HomeDJ.ServiceModel.Exceptions;
 using Syvolio.HomeDJ.ServiceModel.RelayContracts;
-using _RequestUrls_=Syvolio.HomeDJ.Client.UnEncrypted.RequestUrls;
+using RequestUrls = Syvolio.HomeDJ.Client.UnEncrypted.RequestUrls;
 using Enterprise.Diagnostics;
 using Enterprise;
 using Newtonsoft.Json;
