@@ -32,7 +32,7 @@ namespace Syvolio.HomeDJ.Configurator
             this._finalPage = new Syvolio.HomeDJ.Configurator.Wizard.WizardPage();
             this.label8 = new System.Windows.Forms.Label();
             this.label5 = new System.Windows.Forms.Label();
-            this.panel12 = new Syvolio.HomeDJ.Configurator.Controls.Panel1();
+            this.panel12 = new Syvolio.HomeDJ.Configurator.Controls.GradientPanel();
             this.pictureBox2 = new System.Windows.Forms.PictureBox();
             this._winFirewallWarningPage = new Syvolio.HomeDJ.Configurator.Wizard.WizardPage();
             this.pictureBox3 = new System.Windows.Forms.PictureBox();
@@ -50,7 +50,7 @@ namespace Syvolio.HomeDJ.Configurator
             this.about1 = new Syvolio.HomeDJ.Configurator.Controls.About();
             this.label2 = new System.Windows.Forms.Label();
             this.label1 = new System.Windows.Forms.Label();
-            this.panel11 = new Syvolio.HomeDJ.Configurator.Controls.Panel1();
+            this.panel11 = new Syvolio.HomeDJ.Configurator.Controls.GradientPanel();
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
             this.wizard1.SuspendLayout();
             this._finalPage.SuspendLayout();
@@ -418,14 +418,14 @@ namespace Syvolio.HomeDJ.Configurator
         private Header header2;
         private AddRemoveFoldersControl _folders;
         private WizardPage _welcomePage;
-        private Panel1 panel11;
+        private GradientPanel panel11;
         private PictureBox pictureBox1;
         private Label label2;
         private Label label1;
         private System.ComponentModel.BackgroundWorker _checkUserWorker;
         private WizardPage _finalPage;
         private Label label5;
-        private Panel1 panel12;
+        private GradientPanel panel12;
         private PictureBox pictureBox2;
         private BackgroundWorker _installWorker;
         private Label label8;

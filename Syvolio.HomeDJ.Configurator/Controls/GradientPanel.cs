@@ -3,7 +3,7 @@ using System.Drawing.Drawing2D;
 namespace Syvolio.HomeDJ.Configurator.Controls;
 
 /// <summary>A panel filled with a vertical gradient from StartColor to EndColor (StartColor alone when EndColor is empty).</summary>
-public class Panel1 : Panel
+public class GradientPanel : Panel
 {
     public Color StartColor { get; set; }
     public Color EndColor { get; set; }
