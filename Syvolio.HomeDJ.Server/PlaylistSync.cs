@@ -94,9 +94,9 @@ internal class PlaylistSync
                 Thread.Sleep((int)ClientSettings.Current.PlaylistSyncPollInterval.TotalMilliseconds);
                 try
                 {
-                    GetPlaylistsData[] arory = GetPlaylistList();
-                    Logging.LogInfo(ClassName, "Start", $"Found {arory?.Length ?? 0} playlists to sync");
-                    if (arory is not null)
+                    GetPlaylistsData[] playlists = GetPlaylistList();
+                    Logging.LogInfo(ClassName, "Start", $"Found {playlists?.Length ?? 0} playlists to sync");
+                    if (playlists is not null)
                     {
                         String m3u_Folder = $"{_folder}\\M3U";
                         String smil_Folder = $"{_folder}\\WPL";
@@ -130,7 +130,7 @@ internal class PlaylistSync
                            );
                         }
                         long lastUpdateDate = -1;
-                        foreach (GetPlaylistsData g in arory)
+                        foreach (GetPlaylistsData g in playlists)
                         {
                             Logging.LogInfo(ClassName, "Start", $"Syncing playlist: {g.n}");
                             String M3U = $"{m3u_Folder}\\{g.u}\\{NormilizeFileName(g.n)}.m3u";
@@ -223,30 +223,30 @@ internal class PlaylistSync
 
     private static void WritePlaylistDetails(XmlWriter smilWriter, StreamWriter m3uWriter, StreamWriter foobarWriter, Int32 clientId, Int64 playlistId)
     {
-        List<PlaylistItem> Rory = new List<PlaylistItem>();
+        List<PlaylistItem> items = new List<PlaylistItem>();
         int Qty = 100;
         int Start = 0;
-        PlaylistItem[] arory;
+        PlaylistItem[] page;
         while (true)
         {
             String args = $"{_token}|{clientId}|{playlistId}|{Guid.NewGuid()}|{Start}|{Qty}";
             Crypto CryptoDataClient = new Crypto(Class1.Sec2);
-            arory = HSrvClient.getPlaylistDetails(CryptoDataClient.EncryptToBase64(args));
-            if (arory is not null && arory.Length == 1 && arory[0].Title == "ERROR")
+            page = HSrvClient.getPlaylistDetails(CryptoDataClient.EncryptToBase64(args));
+            if (page is not null && page.Length == 1 && page[0].Title == "ERROR")
             {
                 throw new Exception($"Failed to get playlist {playlistId} details.");
             }
-            else if (arory is null || arory.Length == 0)
+            else if (page is null || page.Length == 0)
             {
                 break;
             }
-            foreach (PlaylistItem item in arory)
+            foreach (PlaylistItem item in page)
             {
-                Rory.Add(item);
+                items.Add(item);
             }
             Start += Qty;
         }
-        new NativePlaylistWriter().Write(Rory, smilWriter, m3uWriter, foobarWriter);
+        new NativePlaylistWriter().Write(items, smilWriter, m3uWriter, foobarWriter);
     }
     private static bool IsWithinFolder(string folder, string path)
     {
