@@ -1,7 +1,6 @@
 using System;
 using System.ServiceModel;
 using Enterprise;
-using Tracer = Enterprise.Diagnostics;
 using Enterprise.Diagnostics;
 using Enterprise.Net;
 using Syvolio.HomeDJ.Configuration;
