@@ -156,7 +156,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                 this._lastMsg = string.Empty;
                 if (_client.State == WebSocketState.Open)
                 {
-                    this._client.Send((string)value);
+                    this._client.Send(value);
                 }
                 else
                 {

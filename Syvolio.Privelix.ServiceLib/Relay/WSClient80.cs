@@ -289,7 +289,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                     onCommand(cmd);
 
                     if (cmd.Response != null)
-                        resp = ((WebSocketResponse)cmd.Response).ToByteArray();
+                        resp = cmd.Response.ToByteArray();
 
                     if (resp == null)
                         throw new InvalidDataException($"No response found for request: {responseId} command: {cmdName}");
