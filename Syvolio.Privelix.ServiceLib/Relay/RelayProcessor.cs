@@ -596,7 +596,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                         FileUploadContracts.FileUploadRequestHeader header = new FileUploadContracts.FileUploadRequestHeader()
                         {
                             Type = "TRACK", //we upload tracks only in this case
-                            ID = 0, //Bug #000358
+                            ID = 0,
                             OutFile = fileInfo.OutFile,
                             StartPos = pos,
                             Token = fileInfo.Token
@@ -682,7 +682,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                         var header = new FileUploadContracts.FileUploadRequestHeader()
                         {
                             Type = "TRACK", //we upload tracks only in this case
-                            ID = 0, //Bug #000358
+                            ID = 0,
                             OutFile = fileInfo.OutFile,
                             StartPos = pos,
                             Token = fileInfo.Token
