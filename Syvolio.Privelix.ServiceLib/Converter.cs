@@ -87,7 +87,7 @@ namespace Syvolio.Privelix.ServiceLib
             BackgroundProcess p = null;
             int result = 0;
             string ctlFile = outFile + ".ctl";
-            var _ErrorExists = true;
+            var stereo = true;
 
             Logging.LogInfo(ClassName, nameof(Convert),
                 $"Creating ctl file: {ctlFile} with gain: {gain}");
@@ -291,33 +291,33 @@ namespace Syvolio.Privelix.ServiceLib
                 }
             }
 
-            string? oggFile = null;
+            string? tempOutFile = null;
             if (convert)
             {
-                string ffmpegDestFilepath = Path.GetExtension(outFile).Replace(".", "").ToLower();
-                string destFilePath = $"stdout.{ffmpegDestFilepath}";
+                string outExtension = Path.GetExtension(outFile).Replace(".", "").ToLower();
+                string destFilePath = $"stdout.{outExtension}";
 
-                if (Seekable && ffmpegDestFilepath == "mp3")
+                if (Seekable && outExtension == "mp3")
                 {
                     quality.Algorithm = BitrateAlgorithmEnum.CBR;
                 }
 
                 if (Seekable)
                 {
-                    if (ffmpegDestFilepath == "flac")
+                    if (outExtension == "flac")
                     {
-                        oggFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"TEMP", Guid.NewGuid().ToString() + ".flac");
-                        destFilePath = oggFile;
+                        tempOutFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"TEMP", Guid.NewGuid().ToString() + ".flac");
+                        destFilePath = tempOutFile;
                     }
-                    else if (ffmpegDestFilepath == "mp3" && quality.Algorithm == BitrateAlgorithmEnum.ABR)
+                    else if (outExtension == "mp3" && quality.Algorithm == BitrateAlgorithmEnum.ABR)
                     {
-                        oggFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"TEMP", Guid.NewGuid().ToString() + ".mp3");
-                        destFilePath = oggFile;
+                        tempOutFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"TEMP", Guid.NewGuid().ToString() + ".mp3");
+                        destFilePath = tempOutFile;
                     }                   
                 }
 
                 transcoder = new Transcoder(false, lockKey.SourceFilePath,
-                    destFilePath, _ErrorExists,
+                    destFilePath, stereo,
                     outQuality,
                     (int)startTime.TotalSeconds, (int)duration.TotalSeconds, volume, 25);
 
@@ -400,7 +400,7 @@ namespace Syvolio.Privelix.ServiceLib
                     {
                         Stream fileStream = null;
 
-                        if (oggFile == null)
+                        if (tempOutFile == null)
                         {
                             fileStream = new FileStream(outFile, FileMode.Append,
                                 FileAccess.Write, FileShare.ReadWrite);
@@ -431,14 +431,14 @@ namespace Syvolio.Privelix.ServiceLib
 
                         if (result == 0)
                         {
-                            if (oggFile != null)
+                            if (tempOutFile != null)
                             {
                                 if (outFile.ToLower().EndsWith(".flac"))
                                 {
-                                    makeFlacSeekable(oggFile);
+                                    makeFlacSeekable(tempOutFile);
                                 }
                                 FileUtils.DeleteIt(outFile);
-                                File.Move(oggFile, outFile);
+                                File.Move(tempOutFile, outFile);
                             }
 
                             if (ConverterLock.IsKilled(track.TrackId))

@@ -113,11 +113,11 @@ namespace Syvolio.Privelix.ServiceLib
             try
             {
 
-                var fkill = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+                var stopFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
                     "TEMP", trackId.ToString() + ".stop");
                 try
                 {
-                    File.WriteAllText(fkill, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                    File.WriteAllText(stopFile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
                 }
                 catch { }
 
@@ -138,9 +138,9 @@ namespace Syvolio.Privelix.ServiceLib
                 if (item != null)
                 {
                     // If we are EXPLICITLY killing the TRACK, then remove any ctl files
-                    var fctl = item.Key.TempFile + ".ctl";
+                    var ctlFile = item.Key.TempFile + ".ctl";
 
-                    Logging.LogInfo(ClassName, "Kill", "StopConversion is trying to delete ctl file: " + fctl);
+                    Logging.LogInfo(ClassName, "Kill", "StopConversion is trying to delete ctl file: " + ctlFile);
                     
                     try
                     {
@@ -153,13 +153,13 @@ namespace Syvolio.Privelix.ServiceLib
 
                         item.Converter = null;
                         // if we successfully killed the process, then delete the ctl file
-                        Enterprise.FileUtils.Delete(fctl);
+                        Enterprise.FileUtils.Delete(ctlFile);
                     }
                     catch (Exception iex)
                     {
                         Logging.LogWarn(String.Format("Unable to stop conversion of  '{0}'. Reason: {1}", item.TrackId, iex.Message));
                         // If we had an error, delete the file and continue
-                        Enterprise.FileUtils.Delete(fctl);
+                        Enterprise.FileUtils.Delete(ctlFile);
                     }
                     finally
                     {

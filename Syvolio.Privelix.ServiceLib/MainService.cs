@@ -130,12 +130,12 @@ namespace Syvolio.Privelix.ServiceLib
 								UploadHelper.UploadNewArtwork(Session.Current.SecurityToken.ToString(), artist, albumName, string.Empty, p.Data.Data, "TAGS");
                                 using (var ms = new MemoryStream(p.Data.Data))
                                 {
-                                    var bytes = ResizeImage(ms, size);
-                                    if (bytes != null)
+                                    var resized = ResizeImage(ms, size);
+                                    if (resized != null)
                                     {
                                         Logging.LogInfo(ClassName, "_getArtworkByArtistAlbum", string.Format("Found artwork TAGS for song. {0}", songPath));
                                     }
-                                    return bytes;
+                                    return resized;
                                 }
                             }
                         }
@@ -148,10 +148,10 @@ namespace Syvolio.Privelix.ServiceLib
 
                 string folder = Path.GetDirectoryName(songPath);
                 string foundfilePath = string.Empty;
-                string[] ext1 = { ".png", ".jpg", ".jpeg", ".tif", ".tiff", ".bmp" };
+                string[] imageExtensions = { ".png", ".jpg", ".jpeg", ".tif", ".tiff", ".bmp" };
 
 		        #region Get Artwork Files
-                string[] files = SourceFile.Read<string[]>(folder, StreamerSettings.GetCredential(folder.GetUNCShare()), () => Directory.GetFiles(folder)).Where(f => ext1.Contains(Path.GetExtension(f).ToLower())).ToArray();
+                string[] files = SourceFile.Read<string[]>(folder, StreamerSettings.GetCredential(folder.GetUNCShare()), () => Directory.GetFiles(folder)).Where(f => imageExtensions.Contains(Path.GetExtension(f).ToLower())).ToArray();
 
                 if (files.Length > 0)
 			    {
@@ -474,9 +474,9 @@ namespace Syvolio.Privelix.ServiceLib
                 return null;
             }
 
-            var pictureFolder = Path.GetDirectoryName(songFilePath) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(songFilePath);
+            var pathWithoutExtension = Path.GetDirectoryName(songFilePath) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(songFilePath);
 
-            var filePath = pictureFolder + ".jpg";
+            var filePath = pathWithoutExtension + ".jpg";
             if (SourceFile.Read(filePath, StreamerSettings.GetCredential(filePath.GetUNCShare()), () => File.Exists(filePath)))
             {
                 var bytes = SourceFile.ReadAllBytes(filePath, StreamerSettings.GetCredential(filePath.GetUNCShare()));
@@ -489,7 +489,7 @@ namespace Syvolio.Privelix.ServiceLib
                 }
             }
 
-            filePath = pictureFolder + ".jpeg";
+            filePath = pathWithoutExtension + ".jpeg";
             if (SourceFile.Read(filePath, StreamerSettings.GetCredential(filePath.GetUNCShare()), () => File.Exists(filePath)))
             {
                 var bytes = SourceFile.ReadAllBytes(filePath, StreamerSettings.GetCredential(filePath.GetUNCShare()));
@@ -502,7 +502,7 @@ namespace Syvolio.Privelix.ServiceLib
                 }
             }
 
-            filePath = pictureFolder + ".png";
+            filePath = pathWithoutExtension + ".png";
             if (SourceFile.Read(filePath, StreamerSettings.GetCredential(filePath.GetUNCShare()), () => File.Exists(filePath)))
             {
                 var bytes = SourceFile.ReadAllBytes(filePath, StreamerSettings.GetCredential(filePath.GetUNCShare()));
@@ -535,11 +535,11 @@ namespace Syvolio.Privelix.ServiceLib
 							UploadHelper.UploadNewArtwork(Session.Current.SecurityToken.ToString(), artist, albumName, name, p.Data.Data, "TAGS");
                             using (var ms = new MemoryStream(p.Data.Data))
                             {
-                                var bytes = ResizeImage(ms, size);
-                                if (bytes != null)
+                                var resized = ResizeImage(ms, size);
+                                if (resized != null)
                                 {
                                     Logging.LogInfo(ClassName, "_getArtwork", string.Format("Found artwork TAGS for song. {0}", songFilePath));
-                                    return bytes;
+                                    return resized;
                                 }
                             }
                         }
@@ -866,12 +866,12 @@ namespace Syvolio.Privelix.ServiceLib
         {
             try
             {
-                var x = Guid.Parse(token).Equals(Session.Current.SecurityToken);
+                var isValid = Guid.Parse(token).Equals(Session.Current.SecurityToken);
 
-                Logging.LogInfo(ClassName, "ValidateToken", string.Format("Validating token: {0}. Current: {1} = {2}", token, Session.Current.SecurityToken, x));
-                if (x == false)
+                Logging.LogInfo(ClassName, "ValidateToken", string.Format("Validating token: {0}. Current: {1} = {2}", token, Session.Current.SecurityToken, isValid));
+                if (isValid == false)
                     throw new InvalidTokenException();
-                return x;
+                return isValid;
             }
             catch
             {
@@ -917,11 +917,11 @@ namespace Syvolio.Privelix.ServiceLib
         {
             GA.SendEvent("IService", "ClearArtworkCache");
             ValidateUserToken(token);
-            var restart = new MyThread<int>("ClearArtworkCache", (arg) =>
+            var clearThread = new MyThread<int>("ClearArtworkCache", (arg) =>
              {
                  ClearCacheImpl();
              });
-            restart.Start(0);
+            clearThread.Start(0);
             return true;
         }
 
@@ -1093,7 +1093,7 @@ namespace Syvolio.Privelix.ServiceLib
 
         public TrackStream StreamFile2(string token, string track, string album, string artist, int startPos, int bitrate)
         {
-            TrackStream s1 = null;
+            TrackStream stream = null;
             GA.SendEvent("IService", "StreamFile2");
             Logging.LogInfo(ClassName, "StreamFile2",
                             string.Format(
@@ -1104,23 +1104,23 @@ namespace Syvolio.Privelix.ServiceLib
 
             if (artist == "HASHED")
             {
-                int upd;
+                int gain;
                 int? applyGain = null;
                 if (!string.IsNullOrEmpty(album))
                 {
-                    if (int.TryParse(album, out upd))
+                    if (int.TryParse(album, out gain))
                     {
-                        applyGain = upd;
+                        applyGain = gain;
                     }
                 }
-                s1 = StreamFile3(token, track, startPos, bitrate, applyGain);
+                stream = StreamFile3(token, track, startPos, bitrate, applyGain);
             }
             else
             {
-                s1 = _streamFile(null, track, album, artist, startPos, bitrate, null);
+                stream = _streamFile(null, track, album, artist, startPos, bitrate, null);
             }
 
-            return s1;
+            return stream;
         }
 
         public Stream GetArtwork2(string token, string artist, string albumKey, string name, bool thumb)
@@ -1148,26 +1148,26 @@ namespace Syvolio.Privelix.ServiceLib
             }
 
             var guid = Guid.Parse(token);
-            MemoryStream artworkFromApi = null;
+            MemoryStream fileArtwork = null;
             string filePath = null;
             Logging.LogInfo(ClassName, "GetArtwork2", "Calling _getArtwork for all metadata.");
             Logging.LogInfo(ClassName, "GetArtwork2", string.Format("{0} - {1} - {2}  ({3})", artist, albumName, name, size));
 
             filePath = InMemDb.Current.GetFilePath(Session.Current.SecurityToken, artist, albumHash, albumName, name);
             Logging.LogInfo(ClassName, "GetArtwork2", string.Format("Checking file '{0}' for artwork", filePath));
-            artworkFromApi = _getArtwork(cachedArtwork, artist, albumKey, name, thumb, filePath, StreamerSettings.GetCredential(filePath.GetUNCShare()));
+            fileArtwork = _getArtwork(cachedArtwork, artist, albumKey, name, thumb, filePath, StreamerSettings.GetCredential(filePath.GetUNCShare()));
             Logging.LogInfo(string.Format("File found for: {0} - {1} - {2} - {3}. File: {4}", artist, albumHash, albumName, name, filePath));
 
-            if (artworkFromApi == null || artworkFromApi.Length < 1000)
+            if (fileArtwork == null || fileArtwork.Length < 1000)
             {
                 Logging.LogInfo(ClassName, "GetArtwork2", "Calling _getArtwork for artist and/ album.");
-                artworkFromApi = getFolderArtwork(filePath, cachedArtwork, artist, albumName, size);
+                fileArtwork = getFolderArtwork(filePath, cachedArtwork, artist, albumName, size);
             }
 
-            if (artworkFromApi != null && artworkFromApi.Length > 1000)
+            if (fileArtwork != null && fileArtwork.Length > 1000)
             {
                 Logging.LogInfo(ClassName, "GetArtwork2", "Found artwork for: " + artist + " | " + albumName + " | " + name);
-                return artworkFromApi;
+                return fileArtwork;
             }
 
             #region iTunes Lookup
@@ -1288,18 +1288,18 @@ namespace Syvolio.Privelix.ServiceLib
                     if (albumData != null)
                     {
                         Logging.LogInfo(ClassName, "GetArtwork2", string.Format("Found top album '{0}' for artist '{1}'", albumData.collectionName, search));
-                        var aa = albumData.artworkUrl100;
-                        if (aa != null)
+                        var artworkUrl = albumData.artworkUrl100;
+                        if (artworkUrl != null)
                         {
-                            aa = aa.Replace("100x100", "600x600");
+                            artworkUrl = artworkUrl.Replace("100x100", "600x600");
                         }
                         else
                         {
                             return new MemoryStream(new byte[] { });
                         }
 
-                        var uri = new Uri(aa);
-                        Logging.LogInfo(ClassName, "GetArtwork2", "Getting iTunes artwork from: " + aa);
+                        var uri = new Uri(artworkUrl);
+                        Logging.LogInfo(ClassName, "GetArtwork2", "Getting iTunes artwork from: " + artworkUrl);
                         memory = new MemoryStream(uri.GetBytes(Proxy.Instance));
                         memory.Position = 0;
                         cacheArtwork(cachedArtwork, memory.ToArray());
@@ -1327,8 +1327,8 @@ namespace Syvolio.Privelix.ServiceLib
 			ValidateUserToken(token);
 
 			// final task is to send a preview file
-			string proto = null;
-			var bytes = Converter.GetPreview(id, null, out proto);
+			string previewFilePath = null;
+			var bytes = Converter.GetPreview(id, null, out previewFilePath);
 			if (bytes != null)
 				Logging.LogInfo(ClassName, "GetPreview", string.Format("Got song {0} preview {1} bytes.", id, bytes.Length));
 			else
@@ -1403,8 +1403,8 @@ namespace Syvolio.Privelix.ServiceLib
         private TrackStream StreamFile3(string token, string file, int startPos, int bitrate, int? applyGain)
         {
             Logging.LogInfo(ClassName, "StreamFile3", string.Format("Request to stream file: '{0}' from start pos: {1} with quality: {2} and gain: {3}dB", file, startPos, bitrate, applyGain));
-            var h = InMemDb.Current.GetTrack(Session.Current.SecurityToken, "HASHED", 0, string.Empty, file, false);
-            return _streamFile(h, h.Name, h.AlbumName, h.ArtistName, startPos, bitrate, applyGain);
+            var track = InMemDb.Current.GetTrack(Session.Current.SecurityToken, "HASHED", 0, string.Empty, file, false);
+            return _streamFile(track, track.Name, track.AlbumName, track.ArtistName, startPos, bitrate, applyGain);
         }
 
         #endregion

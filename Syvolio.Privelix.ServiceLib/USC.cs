@@ -255,10 +255,10 @@ namespace Syvolio.Privelix.ServiceLib
 				}
 
 			}
-			catch (Exception abe)
+			catch (Exception ex)
 			{
-				LaunchCommon.LogError(Log.FormatError(abe), abe);
-				base.OnWebSockError(new SuperSocket.ClientEngine.ErrorEventArgs(abe));
+				LaunchCommon.LogError(Log.FormatError(ex), ex);
+				base.OnWebSockError(new SuperSocket.ClientEngine.ErrorEventArgs(ex));
 
 				CloseWeb();
 			}

@@ -92,8 +92,8 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                             GetPreviewRequest req = e.Request.Decode<GetPreviewRequest>();
                             e.Invoke(() =>
                             {
-                                string message = null;
-                                return Converter.GetPreview(req.TrackId, null, out message);
+                                string previewFilePath = null;
+                                return Converter.GetPreview(req.TrackId, null, out previewFilePath);
                             });
                             break;
                         }
@@ -378,14 +378,14 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                 client.SendTimeout = 60 * 1000;
 
                 //Connect
-                var async = client.BeginConnect(RequestUrls.RELAY_HOST, port, null, null);
-                async.AsyncWaitHandle.WaitOne(20*1000);
+                var connectResult = client.BeginConnect(RequestUrls.RELAY_HOST, port, null, null);
+                connectResult.AsyncWaitHandle.WaitOne(20*1000);
                 
                 //Too slow? Abort...
                 if (!client.Connected)
                     throw new TimeoutException("Timeout while trying to connect to Streamer");
                 
-                client.EndConnect(async);
+                client.EndConnect(connectResult);
 
                 //Send Header
                 string data = JsonSerializer.Serialize<StreamFileInfo>(fileInfo);

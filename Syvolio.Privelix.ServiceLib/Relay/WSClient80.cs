@@ -242,23 +242,23 @@ namespace Syvolio.Privelix.ServiceLib.Relay
             try
             {
                 System.Console.WriteLine("Message recevied:" + e.Message);
-                var rm = e.Message;
-                if (rm.StartsWith("pong_"))
+                var message = e.Message;
+                if (message.StartsWith("pong_"))
                 {                    
                     _pingEvent?.Set();
-                    if (rm == "pong_Authorization failed")
+                    if (message == "pong_Authorization failed")
                     {
                         try
                         {
-                            Logging.LogError("Keep alive failed. Received error from server: " + rm);
-                            onFailed(new SuperSocket.ClientEngine.ErrorEventArgs(new SecurityException("KeepAlive failed: " + rm)));
+                            Logging.LogError("Keep alive failed. Received error from server: " + message);
+                            onFailed(new SuperSocket.ClientEngine.ErrorEventArgs(new SecurityException("KeepAlive failed: " + message)));
                             Dispose();
                         }
                         catch { }
                     }
                     return;
                 }
-                _lastMsg = rm;
+                _lastMsg = message;
                 RequestEvent?.Set();
             }
             catch (Exception x)
