@@ -45,9 +45,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
             if (Proxy.IsInititalized && Proxy.ProxyUri != null)
             {
                 HomeServerServicesClient.LogPortOpeningProcess(0, string.Empty, string.Empty, port, string.Format("{0} - SETUP WEBSOCKET WITH PROXY '{1}' '{2}", who, Proxy.ProxyUri, Proxy.ProxyAddress));
-                MyHttpConnectProxy proxy2 = new MyHttpConnectProxy(new IPEndPoint(Proxy.ProxyAddress, Proxy.ProxyUri.Port));
-
-                _client.Proxy = proxy2;
+                _client.Proxy = new MyHttpConnectProxy(new IPEndPoint(Proxy.ProxyAddress, Proxy.ProxyUri.Port));
             }
 
             _client.Error += new EventHandler<ErrorEventArgs>(webSocketClient_Error);

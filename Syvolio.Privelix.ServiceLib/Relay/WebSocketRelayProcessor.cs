@@ -138,8 +138,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                         break;
                     case "PushUpdate":
                         string version = e.Command.Items["version"];
-                        string presult = service.PushUpdate(Session.Current.SecurityToken.ToString(), version);
-                        e.Response.SetData<string>(presult);
+                        e.Response.SetData<string>(service.PushUpdate(Session.Current.SecurityToken.ToString(), version));
                         break;
                     case "GetServerState":
                         {
@@ -178,8 +177,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                         }
                     case "CheckVersion":
                         {
-                            VersionResponse check = service.CheckVersion(Session.Current.SecurityToken.ToString());
-                            e.Response.SetData<VersionResponse>(check);
+                            e.Response.SetData<VersionResponse>(service.CheckVersion(Session.Current.SecurityToken.ToString()));
                             break;
                         }
                     case "GetArtwork":
