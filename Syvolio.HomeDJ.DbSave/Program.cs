@@ -279,10 +279,10 @@ namespace Syvolio.HomeDJ.DbSave
                     if (!string.IsNullOrEmpty(track.FilePath))
                         track.FilePath = Path.Combine(libraryPrefix, LocalDatabase.RelativeLibraryPath(track.FilePath));
 
-                    track.Artist = removeQuotas(track.Artist);
-                    track.Album = removeQuotas(track.Album);
-                    track.Name = removeQuotas(track.Name);
-                    track.Genre = removeQuotas(track.Genre);
+                    track.Artist = removeQuotes(track.Artist);
+                    track.Album = removeQuotes(track.Album);
+                    track.Name = removeQuotes(track.Name);
+                    track.Genre = removeQuotes(track.Genre);
                     sw.WriteLine(JsonSerializer.Serialize(track));
                     if (!AnalysisDuration.IsEligible(track.Seconds) || track.IsAudioBook) excludedSongs++;
                 }
@@ -307,7 +307,7 @@ namespace Syvolio.HomeDJ.DbSave
             if (analysis) track.FilePath = track.FilePath.Replace("_toprocess.mp3", "_final.mp3");
         }
 
-        static string removeQuotas(string str)
+        static string removeQuotes(string str)
         {
             if (string.IsNullOrWhiteSpace(str))
                 return str;

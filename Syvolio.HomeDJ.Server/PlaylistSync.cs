@@ -76,8 +76,8 @@ internal class PlaylistSync
         if (_folder is not null)
         {
             Logging.LogInfo(ClassName, "Start", $"Starting playlist sync...");
-            var Thr = new MyThread<int>("PlaylistDispatcher", Dispatcher);
-            Thr.Start(0);
+            var dispatcherThread = new MyThread<int>("PlaylistDispatcher", Dispatcher);
+            dispatcherThread.Start(0);
         }
         else
         {
@@ -130,15 +130,15 @@ internal class PlaylistSync
                            );
                         }
                         long lastUpdateDate = -1;
-                        foreach (GetPlaylistsData g in playlists)
+                        foreach (GetPlaylistsData playlist in playlists)
                         {
-                            Logging.LogInfo(ClassName, "Start", $"Syncing playlist: {g.n}");
-                            String M3U = $"{m3u_Folder}\\{g.u}\\{NormilizeFileName(g.n)}.m3u";
-                            String SMIL = $"{smil_Folder}\\{g.u}\\{NormilizeFileName(g.n)}.wpl";
-                            String Native = $"{foobar_Folder}\\{g.u}\\{NormilizeFileName(g.n)}.m3u";
+                            Logging.LogInfo(ClassName, "Start", $"Syncing playlist: {playlist.n}");
+                            String M3U = $"{m3u_Folder}\\{playlist.u}\\{NormilizeFileName(playlist.n)}.m3u";
+                            String SMIL = $"{smil_Folder}\\{playlist.u}\\{NormilizeFileName(playlist.n)}.wpl";
+                            String Native = $"{foobar_Folder}\\{playlist.u}\\{NormilizeFileName(playlist.n)}.m3u";
                             if (!IsWithinFolder(m3u_Folder, M3U) || !IsWithinFolder(smil_Folder, SMIL) || !IsWithinFolder(foobar_Folder, Native))
                             {
-                                Logging.LogError($"Skipping playlist {g.n}: user folder '{g.u}' is outside the playlist folder.");
+                                Logging.LogError($"Skipping playlist {playlist.n}: user folder '{playlist.u}' is outside the playlist folder.");
                                 continue;
                             }
 
@@ -148,20 +148,20 @@ internal class PlaylistSync
                             OldPlayListFiles.Remove(M3U);
                             OldPlayListFiles.Remove(SMIL);
                             OldPlayListFiles.Remove(Native);
-                            using (StreamWriter WPLStream = new StreamWriter(ShareOutput.CreateFile(M3U), Encoding.UTF8))
+                            using (StreamWriter m3uStream = new StreamWriter(ShareOutput.CreateFile(M3U), Encoding.UTF8))
                             {
-                                using (StreamWriter PlaylistFoobarStream = new StreamWriter(ShareOutput.CreateFile(Native), Encoding.UTF8))
+                                using (StreamWriter foobarStream = new StreamWriter(ShareOutput.CreateFile(Native), Encoding.UTF8))
                                 {
-                                    using Stream WPLFoobarStream = ShareOutput.CreateFile(SMIL);
-                                    XmlWriterSettings SettingsFoobarCreateSMIL = new XmlWriterSettings();
-                                    SettingsFoobarCreateSMIL.OmitXmlDeclaration = true;
-                                    SettingsFoobarCreateSMIL.NewLineHandling = NewLineHandling.Replace;
-                                    SettingsFoobarCreateSMIL.Indent = true;
-                                    SettingsFoobarCreateSMIL.IndentChars = " ";
-                                    using (XmlWriter writer = XmlWriter.Create(WPLFoobarStream, SettingsFoobarCreateSMIL))
+                                    using Stream wplStream = ShareOutput.CreateFile(SMIL);
+                                    XmlWriterSettings wplSettings = new XmlWriterSettings();
+                                    wplSettings.OmitXmlDeclaration = true;
+                                    wplSettings.NewLineHandling = NewLineHandling.Replace;
+                                    wplSettings.Indent = true;
+                                    wplSettings.IndentChars = " ";
+                                    using (XmlWriter writer = XmlWriter.Create(wplStream, wplSettings))
                                     {
-                                        WPLStream.WriteLine("#EXTM3U");
-                                        PlaylistFoobarStream.WriteLine("#EXTM3U");
+                                        m3uStream.WriteLine("#EXTM3U");
+                                        foobarStream.WriteLine("#EXTM3U");
                                         writer.WriteProcessingInstruction("wpl", "version=\"1.0\"");
                                         writer.WriteStartElement("smil");
 
@@ -170,22 +170,22 @@ internal class PlaylistSync
                                         writer.WriteAttributeString("name", "Generator");
                                         writer.WriteAttributeString("content", "Privelix Music Streaming Server");
                                         writer.WriteEndElement();
-                                        writer.WriteElementString("title", g.n);
+                                        writer.WriteElementString("title", playlist.n);
                                         writer.WriteEndElement();
 
                                         writer.WriteStartElement("body");
                                         writer.WriteStartElement("seq");
 
-                                        WritePlaylistDetails(writer, WPLStream, PlaylistFoobarStream, g.cid, g.id);
+                                        WritePlaylistDetails(writer, m3uStream, foobarStream, playlist.cid, playlist.id);
                                         writer.WriteEndElement();
                                         writer.WriteEndElement();
                                         writer.WriteEndElement();
                                     }
                                 }
                             }
-                            if (lastUpdateDate < g.c)
+                            if (lastUpdateDate < playlist.c)
                             {
-                                lastUpdateDate = g.c;
+                                lastUpdateDate = playlist.c;
                             }
                         }
                         if (lastUpdateDate > _lastChangedDate)

@@ -45,21 +45,21 @@ namespace Syvolio.Privelix.WebArt
 
 			try
 			{
-				var arr = File.ReadAllLines(ctlFilePath, Encoding.UTF8);
-				if (arr.Length < 3)
+				var controlLines = File.ReadAllLines(ctlFilePath, Encoding.UTF8);
+				if (controlLines.Length < 3)
 					return;
-				var artistName = arr[0];
-				var albumName = arr[1];
+				var artistName = controlLines[0];
+				var albumName = controlLines[1];
 				var songName = string.Empty;
 
                 for (; ; )
                 {
 
-                    var data = string.Format("{0} {1} {2}", artistName, albumName, songName);
+                    var query = string.Format("{0} {1} {2}", artistName, albumName, songName);
 
-                    Logging.LogInfo(ClassName, "Main", "Search string: " + data);
+                    Logging.LogInfo(ClassName, "Main", "Search string: " + query);
 
-                    string cachedFilePath = Path.Combine(System.IO.Path.GetTempPath(), "Privelix", HashToFileNameCI(data) + ".tmp");
+                    string cachedFilePath = Path.Combine(System.IO.Path.GetTempPath(), "Privelix", HashToFileNameCI(query) + ".tmp");
                     var cachedFilesDirectory = System.IO.Path.GetDirectoryName(cachedFilePath);
 
                     try { if (!System.IO.Directory.Exists(cachedFilesDirectory)) System.IO.Directory.CreateDirectory(cachedFilesDirectory); } catch { }
@@ -84,7 +84,7 @@ namespace Syvolio.Privelix.WebArt
                         return;
                     }
 
-                    var html = Program.GetString(string.Format(format, HttpUtility.UrlEncode(data)), null);
+                    var html = Program.GetString(string.Format(format, HttpUtility.UrlEncode(query)), null);
                     var doc = new HtmlDocument();
                     doc.LoadHtml(html);
 
@@ -98,8 +98,8 @@ namespace Syvolio.Privelix.WebArt
                         var metaData = JsonSerializer.Deserialize<Metadata>(div.InnerText);
                         if (metaData != null && metaData.oh >= 300 && metaData.ow >= 300)
                         {
-                            var m = metaData.ity != null ? metaData.ity.ToLower() : "";
-                            if (m == "jpg" || m == "jpeg" || m == "png")
+                            var imageType = metaData.ity != null ? metaData.ity.ToLower() : "";
+                            if (imageType == "jpg" || imageType == "jpeg" || imageType == "png")
                             {
                                 if (!string.IsNullOrEmpty(metaData.ou))
                                     urls.Add(metaData.ou);
@@ -108,7 +108,7 @@ namespace Syvolio.Privelix.WebArt
                     }
 
                     var reqId = Guid.NewGuid();
-                    Logging.LogInfo(ClassName, "Main", string.Format("{0} - Found {1} urls for query: {2}", reqId, urls.Count, data));
+                    Logging.LogInfo(ClassName, "Main", string.Format("{0} - Found {1} urls for query: {2}", reqId, urls.Count, query));
 
                     if (urls.Count > 0)
                     {
