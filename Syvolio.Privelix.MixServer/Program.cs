@@ -91,7 +91,7 @@ public static class Program
         LibraryStatusRepository statistics = new(store);
         MixCatalogCache cache = new(new MixCatalogRepository(store));
         WebApplication app = null;
-        for (int port = settings.InitialPort; port <= 65535; port++)
+        for (int port = settings.InitialPort; port <= IPEndPoint.MaxPort; port++)
         {
             WebApplicationBuilder builder = WebApplication.CreateSlimBuilder(args);
             builder.WebHost.ConfigureKestrel(options =>
@@ -104,8 +104,8 @@ public static class Program
             app = builder.Build();
             app.Logger.LogInformation(
                 "MixServer using analysis version {AnalysisVersion}, similarity version {SimilarityVersion}",
-                1,
-                5);
+                AnalysisFormat.Version,
+                SimilarityFormat.Version);
             string token = settings.AccessToken;
             RefreshCoordinator coordinator = new(cache, settings, app.Logger);
             SemaphoreSlim mixing = new(1, 1);
@@ -121,7 +121,7 @@ public static class Program
                 await next(context);
             });
             MixServerStatus StatusResponse() => new(
-                statistics.Read(1, 5).Ready,
+                statistics.Read(AnalysisFormat.Version, SimilarityFormat.Version).Ready,
                  coordinator.Ready);
             app.MapGet("/status", StatusResponse);
             app.MapGet("/contains", (string key) =>
