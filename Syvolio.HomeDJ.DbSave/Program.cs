@@ -320,7 +320,6 @@ namespace Syvolio.HomeDJ.DbSave
 
         static void SendZipViaWcf(string filePath, TcpFileUploadTypes type, bool uploadOnly)
         {
-            byte[] buffer = new byte[65535];
             using var client = FileUploadClient.GetInstance();
             Console.WriteLine("Upload started: " + filePath);
 
