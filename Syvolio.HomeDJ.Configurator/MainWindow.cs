@@ -47,12 +47,12 @@ namespace Syvolio.HomeDJ.Configurator
         {
             InitializeComponent();
 
-            TabPage tbp2 = new TabPage("Database");
-            tbp2.Controls.Add(new DatabaseTableViewer());
-            TabPage tbp3 = new TabPage("Maintenance");
-            tbp3.Controls.Add(new DatabaseMaintenancePanel());
-            _tabs.TabPages.Add(tbp3);
-            _tabs.TabPages.Add(tbp2);
+            TabPage databaseTab = new TabPage("Database");
+            databaseTab.Controls.Add(new DatabaseTableViewer());
+            TabPage maintenanceTab = new TabPage("Maintenance");
+            maintenanceTab.Controls.Add(new DatabaseMaintenancePanel());
+            _tabs.TabPages.Add(maintenanceTab);
+            _tabs.TabPages.Add(databaseTab);
             ConfigureResizableLayout();
             ConfigureLiveWorkers();
         }
@@ -371,7 +371,7 @@ namespace Syvolio.HomeDJ.Configurator
                 {
                     return;
                 }
-                var remove = string.Empty;
+                var ruleId = string.Empty;
                 if (_port.IsChanged && _port.Value > 0)
                 {
                     _port.Save();
@@ -385,8 +385,8 @@ namespace Syvolio.HomeDJ.Configurator
                     FirewallUtils.ClosePort(_port.Value);
                     try
                     {
-                        FirewallUtils.OpenWinFirewallPort(_port.Value, ref remove, "Closing Config");
-                        FirewallUtils.OpenRouterFirewallPort(_port.Value, remove, "Closing Config");
+                        FirewallUtils.OpenWinFirewallPort(_port.Value, ref ruleId, "Closing Config");
+                        FirewallUtils.OpenRouterFirewallPort(_port.Value, ruleId, "Closing Config");
                     }
                     catch (Exception ex)
                     {
@@ -530,9 +530,9 @@ namespace Syvolio.HomeDJ.Configurator
                     if (!string.IsNullOrEmpty(progress))
                     {
                         string[] parts = progress.Split(' ');
-                        int w = int.Parse(parts[0]);
-                        int c = int.Parse(parts[1]);
-                        return w > 0 ? Math.Clamp((int)(c * 100L / w), 0, 100) : 0;
+                        int total = int.Parse(parts[0]);
+                        int current = int.Parse(parts[1]);
+                        return total > 0 ? Math.Clamp((int)(current * 100L / total), 0, 100) : 0;
                     }
 
                     return 100;
@@ -673,7 +673,7 @@ namespace Syvolio.HomeDJ.Configurator
             }
         }
 
-        private void _priorityLow_CheckedChanged(object sender, EventArgs e)
+        private void _enableReplayGainScan_CheckedChanged(object sender, EventArgs e)
         {
             if (DesignMode) return;
             StreamerSettings.EnableReplayGainScan = _enableReplayGainScan.Checked;
@@ -732,10 +732,10 @@ namespace Syvolio.HomeDJ.Configurator
                 _users = e.Result as FriendModel[];
                 if (_users != null)
                 {
-                    foreach (FriendModel o in _users)
+                    foreach (FriendModel user in _users)
                     {
-                        int row = _usersList.Rows.Add(o.UserName, o.Created.ToLocalTime(), o.IsFullDownload, o.LastSignIn.ToLocalTime(), o.IsOnline);
-                        _usersList.Rows[row].Tag = o;
+                        int row = _usersList.Rows.Add(user.UserName, user.Created.ToLocalTime(), user.IsFullDownload, user.LastSignIn.ToLocalTime(), user.IsOnline);
+                        _usersList.Rows[row].Tag = user;
                     }
                 }
 
@@ -815,7 +815,7 @@ namespace Syvolio.HomeDJ.Configurator
             }
         }
 
-        private void __updateUserWorker_Complete(object sender, RunWorkerCompletedEventArgs e)
+        private void _updateUserWorker_Complete(object sender, RunWorkerCompletedEventArgs e)
         {
             _wait.Close();
             var err = e.Result as Exception;
@@ -997,9 +997,9 @@ namespace Syvolio.HomeDJ.Configurator
                 }
 
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                Logging.LogError(x.Message, x);
+                Logging.LogError(ex.Message, ex);
             }
 
         }
@@ -1722,15 +1722,15 @@ namespace Syvolio.HomeDJ.Configurator
                     }
                 }
             };
-            Panel panel5 = new()
+            Panel analysisPanel = new()
             {
                 Name = "AnalysisStrengthPanel",
                 AutoSize = true,
                 AutoSizeMode = AutoSizeMode.GrowAndShrink,
                 Padding = new Padding(LayoutUnits(4))
             };
-            panel5.Controls.Add(analysisContent);
-            FillCell(options, panel5, 0);
+            analysisPanel.Controls.Add(analysisContent);
+            FillCell(options, analysisPanel, 0);
             Panel[] panels = { panel3, this.panel5, _panelReplayGain, _panelArtworkSearch };
             Label[] titles = { label2, label7, label23, label8 };
             Label[] descriptions = { label4, label6, label22, label3 };
@@ -2754,7 +2754,7 @@ namespace Syvolio.HomeDJ.Configurator
             _enableReplayGainScan.TabIndex = 7;
             _enableReplayGainScan.TextAlign = ContentAlignment.MiddleCenter;
             _enableReplayGainScan.UseVisualStyleBackColor = true;
-            _enableReplayGainScan.CheckedChanged += new EventHandler(_priorityLow_CheckedChanged);
+            _enableReplayGainScan.CheckedChanged += new EventHandler(_enableReplayGainScan_CheckedChanged);
             // 
             // _panelCueSupportForPL
             // 
@@ -3058,7 +3058,7 @@ namespace Syvolio.HomeDJ.Configurator
             // _updateUserWorker
             // 
             _updateUserWorker.DoWork += new DoWorkEventHandler(_updateUserWorker_DoWork);
-            _updateUserWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(__updateUserWorker_Complete);
+            _updateUserWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(_updateUserWorker_Complete);
             // 
             // _dbStatusWorker
             // 

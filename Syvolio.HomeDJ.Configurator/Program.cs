@@ -14,22 +14,22 @@ namespace Syvolio.HomeDJ.Configurator
         private static bool IsApplicationAlreadyRunning()
         {
             string processName = Process.GetCurrentProcess().ProcessName;
-            Process[] prs = new Process[1];
-            int seconds = 0;
-            while (prs.Length != 0)
+            Process[] processes = new Process[1];
+            int attempts = 0;
+            while (processes.Length != 0)
             {
-                prs = ConfiguratorTheme.IsMono ? MonoProcesses() : Process.GetProcessesByName(processName);
-                if (prs.Length > 1) //There wil always be 1
+                processes = ConfiguratorTheme.IsMono ? MonoProcesses() : Process.GetProcessesByName(processName);
+                if (processes.Length > 1) //There wil always be 1
                 {
                     Thread.Sleep(2000);
-                    seconds++;
-                    if (seconds > 3)
+                    attempts++;
+                    if (attempts > 3)
                         return true; //Another process
                 }
                 else
                     return false; //This process only
             }
-            return prs.Length == 0;
+            return processes.Length == 0;
         }
 
         // Mono names other mono processes after the runtime ("mono-sgen"); their command lines name the program.
@@ -119,13 +119,13 @@ namespace Syvolio.HomeDJ.Configurator
             try
             {
                 Uri p = null;
-                var pac = WebRequest.GetSystemWebProxy();
-                if (pac != null)
+                var systemProxy = WebRequest.GetSystemWebProxy();
+                if (systemProxy != null)
                 {
-                    Uri d = new Uri("http://www.google.com");
-                    var ap = pac.GetProxy(d);
-                    if (!d.Equals(ap))
-                        p = ap;
+                    Uri target = new Uri("http://www.google.com");
+                    var proxy = systemProxy.GetProxy(target);
+                    if (!target.Equals(proxy))
+                        p = proxy;
                 }
                 if (p != null)
                     Syvolio.HomeDJ.Configuration.StreamerSettings.ProxyAddress = p;

@@ -78,7 +78,7 @@ namespace Syvolio.HomeDJ.Configurator
             }
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void _cancel_Click(object sender, EventArgs e)
         {
             Canceled = true;
             Close();
@@ -396,7 +396,7 @@ namespace Syvolio.HomeDJ.Configurator
             _cancel.Text = "Cancel";
             _cancel.UseCompatibleTextRendering = true;
             _cancel.UseVisualStyleBackColor = true;
-            _cancel.Click += button2_Click;
+            _cancel.Click += _cancel_Click;
             // 
             // _unreg
             // 

@@ -303,10 +303,10 @@ namespace updater
             string fileName = AppDomain.CurrentDomain.BaseDirectory + @"update.zip";
             Log(false, $"About to get update {fileName}");
 
-            using (var _authClient = new ServiceClient<IAuthService>("HomeDJ", "AuthService.svc"))
+            using (var authClient = new ServiceClient<IAuthService>("HomeDJ", "AuthService.svc"))
             {
                 using (Stream fsOut = File.Create(fileName))
-                using (Stream fsIn = _authClient.AsInterface.DownloadUpdate(_ip, _version))
+                using (Stream fsIn = authClient.AsInterface.DownloadUpdate(_ip, _version))
                 {
                     fsIn.CopyTo(fsOut);
                 }

@@ -69,11 +69,11 @@ namespace shortcuts
 
             link = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "HomeDJ", "HomeDJ Configuration.lnk");
 
-            string pp = Path.GetDirectoryName(link);
+            string programsFolder = Path.GetDirectoryName(link);
 
-            if (!Directory.Exists(pp))
+            if (!Directory.Exists(programsFolder))
             {
-                Directory.CreateDirectory(pp);
+                Directory.CreateDirectory(programsFolder);
             }
 
             IWshShortcut shortcutStartMenu = (IWshShortcut)shell.CreateShortcut(link);

@@ -50,7 +50,7 @@ namespace Syvolio.HomeDJ.Configurator.Controls
             }
         }
 
-        private void _port_KeyDown(object sender, KeyPressEventArgs e)
+        private void _port_KeyPress(object sender, KeyPressEventArgs e)
         {
             switch (e.KeyChar)
             {
@@ -211,7 +211,7 @@ namespace Syvolio.HomeDJ.Configurator.Controls
             _port.Size = new Size(51, 20);
             _port.TabIndex = 2;
             _port.TextChanged += new EventHandler(_port_TextChanged);
-            _port.KeyPress += new KeyPressEventHandler(_port_KeyDown);
+            _port.KeyPress += new KeyPressEventHandler(_port_KeyPress);
             // 
             // groupBox3
             // 
