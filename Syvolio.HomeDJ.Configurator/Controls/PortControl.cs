@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Syvolio.HomeDJ.Configuration;
 using Syvolio.HomeDJ.Configurator.Properties;
 using System.IO;
+using System.Net;
 
 namespace Syvolio.HomeDJ.Configurator.Controls
 {
@@ -41,7 +42,7 @@ namespace Syvolio.HomeDJ.Configurator.Controls
                 try
                 {
                     int port = Convert.ToInt32(_port.Text);
-                    return port <= 65535 ? port : 0;
+                    return port <= IPEndPoint.MaxPort ? port : 0;
                 }
                 catch
                 {
@@ -96,7 +97,7 @@ namespace Syvolio.HomeDJ.Configurator.Controls
             if (_loading)
                 return;
             int port;
-            if (!string.IsNullOrEmpty(_port.Text) && int.TryParse(_port.Text, out port) && port > 0 && port <= 65535)
+            if (!string.IsNullOrEmpty(_port.Text) && int.TryParse(_port.Text, out port) && port > 0 && port <= IPEndPoint.MaxPort)
             {
                 IsChanged = true;
                 if (Changed != null)
