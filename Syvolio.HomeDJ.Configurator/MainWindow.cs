@@ -87,7 +87,6 @@ namespace Syvolio.HomeDJ.Configurator
         {
             if (_folders.IsChanged || _port.IsChanged || _loginTab.IsChanged)
             {
-                var remove = string.Empty;
                 if (_port.IsChanged && _port.Value > 0)
                 {
                     _port.Save();
@@ -418,7 +417,6 @@ namespace Syvolio.HomeDJ.Configurator
         {
             if (_folders.IsChanged || _port.IsChanged || _loginTab.IsChanged)
             {
-                var remove = string.Empty;
                 if (_port.IsChanged && _port.Value > 0)
                 {
                     _port.Save();
