@@ -29,11 +29,11 @@ public class ClientSettings
                 {
                     try
                     {
-                        using (var settings = new WebApiClient<IUtilsController>())
+                        using (var api = new WebApiClient<IUtilsController>())
                         {
-                            var client = settings.Api.GetAllSettings();
+                            var encryptedSettings = api.Api.GetAllSettings();
                             var decrypt = new Crypto(Class1.Sec1);
-                            var values = JsonConvert.DeserializeObject<KeyValuePair<string, string>[]>(decrypt.DecryptFromBase64(client));
+                            var values = JsonConvert.DeserializeObject<KeyValuePair<string, string>[]>(decrypt.DecryptFromBase64(encryptedSettings));
                             _settings = new Dictionary<string, string>();
                             foreach (var pair in values)
                             {
@@ -47,7 +47,7 @@ public class ClientSettings
                                 }
                             }
 
-                            File.WriteAllText(LastGoodKnownSettingsFilePath, client, Encoding.UTF8);
+                            File.WriteAllText(LastGoodKnownSettingsFilePath, encryptedSettings, Encoding.UTF8);
                         }
 
                         return _settings;

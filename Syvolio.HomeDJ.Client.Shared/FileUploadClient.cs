@@ -28,13 +28,13 @@ namespace Syvolio.HomeDJ.Client.Shared
             return serviceClient;
         }
 
-        FileUploadClient() : base(GetBidning(), "streamer", "FileStreamingService.svc")
+        FileUploadClient() : base(GetBinding(), "streamer", "FileStreamingService.svc")
             {}
 
-        protected FileUploadClient(string app) : base(GetBidning(), app, "FileStreamingService.svc")
+        protected FileUploadClient(string app) : base(GetBinding(), app, "FileStreamingService.svc")
             {}
 
-        static BasicHttpBinding GetBidning()
+        static BasicHttpBinding GetBinding()
         {
             ProxyUtility.Init();
 

@@ -526,28 +526,28 @@ namespace Syvolio.HomeDJ.Client.Shared
                     System.Threading.Thread.Sleep(1000 * 15);
 
                     // Read and monitor file. If we see a change for a folder that is a monitored folder, then start a scan.
-                    string[] fi = Directory.GetFiles(changeQueueFolder);
+                    string[] queuedFiles = Directory.GetFiles(changeQueueFolder);
                     bool startScan = false;
 
-                    foreach(var file in fi)
+                    foreach(var file in queuedFiles)
                     {
-                        string fl = File.ReadAllText(file, Encoding.UTF8);
-                        string fe = Path.GetExtension(fl);
+                        string changedPath = File.ReadAllText(file, Encoding.UTF8);
+                        string changedExtension = Path.GetExtension(changedPath);
 
                         // A system watcher event saw a file under a configured folder. trigger a scan.
                         bool isSubFolder = false;
                         foreach (string folder in Folders)
                         {
-                            if (fl.StartsWith(folder))
+                            if (changedPath.StartsWith(folder))
                             {
-                                Enterprise.Diagnostics.Logging.LogInfo(fl + " is Privelix folder. Will start scan.");
+                                Enterprise.Diagnostics.Logging.LogInfo(changedPath + " is Privelix folder. Will start scan.");
                                 isSubFolder = true;
                                 break;
                             }
                         }
-                        if (isSubFolder || supportedExtensions.Contains(fe))
+                        if (isSubFolder || supportedExtensions.Contains(changedExtension))
                         {
-                            Enterprise.Diagnostics.Logging.LogInfo(ClassName, "watcher_Changed", "FILE SYSTEM WATCHER DETECTED CHANGE IN: " + fl);
+                            Enterprise.Diagnostics.Logging.LogInfo(ClassName, "watcher_Changed", "FILE SYSTEM WATCHER DETECTED CHANGE IN: " + changedPath);
                             startScan = true;
                             break;
                         }
@@ -572,7 +572,7 @@ namespace Syvolio.HomeDJ.Client.Shared
                         catch { }
                     }
 
-                    foreach (var file in fi)
+                    foreach (var file in queuedFiles)
                     {
                         // Remove processed queue file.
                         File.Delete(file);

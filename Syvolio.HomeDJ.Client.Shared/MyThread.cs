@@ -26,9 +26,9 @@ namespace Syvolio.HomeDJ.Client.Shared
             _assemblyName = Assembly.GetEntryAssembly().FullName;
             try
             {
-                var x = _assemblyName.Split(',');
-                _assemblyName = x[0];
-                _version = x[1].Split('=')[1];
+                var nameParts = _assemblyName.Split(',');
+                _assemblyName = nameParts[0];
+                _version = nameParts[1].Split('=')[1];
             }
             catch { }
             _id = Guid.NewGuid();

@@ -26,17 +26,17 @@ namespace Syvolio.HomeDJ.Client.Shared
         }
 
         public ServiceClient(string app, bool home) 
-            : base(GetBidning(), new EndpointAddress(GetHost() + app + "/SrvService.svc")) 
+            : base(GetBinding(), new EndpointAddress(GetHost() + app + "/SrvService.svc")) 
         {
         }
 
         public ServiceClient(string url, string app, bool home)
-            : base(GetBidning(), new EndpointAddress(url + app + "/SrvService.svc"))
+            : base(GetBinding(), new EndpointAddress(url + app + "/SrvService.svc"))
         {
         }
 
         public ServiceClient(string app, string svcFile)
-            : base(GetBidning(), new EndpointAddress(GetHost() + app + "/" + svcFile))
+            : base(GetBinding(), new EndpointAddress(GetHost() + app + "/" + svcFile))
         {
             ProxyUtility.Init();
             restClient = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler
@@ -65,7 +65,7 @@ namespace Syvolio.HomeDJ.Client.Shared
         {
         }
 #endregion 
-        private static BasicHttpBinding GetBidning()
+        private static BasicHttpBinding GetBinding()
         {
             ProxyUtility.Init();
 

@@ -124,14 +124,14 @@ namespace Syvolio.HomeDJ.Client.Shared
         {
             int port = 65001;
             byte[] buffer = new byte[0x10000];
-            TcpClient _tcp = null;
+            TcpClient tcp = null;
             try
             {
-                _tcp = new TcpClient();
-                _tcp.ReceiveTimeout = 60000;
-                _tcp.SendTimeout = 60000;
+                tcp = new TcpClient();
+                tcp.ReceiveTimeout = 60000;
+                tcp.SendTimeout = 60000;
 
-                _tcp.Connect(RequestUrls.TCP_HOST, port);                
+                tcp.Connect(RequestUrls.TCP_HOST, port);                
 
                 // create authentication message
                 string message = StreamerSettings.UserName + "@SEP@" + _type.Stringitify();
@@ -140,13 +140,13 @@ namespace Syvolio.HomeDJ.Client.Shared
 
 
                 // send auth message
-                if (_tcp.Client.Send(bytes) > 0)
+                if (tcp.Client.Send(bytes) > 0)
                 {
                     // wait for response
-                    int receivedByte = _tcp.Client.Receive(buffer, 0, buffer.Length, SocketFlags.None);
-                    if (receivedByte > 0)
+                    int bytesReceived = tcp.Client.Receive(buffer, 0, buffer.Length, SocketFlags.None);
+                    if (bytesReceived > 0)
                     {
-                        string response = Encoding.UTF8.GetString(buffer, 0, receivedByte);
+                        string response = Encoding.UTF8.GetString(buffer, 0, bytesReceived);
 
                         if (response != "OK")
                         {
@@ -164,14 +164,14 @@ namespace Syvolio.HomeDJ.Client.Shared
                 }
 
                 // return tcp 
-                return _tcp;
+                return tcp;
             }
             catch (Exception ex)
             {
                 Logging.LogError(ex.Message, ex);
 
                 // dispose
-                if (_tcp != null) _tcp.Close();
+                if (tcp != null) tcp.Close();
                 this.Dispose();
 
                 // throw

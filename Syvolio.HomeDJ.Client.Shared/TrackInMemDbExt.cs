@@ -23,12 +23,12 @@ namespace Syvolio.HomeDJ.Client.Shared
     {
         public static  string GetFilePath(this TrackInMemDb2 instance,  Guid token, string artist, long  hash, string album, string name)
         {
-            var track = GetFilePath(token, artist, hash, album, name);
-            if (track == null)
+            var path = GetFilePath(token, artist, hash, album, name);
+            if (path == null)
             {
                 throw new NotFoundException(string.Format("No tracks found for '{0}/{1}/{2}'", artist, album, name));
             }
-            return track;
+            return path;
         }	
 
         public static  TrackInMemDbItem3 GetTrack(this TrackInMemDb2 instance, Guid token, string artist, long hash, string album, string name, bool notUsed

@@ -94,7 +94,7 @@ namespace Syvolio.HomeDJ.Client.UnEncrypted.MIP
 		public string[] Mix(string[] files, int size, int style, int variety, bool mixgenre, int rejectsize)
 		{
 
-			List<string> js = new List<string>();
+			List<string> mixFiles = new List<string>();
 
 			string mixResult = null;
 			// the test logic has been reversed to maintain Enterprise Compatibility
@@ -129,15 +129,15 @@ namespace Syvolio.HomeDJ.Client.UnEncrypted.MIP
 			if (mixResult != null)
 			{
 				// parse out the results
-				var files2 = mixResult.Split(new char[] { '\n' });
-				foreach (string result in files2)
+				var lines = mixResult.Split(new char[] { '\n' });
+				foreach (string result in lines)
 				{
 					if(!string.IsNullOrEmpty(result))
-						js.Add(result);
+						mixFiles.Add(result);
 				}
 			}
 
-			return js.ToArray();
+			return mixFiles.ToArray();
 		}
 	}
 }

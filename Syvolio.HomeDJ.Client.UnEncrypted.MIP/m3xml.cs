@@ -38,9 +38,9 @@ namespace Syvolio.HomeDJ.Client.UnEncrypted.MIP
 			public static Song[] Load(string fileName)
 			{
 				List<m3xml.Song> songs = new List<Song>();
-				using (var writer = File.OpenText(fileName))
+				using (var reader = File.OpenText(fileName))
 				{
-					var xmlReader = XmlReader.Create(writer);
+					var xmlReader = XmlReader.Create(reader);
 					var serializer = new XmlSerializer(typeof(Song));
 					xmlReader.ReadToDescendant("cache");
 					// Moves the reader to the next descendant song element.    

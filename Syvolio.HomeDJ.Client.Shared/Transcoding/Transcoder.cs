@@ -65,27 +65,27 @@ namespace Syvolio.HomeDJ.Client.Shared.Transcoding
                 long fNameKey = 0;
                 Crypto.GetFolderEncodedName(Path.GetDirectoryName(inFile), out fNameKey);
 
-                CueSheet c;
+                CueSheet cue;
                 string isoCue = LibraryStore.Current.Cue(inFile);
                 if (isoCue == null)
                 {
-                    c = IsoExtractor.GetIsoCue(inFile, out int trackTotalCount);
-                    LibraryStore.Current.SaveCue(inFile, c.ToString(), SourceFile.Read<long>(inFile, StreamerSettings.GetCredential(Utilities.GetUNCShare(inFile)), () => new FileInfo(inFile).LastWriteTimeUtc.Ticks));
+                    cue = IsoExtractor.GetIsoCue(inFile, out int trackTotalCount);
+                    LibraryStore.Current.SaveCue(inFile, cue.ToString(), SourceFile.Read<long>(inFile, StreamerSettings.GetCredential(Utilities.GetUNCShare(inFile)), () => new FileInfo(inFile).LastWriteTimeUtc.Ticks));
                 }
                 else
-                    c = IsoExtractor.ReadStoredCue(isoCue);
-                _sourceBitrate = c.Bitrate;
-                _bps = c.BitsPerSecond;
-                _freq = c.SampleRate;
+                    cue = IsoExtractor.ReadStoredCue(isoCue);
+                _sourceBitrate = cue.Bitrate;
+                _bps = cue.BitsPerSecond;
+                _freq = cue.SampleRate;
 
                 if (quality == OutQuality.Preview)
                 {
                     cueStart -= previewOffset;
                 }
                 if (cueStart < 0) cueStart = 0;
-                int reindex = c.GetIndexByStartTime(TimeSpan.FromSeconds(cueStart));
+                int reindex = cue.GetIndexByStartTime(TimeSpan.FromSeconds(cueStart));
                 if (reindex < 0)
-                    throw new NotFoundException("Unable to find track index in cue: " + c + " for start time: " + cueStart);
+                    throw new NotFoundException("Unable to find track index in cue: " + cue + " for start time: " + cueStart);
 
                 LogInfo("Found track index: " + reindex + " for ISO cue start: " + cueStart);
                 //Since we extract only a single track, now the starting point is 0 for the new isotrack extracted file.
