@@ -70,8 +70,7 @@ namespace Syvolio.HomeDJ.Client.Shared
                 {
                     using (var client = new WebApiClient<IUtilsController>())
                     {
-                        var port = client.Api.RelayGetBestServer();
-                        return port;
+                        return client.Api.RelayGetBestServer();
                     }
                 }
                 catch

@@ -204,8 +204,7 @@ namespace Syvolio.HomeDJ.Client.Shared
                     byte[] response = webClient.UploadFile(url,"POST", filePath);
 
 
-                    var rev = Encoding.UTF8.GetString(response).Replace("\"", "");
-                    return rev;
+                    return Encoding.UTF8.GetString(response).Replace("\"", "");
                     
                                 
                 }
@@ -278,8 +277,7 @@ namespace Syvolio.HomeDJ.Client.Shared
                     }
                     }
                                 
-                    var rev = "sdf";
-                    return rev;
+                    return "sdf";
                 }
             }
             return "";

@@ -48,8 +48,7 @@ namespace Syvolio.HomeDJ.Client.Shared.WSC
             if (Enterprise.Net.Proxy.IsInititalized && (Enterprise.Net.Proxy.ProxyUri != null))
             {
 
-                var http = new MyHttpConnectProxy(new System.Net.IPEndPoint(Enterprise.Net.Proxy.ProxyAddress, Enterprise.Net.Proxy.ProxyUri.Port));
-                _client.Proxy = http;
+                _client.Proxy = new MyHttpConnectProxy(new System.Net.IPEndPoint(Enterprise.Net.Proxy.ProxyAddress, Enterprise.Net.Proxy.ProxyUri.Port));
             }
             _client.Opened += _client_Opened;
             _client.Error += _client_Error;

@@ -40,8 +40,7 @@ namespace Syvolio.HomeDJ.Extensions.Library
             {
                 using var api = new Syvolio.HomeDJ.Client.Shared.WebApiClient<Syvolio.Privelix.Client.Interfaces.IRgController>();
                 Enterprise.Diagnostics.Logging.LogInfo(ClassName, "GetReplayGain", $"API: GetReplayGain: {track.TrackId}");
-                var ret = api.Api.Get(StreamerSettings.Token, track.TrackId);
-                return ret;
+                return api.Api.Get(StreamerSettings.Token, track.TrackId);
             }
             catch (Exception e)
             {
