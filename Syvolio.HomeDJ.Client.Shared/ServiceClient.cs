@@ -71,7 +71,7 @@ namespace Syvolio.HomeDJ.Client.Shared
 
             BasicHttpBinding b = new BasicHttpBinding
             {
-                MaxReceivedMessageSize = 2147483647,
+                MaxReceivedMessageSize = int.MaxValue,
                 UseDefaultWebProxy = Proxy.UseDefaultWebProxy
             };
             return b;

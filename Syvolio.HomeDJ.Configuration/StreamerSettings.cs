@@ -544,7 +544,7 @@ namespace Syvolio.HomeDJ.Configuration
 				{
 					int.TryParse(data, out port);
 				}
-				if(port <= 0 || port > 65535)
+				if(port <= 0 || port > IPEndPoint.MaxPort)
 				{
 					port = 11965;
 					ServerPort = port;
