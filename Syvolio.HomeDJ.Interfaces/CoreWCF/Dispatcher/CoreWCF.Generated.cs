@@ -7,14 +7,14 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
-            long folderUid = inputs[1] == null ? default(long) : ((long)inputs[1]);
-            string search = inputs[2] == null ? null : ((string)inputs[2]);
-            int currentPage = inputs[3] == null ? default(int) : ((int)inputs[3]);
-            int take = inputs[4] == null ? default(int) : ((int)inputs[4]);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            long id = inputs[1] == null ? default(long) : ((long)inputs[1]);
+            string searchText = inputs[2] == null ? null : ((string)inputs[2]);
+            int offset = inputs[3] == null ? default(int) : ((int)inputs[3]);
+            int limit = inputs[4] == null ? default(int) : ((int)inputs[4]);
             global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum orderBy = inputs[5] == null ? default(global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum) : ((global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum)inputs[5]);
-            bool ignoreTrackFolder = inputs[6] == null ? default(bool) : ((bool)inputs[6]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IFolderService)instance).SearchStartWith(deviceUid, folderUid, search, currentPage, take, orderBy, ignoreTrackFolder);
+            bool favOnly = inputs[6] == null ? default(bool) : ((bool)inputs[6]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IFolderService)instance).SearchStartWith(token, id, searchText, offset, limit, orderBy, favOnly);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -34,11 +34,11 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
-            string search = inputs[1] == null ? null : ((string)inputs[1]);
-            int orderBy = inputs[2] == null ? default(int) : ((int)inputs[2]);
-            bool ignoreTrackFolder = inputs[3] == null ? default(bool) : ((bool)inputs[3]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IFolderService)instance).GetLetters(deviceUid, search, orderBy, ignoreTrackFolder);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            string startsWith = inputs[1] == null ? null : ((string)inputs[1]);
+            int id = inputs[2] == null ? default(int) : ((int)inputs[2]);
+            bool favOnly = inputs[3] == null ? default(bool) : ((bool)inputs[3]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IFolderService)instance).GetLetters(token, startsWith, id, favOnly);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -58,9 +58,9 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
-            long trackUid = inputs[1] == null ? default(long) : ((long)inputs[1]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IFolderService)instance).GetTrackFolders(deviceUid, trackUid);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            long trackId = inputs[1] == null ? default(long) : ((long)inputs[1]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IFolderService)instance).GetTrackFolders(token, trackId);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -80,10 +80,10 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
             global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum orderBy = inputs[1] == null ? default(global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum) : ((global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum)inputs[1]);
-            bool ignoreTrackFolder = inputs[2] == null ? default(bool) : ((bool)inputs[2]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetList(deviceUid, orderBy, ignoreTrackFolder);
+            bool favOnly = inputs[2] == null ? default(bool) : ((bool)inputs[2]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetList(token, orderBy, favOnly);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -103,11 +103,11 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
             string search = inputs[1] == null ? null : ((string)inputs[1]);
             global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum orderBy = inputs[2] == null ? default(global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum) : ((global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum)inputs[2]);
-            bool ignoreTrackFolder = inputs[3] == null ? default(bool) : ((bool)inputs[3]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).Search(deviceUid, search, orderBy, ignoreTrackFolder);
+            bool favOnly = inputs[3] == null ? default(bool) : ((bool)inputs[3]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).Search(token, search, orderBy, favOnly);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -127,10 +127,10 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
-            long trackUid = inputs[1] == null ? default(long) : ((long)inputs[1]);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            long trackId = inputs[1] == null ? default(long) : ((long)inputs[1]);
             global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum orderBy = inputs[2] == null ? default(global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum) : ((global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum)inputs[2]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetListByTrackId(deviceUid, trackUid, orderBy);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetListByTrackId(token, trackId, orderBy);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -150,9 +150,9 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
-            int uid = inputs[1] == null ? default(int) : ((int)inputs[1]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).Get(deviceUid, uid);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            int id = inputs[1] == null ? default(int) : ((int)inputs[1]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).Get(token, id);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -172,9 +172,9 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
-            bool ignoreTrackFolder = inputs[1] == null ? default(bool) : ((bool)inputs[1]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetCount(deviceUid, ignoreTrackFolder);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            bool favOnly = inputs[1] == null ? default(bool) : ((bool)inputs[1]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetCount(token, favOnly);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -194,10 +194,10 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
-            string search = inputs[1] == null ? null : ((string)inputs[1]);
-            bool ignoreTrackFolder = inputs[2] == null ? default(bool) : ((bool)inputs[2]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetLetters(deviceUid, search, ignoreTrackFolder);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            string startsWith = inputs[1] == null ? null : ((string)inputs[1]);
+            bool favOnly = inputs[2] == null ? default(bool) : ((bool)inputs[2]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetLetters(token, startsWith, favOnly);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -217,9 +217,9 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
-            int genreUid = inputs[1] == null ? default(int) : ((int)inputs[1]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetRandomSong(deviceUid, genreUid);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            int id = inputs[1] == null ? default(int) : ((int)inputs[1]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetRandomSong(token, id);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -239,9 +239,9 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
-            long genreGroupUid = inputs[1] == null ? default(long) : ((long)inputs[1]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetRandomSongByGenreGroup(deviceUid, genreGroupUid);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            long id = inputs[1] == null ? default(long) : ((long)inputs[1]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetRandomSongByGenreGroup(token, id);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -261,10 +261,10 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
-            int genreUid = inputs[1] == null ? default(int) : ((int)inputs[1]);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            int genreId = inputs[1] == null ? default(int) : ((int)inputs[1]);
             int count = inputs[2] == null ? default(int) : ((int)inputs[2]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetRandomSongs(deviceUid, genreUid, count);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetRandomSongs(token, genreId, count);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -284,11 +284,11 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
-            long genreGroupUid = inputs[1] == null ? default(long) : ((long)inputs[1]);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            long genreId = inputs[1] == null ? default(long) : ((long)inputs[1]);
             int count = inputs[2] == null ? default(int) : ((int)inputs[2]);
-            bool ignoreTrackFolder = inputs[3] == null ? default(bool) : ((bool)inputs[3]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetRandomSongsByGenreGroup(deviceUid, genreGroupUid, count, ignoreTrackFolder);
+            bool forceMixed = inputs[3] == null ? default(bool) : ((bool)inputs[3]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetRandomSongsByGenreGroup(token, genreId, count, forceMixed);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -308,9 +308,9 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            System.Guid userUid = inputs[0] == null ? default(System.Guid) : ((global::System.Guid)inputs[0]);
-            bool ignoreTrackFolder = inputs[1] == null ? default(bool) : ((bool)inputs[1]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetGenreGroupList(userUid, ignoreTrackFolder);
+            System.Guid token = inputs[0] == null ? default(System.Guid) : ((global::System.Guid)inputs[0]);
+            bool favOnly = inputs[1] == null ? default(bool) : ((bool)inputs[1]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetGenreGroupList(token, favOnly);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -330,11 +330,11 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            System.Guid userUid = inputs[0] == null ? default(System.Guid) : ((global::System.Guid)inputs[0]);
-            int uid = inputs[1] == null ? default(int) : ((int)inputs[1]);
+            System.Guid token = inputs[0] == null ? default(System.Guid) : ((global::System.Guid)inputs[0]);
+            int genreGroupId = inputs[1] == null ? default(int) : ((int)inputs[1]);
             global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum orderBy = inputs[2] == null ? default(global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum) : ((global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum)inputs[2]);
-            bool ignoreTrackFolder = inputs[3] == null ? default(bool) : ((bool)inputs[3]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetGenreGroupContent(userUid, uid, orderBy, ignoreTrackFolder);
+            bool favOnly = inputs[3] == null ? default(bool) : ((bool)inputs[3]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).GetGenreGroupContent(token, genreGroupId, orderBy, favOnly);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -354,10 +354,10 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            System.Guid userUid = inputs[0] == null ? default(System.Guid) : ((global::System.Guid)inputs[0]);
+            System.Guid token = inputs[0] == null ? default(System.Guid) : ((global::System.Guid)inputs[0]);
             string name = inputs[1] == null ? null : ((string)inputs[1]);
-            string trackUidList = inputs[2] == null ? null : ((string)inputs[2]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).CreateGenreGroup(userUid, name, trackUidList);
+            string ids = inputs[2] == null ? null : ((string)inputs[2]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).CreateGenreGroup(token, name, ids);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -377,9 +377,9 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            System.Guid userUid = inputs[0] == null ? default(System.Guid) : ((global::System.Guid)inputs[0]);
-            int uid = inputs[1] == null ? default(int) : ((int)inputs[1]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).DeleteGenreGroup(userUid, uid);
+            System.Guid token = inputs[0] == null ? default(System.Guid) : ((global::System.Guid)inputs[0]);
+            int id = inputs[1] == null ? default(int) : ((int)inputs[1]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).DeleteGenreGroup(token, id);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -399,10 +399,10 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            System.Guid userUid = inputs[0] == null ? default(System.Guid) : ((global::System.Guid)inputs[0]);
-            int uid = inputs[1] == null ? default(int) : ((int)inputs[1]);
-            string name = inputs[2] == null ? null : ((string)inputs[2]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).RenameGenreGroup(userUid, uid, name);
+            System.Guid token = inputs[0] == null ? default(System.Guid) : ((global::System.Guid)inputs[0]);
+            int id = inputs[1] == null ? default(int) : ((int)inputs[1]);
+            string newName = inputs[2] == null ? null : ((string)inputs[2]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IGenreService)instance).RenameGenreGroup(token, id, newName);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -444,8 +444,8 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance).GetLastModifiedDate(deviceUid);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance).GetLastModifiedDate(token);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -465,8 +465,8 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance).GetCount(deviceUid);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance).GetCount(token);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -486,10 +486,10 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
-            int currentPage = inputs[1] == null ? default(int) : ((int)inputs[1]);
-            int take = inputs[2] == null ? default(int) : ((int)inputs[2]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance).GetPlaylistList(deviceUid, currentPage, take);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            int offset = inputs[1] == null ? default(int) : ((int)inputs[1]);
+            int limit = inputs[2] == null ? default(int) : ((int)inputs[2]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance).GetPlaylistList(token, offset, limit);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -509,23 +509,23 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
             string name = inputs[1] == null ? null : ((string)inputs[1]);
-            int taskID = inputs[2] == null ? default(int) : ((int)inputs[2]);
-            bool flush = inputs[3] == null ? default(bool) : ((bool)inputs[3]);
-            bool tailoring = inputs[4] == null ? default(bool) : ((bool)inputs[4]);
-            long tailoringResetPlaylistUid = inputs[5] == null ? default(long) : ((long)inputs[5]);
-            int tailoringCount = inputs[6] == null ? default(int) : ((int)inputs[6]);
-            long tailoringStartUid = inputs[7] == null ? default(long) : ((long)inputs[7]);
-            long tailoringCurrentTrackUid = inputs[8] == null ? default(long) : ((long)inputs[8]);
-            long tailoringCurrentTrackTime = inputs[9] == null ? default(long) : ((long)inputs[9]);
-            int tailoringAction = inputs[10] == null ? default(int) : ((int)inputs[10]);
-            int tailoringType = inputs[11] == null ? default(int) : ((int)inputs[11]);
-            int tailoringAlbumArtRes = inputs[12] == null ? default(int) : ((int)inputs[12]);
-            bool tailoringResetRandomGenre = inputs[13] == null ? default(bool) : ((bool)inputs[13]);
-            int tailoringPercentOfRandomGenre = inputs[14] == null ? default(int) : ((int)inputs[14]);
-            bool tailoringResetPlaylistContent = inputs[15] == null ? default(bool) : ((bool)inputs[15]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance).SendPlaylistHead(deviceUid, name, taskID, flush, tailoring, tailoringResetPlaylistUid, tailoringCount, tailoringStartUid, tailoringCurrentTrackUid, tailoringCurrentTrackTime, tailoringAction, tailoringType, tailoringAlbumArtRes, tailoringResetRandomGenre, tailoringPercentOfRandomGenre, tailoringResetPlaylistContent);
+            int type = inputs[2] == null ? default(int) : ((int)inputs[2]);
+            bool isShuffled = inputs[3] == null ? default(bool) : ((bool)inputs[3]);
+            bool isGapless = inputs[4] == null ? default(bool) : ((bool)inputs[4]);
+            long seedId = inputs[5] == null ? default(long) : ((long)inputs[5]);
+            int seedType = inputs[6] == null ? default(int) : ((int)inputs[6]);
+            long createDate = inputs[7] == null ? default(long) : ((long)inputs[7]);
+            long modifyDate = inputs[8] == null ? default(long) : ((long)inputs[8]);
+            long playDate = inputs[9] == null ? default(long) : ((long)inputs[9]);
+            int playCount = inputs[10] == null ? default(int) : ((int)inputs[10]);
+            int mixStyle = inputs[11] == null ? default(int) : ((int)inputs[11]);
+            int mixVariety = inputs[12] == null ? default(int) : ((int)inputs[12]);
+            bool mixGenre = inputs[13] == null ? default(bool) : ((bool)inputs[13]);
+            int mixRepeatArtist = inputs[14] == null ? default(int) : ((int)inputs[14]);
+            bool isTemp = inputs[15] == null ? default(bool) : ((bool)inputs[15]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance).SendPlaylistHead(token, name, type, isShuffled, isGapless, seedId, seedType, createDate, modifyDate, playDate, playCount, mixStyle, mixVariety, mixGenre, mixRepeatArtist, isTemp);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }
@@ -545,8 +545,8 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
-            string deviceUid = inputs[0] == null ? null : ((string)inputs[0]);
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance).SavePlaylist(deviceUid);
+            string dto = inputs[0] == null ? null : ((string)inputs[0]);
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance).SavePlaylist(dto);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object, object[])>((result, outputs));
         }

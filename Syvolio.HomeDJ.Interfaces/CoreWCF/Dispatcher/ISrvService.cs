@@ -10,10 +10,10 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string version = inputs[0] == null ? null : ((string)inputs[0]);
-            ServiceCallResult<CheckVersionStatus> type = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).CheckVersion(version);
+            string loginInfo = inputs[0] == null ? null : ((string)inputs[0]);
+            ServiceCallResult<CheckVersionStatus> result = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).CheckVersion(loginInfo);
             object[] outputs = AllocateOutputs();
-            return new ValueTask<(object?, object?[])>((type, outputs));
+            return new ValueTask<(object?, object?[])>((result, outputs));
         }
         public object[] AllocateInputs()
         {
@@ -53,8 +53,8 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string version = inputs[0] == null ? null : ((string)inputs[0]);
-            ServiceCallResult<Guid> serviceCallResult = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).StartSession(version);
+            string loginInfo = inputs[0] == null ? null : ((string)inputs[0]);
+            ServiceCallResult<Guid> serviceCallResult = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).StartSession(loginInfo);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((serviceCallResult, outputs));
         }
@@ -75,8 +75,8 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string computerNameiD = inputs[0] == null ? null : ((string)inputs[0]);
-            string s = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).UninstallServer(computerNameiD);
+            string loginInfo = inputs[0] == null ? null : ((string)inputs[0]);
+            string s = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).UninstallServer(loginInfo);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((s, outputs));
         }
@@ -97,11 +97,11 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string userEmail = inputs[0] == null ? null : ((string)inputs[0]);
+            string ip = inputs[0] == null ? null : ((string)inputs[0]);
             int port = ((inputs[1] != null) ? ((int)inputs[1]) : 0);
-            ServiceCallResult<bool> type = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).CheckIp(userEmail, port);
+            ServiceCallResult<bool> result = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).CheckIp(ip, port);
             object[] outputs = AllocateOutputs();
-            return new ValueTask<(object?, object?[])>((type, outputs));
+            return new ValueTask<(object?, object?[])>((result, outputs));
         }
         public object[] AllocateInputs()
         {
@@ -142,8 +142,8 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string username = inputs[0] == null ? null : ((string)inputs[0]);
-            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).Ping(username);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).Ping(token);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((null, outputs));
         }
@@ -164,9 +164,9 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string username = inputs[0] == null ? null : ((string)inputs[0]);
-            string encryptedPassword = inputs[1] == null ? null : ((string)inputs[1]);
-            string s = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).RegisterUser(username, encryptedPassword);
+            string email = inputs[0] == null ? null : ((string)inputs[0]);
+            string loginInfo = inputs[1] == null ? null : ((string)inputs[1]);
+            string s = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).RegisterUser(email, loginInfo);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((s, outputs));
         }
@@ -187,9 +187,9 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string userEmail = inputs[0] == null ? null : ((string)inputs[0]);
-            string computerNameiD = inputs[1] == null ? null : ((string)inputs[1]);
-            string s = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).UnRegister(userEmail, computerNameiD);
+            string loginInfo = inputs[0] == null ? null : ((string)inputs[0]);
+            string why = inputs[1] == null ? null : ((string)inputs[1]);
+            string s = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).UnRegister(loginInfo, why);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((s, outputs));
         }
@@ -254,9 +254,9 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string computerNameiD = inputs[0] == null ? null : ((string)inputs[0]);
-            bool clearMetadataNotSync = inputs[1] != null && ((bool)inputs[1]);
-            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).ProcessUploadedTracks(computerNameiD, clearMetadataNotSync);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            bool isFull = inputs[1] != null && ((bool)inputs[1]);
+            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).ProcessUploadedTracks(token, isFull);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((null, outputs));
         }
@@ -277,8 +277,8 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string computerNameiD = inputs[0] == null ? null : ((string)inputs[0]);
-            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).ProcessUploadedNewTracks(computerNameiD);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).ProcessUploadedNewTracks(token);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((null, outputs));
         }
@@ -299,11 +299,11 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string username = inputs[0] == null ? null : ((string)inputs[0]);
-            string computerNameiD = inputs[1] == null ? null : ((string)inputs[1]);
-            long revisionNumber = ((inputs[2] != null) ? ((long)inputs[2]) : 0);
-            string fileHashCodeCiphered = inputs[3] == null ? null : ((string)inputs[3]);
-            WebResponse<string[]> trackFiles = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).GetTrackFiles(username, computerNameiD, revisionNumber, fileHashCodeCiphered);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            string artist = inputs[1] == null ? null : ((string)inputs[1]);
+            long albumHash = ((inputs[2] != null) ? ((long)inputs[2]) : 0);
+            string album = inputs[3] == null ? null : ((string)inputs[3]);
+            WebResponse<string[]> trackFiles = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).GetTrackFiles(token, artist, albumHash, album);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((trackFiles, outputs));
         }
@@ -324,12 +324,12 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string username = inputs[0] == null ? null : ((string)inputs[0]);
-            string computerNameiD = inputs[1] == null ? null : ((string)inputs[1]);
-            long revisionNumber = ((inputs[2] != null) ? ((long)inputs[2]) : 0);
-            string fileHashCodeCiphered = inputs[3] == null ? null : ((string)inputs[3]);
-            string fingerPrintHashCodeCiphered = inputs[4] == null ? null : ((string)inputs[4]);
-            WebResponse<Track[]> tracks = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).GetTracks(username, computerNameiD, revisionNumber, fileHashCodeCiphered, fingerPrintHashCodeCiphered);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            string artist = inputs[1] == null ? null : ((string)inputs[1]);
+            long albumHash = ((inputs[2] != null) ? ((long)inputs[2]) : 0);
+            string album = inputs[3] == null ? null : ((string)inputs[3]);
+            string name = inputs[4] == null ? null : ((string)inputs[4]);
+            WebResponse<Track[]> tracks = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).GetTracks(token, artist, albumHash, album, name);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((tracks, outputs));
         }
@@ -350,11 +350,11 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string username = inputs[0] == null ? null : ((string)inputs[0]);
-            FingerPrint fingerPrint = ((inputs[1] != null) ? ((FingerPrint)inputs[1]) : null);
-            WebResponse<bool> type = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).SaveFingerPrint(username, fingerPrint);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            FingerPrint print = ((inputs[1] != null) ? ((FingerPrint)inputs[1]) : null);
+            WebResponse<bool> result = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).SaveFingerPrint(token, print);
             object[] outputs = AllocateOutputs();
-            return new ValueTask<(object?, object?[])>((type, outputs));
+            return new ValueTask<(object?, object?[])>((result, outputs));
         }
         public object[] AllocateInputs()
         {
@@ -395,9 +395,9 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string filesScanId = inputs[0] == null ? null : ((string)inputs[0]);
-            int folderCount = ((inputs[1] != null) ? ((int)inputs[1]) : 0);
-            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanStarted(filesScanId, folderCount);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            int threads = ((inputs[1] != null) ? ((int)inputs[1]) : 0);
+            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanStarted(token, threads);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((null, outputs));
         }
@@ -418,9 +418,9 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string libScanId = inputs[0] == null ? null : ((string)inputs[0]);
-            string error = inputs[1] == null ? null : ((string)inputs[1]);
-            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanEnded(libScanId, error);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            string reason = inputs[1] == null ? null : ((string)inputs[1]);
+            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanEnded(token, reason);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((null, outputs));
         }
@@ -441,14 +441,14 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string filesScanId = inputs[0] == null ? null : ((string)inputs[0]);
-            int scannedFilesCount = ((inputs[1] != null) ? ((int)inputs[1]) : 0);
-            int skippedFilesCount = ((inputs[2] != null) ? ((int)inputs[2]) : 0);
-            int errorFilesCount = ((inputs[3] != null) ? ((int)inputs[3]) : 0);
-            string path = inputs[4] == null ? null : ((string)inputs[4]);
-            string error = inputs[5] == null ? null : ((string)inputs[5]);
-            string server = inputs[6] == null ? null : ((string)inputs[6]);
-            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanLibrary(filesScanId, scannedFilesCount, skippedFilesCount, errorFilesCount, path, error, server);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            int total = ((inputs[1] != null) ? ((int)inputs[1]) : 0);
+            int mixable = ((inputs[2] != null) ? ((int)inputs[2]) : 0);
+            int validate = ((inputs[3] != null) ? ((int)inputs[3]) : 0);
+            string msg = inputs[4] == null ? null : ((string)inputs[4]);
+            string cpu = inputs[5] == null ? null : ((string)inputs[5]);
+            string mem = inputs[6] == null ? null : ((string)inputs[6]);
+            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanLibrary(token, total, mixable, validate, msg, cpu, mem);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((null, outputs));
         }
@@ -469,14 +469,14 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string filesScanId = inputs[0] == null ? null : ((string)inputs[0]);
-            int scannedFilesCount = ((inputs[1] != null) ? ((int)inputs[1]) : 0);
-            int skippedFilesCount = ((inputs[2] != null) ? ((int)inputs[2]) : 0);
-            int errorFilesCount = ((inputs[3] != null) ? ((int)inputs[3]) : 0);
-            string ffprobePath = inputs[4] == null ? null : ((string)inputs[4]);
-            string error = inputs[5] == null ? null : ((string)inputs[5]);
-            string server = inputs[6] == null ? null : ((string)inputs[6]);
-            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanAnalyzer(filesScanId, scannedFilesCount, skippedFilesCount, errorFilesCount, ffprobePath, error, server);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            int total = ((inputs[1] != null) ? ((int)inputs[1]) : 0);
+            int mixable = ((inputs[2] != null) ? ((int)inputs[2]) : 0);
+            int validate = ((inputs[3] != null) ? ((int)inputs[3]) : 0);
+            string msg = inputs[4] == null ? null : ((string)inputs[4]);
+            string cpu = inputs[5] == null ? null : ((string)inputs[5]);
+            string mem = inputs[6] == null ? null : ((string)inputs[6]);
+            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanAnalyzer(token, total, mixable, validate, msg, cpu, mem);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((null, outputs));
         }
@@ -497,10 +497,10 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string libScanId = inputs[0] == null ? null : ((string)inputs[0]);
-            string path = inputs[1] == null ? null : ((string)inputs[1]);
-            string error = inputs[2] == null ? null : ((string)inputs[2]);
-            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanFailed(libScanId, path, error);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            string errorMsg = inputs[1] == null ? null : ((string)inputs[1]);
+            string errorCallStack = inputs[2] == null ? null : ((string)inputs[2]);
+            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanFailed(token, errorMsg, errorCallStack);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((null, outputs));
         }
@@ -521,9 +521,9 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string libScanId = inputs[0] == null ? null : ((string)inputs[0]);
-            int number = ((inputs[1] != null) ? ((int)inputs[1]) : 0);
-            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanSaved(libScanId, number);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            int dbSize = ((inputs[1] != null) ? ((int)inputs[1]) : 0);
+            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanSaved(token, dbSize);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((null, outputs));
         }
@@ -544,9 +544,9 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string libScanId = inputs[0] == null ? null : ((string)inputs[0]);
-            int scannedFilesCount = ((inputs[1] != null) ? ((int)inputs[1]) : 0);
-            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanFolders(libScanId, scannedFilesCount);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            int folders = ((inputs[1] != null) ? ((int)inputs[1]) : 0);
+            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanFolders(token, folders);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((null, outputs));
         }
@@ -567,13 +567,13 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string filesScanId = inputs[0] == null ? null : ((string)inputs[0]);
-            ServerState state = ((inputs[1] != null) ? ((ServerState)inputs[1]) : null);
-            ServerState heartbeatState = ((inputs[2] != null) ? ((ServerState)inputs[2]) : null);
-            string currentFolder = inputs[3] == null ? null : ((string)inputs[3]);
-            string currentLibrary = inputs[4] == null ? null : ((string)inputs[4]);
-            string updateDate = inputs[5] == null ? null : ((string)inputs[5]);
-            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanHeartbeat(filesScanId, state, heartbeatState, currentFolder, currentLibrary, updateDate);
+            string token = inputs[0] == null ? null : ((string)inputs[0]);
+            ServerState lib = ((inputs[1] != null) ? ((ServerState)inputs[1]) : null);
+            ServerState val = ((inputs[2] != null) ? ((ServerState)inputs[2]) : null);
+            string stat = inputs[3] == null ? null : ((string)inputs[3]);
+            string cpu = inputs[4] == null ? null : ((string)inputs[4]);
+            string mem = inputs[5] == null ? null : ((string)inputs[5]);
+            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanHeartbeat(token, lib, val, stat, cpu, mem);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((null, outputs));
         }
@@ -594,10 +594,10 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string libScanId = inputs[0] == null ? null : ((string)inputs[0]);
-            string logType = inputs[1] == null ? null : ((string)inputs[1]);
-            string text = inputs[2] == null ? null : ((string)inputs[2]);
-            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanLog(libScanId, logType, text);
+            string user = inputs[0] == null ? null : ((string)inputs[0]);
+            string message = inputs[1] == null ? null : ((string)inputs[1]);
+            string callStack = inputs[2] == null ? null : ((string)inputs[2]);
+            ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).LibScanLog(user, message, callStack);
             object[] outputs = AllocateOutputs();
             return new ValueTask<(object?, object?[])>((null, outputs));
         }
@@ -618,13 +618,13 @@ namespace CoreWCF.Dispatcher
     {
         public ValueTask<(object?, object?[])> InvokeAsync(object instance, object?[] inputs)
         {
-            string computerNameiD = inputs[0] == null ? null : ((string)inputs[0]);
-            string logId = inputs[1] == null ? null : ((string)inputs[1]);
-            string checksumHash = inputs[2] == null ? null : ((string)inputs[2]);
-            string checkServerIdGuid = inputs[3] == null ? null : ((string)inputs[3]);
-            ServiceCallResult<int> type = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).CheckServerIdConnection(computerNameiD, logId, checksumHash, checkServerIdGuid);
+            string serverId = inputs[0] == null ? null : ((string)inputs[0]);
+            string gatewayIp = inputs[1] == null ? null : ((string)inputs[1]);
+            string localIp = inputs[2] == null ? null : ((string)inputs[2]);
+            string hostName = inputs[3] == null ? null : ((string)inputs[3]);
+            ServiceCallResult<int> result = ((global::Syvolio.HomeDJ.Interfaces.ISrvService)instance).CheckServerIdConnection(serverId, gatewayIp, localIp, hostName);
             object[] outputs = AllocateOutputs();
-            return new ValueTask<(object?, object?[])>((type, outputs));
+            return new ValueTask<(object?, object?[])>((result, outputs));
         }
         public object[] AllocateInputs()
         {

@@ -4,8 +4,8 @@ namespace CoreWCF.Dispatcher
     {
         public global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>> InvokeAsync(object? instance, object?[]? inputs)
         {
-            string? param_authorization = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).RenamePlaylist(param_authorization!);
+            string? param_dto = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).RenamePlaylist(param_dto!);
             var outputs = AllocateOutputs();
             return new global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>>((result, outputs));
         }
@@ -29,8 +29,8 @@ namespace CoreWCF.Dispatcher
     {
         public global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>> InvokeAsync(object? instance, object?[]? inputs)
         {
-            string? param_authorization = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).DeletePlaylist(param_authorization!);
+            string? param_dto = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).DeletePlaylist(param_dto!);
             var outputs = AllocateOutputs();
             return new global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>>((result, outputs));
         }
@@ -54,15 +54,15 @@ namespace CoreWCF.Dispatcher
     {
         public global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>> InvokeAsync(object? instance, object?[]? inputs)
         {
-            string? param_authorization = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
-            int param_takenumber = inputs[1] == null ? default(global::System.Int32) : (global::System.Int32)inputs[1]!;
-            int param_takenext = inputs[2] == null ? default(global::System.Int32) : (global::System.Int32)inputs[2]!;
-            int param_typenumber = inputs[3] == null ? default(global::System.Int32) : (global::System.Int32)inputs[3]!;
-            global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum param_orderby = inputs[4] == null ? default(global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum) : (global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum)inputs[4]!;
+            string? param_token = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
+            int param_type = inputs[1] == null ? default(global::System.Int32) : (global::System.Int32)inputs[1]!;
+            int param_offset = inputs[2] == null ? default(global::System.Int32) : (global::System.Int32)inputs[2]!;
+            int param_limit = inputs[3] == null ? default(global::System.Int32) : (global::System.Int32)inputs[3]!;
+            global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum param_orderBy = inputs[4] == null ? default(global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum) : (global::Syvolio.HomeDJ.ServiceModel.Mobile.OrderByEnum)inputs[4]!;
             string? param_search = inputs[5] == null ? default(global::System.String) : (global::System.String)inputs[5]!;
-            long param_versionSeed = inputs[6] == null ? default(global::System.Int64) : (global::System.Int64)inputs[6]!;
-            bool param_allowPositiveNegatives = inputs[7] == null ? default(global::System.Boolean) : (global::System.Boolean)inputs[7]!;
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).GetList(param_authorization!, param_takenumber, param_takenext, param_typenumber, param_orderby, param_search!, param_versionSeed, param_allowPositiveNegatives);
+            long param_playlistId = inputs[6] == null ? default(global::System.Int64) : (global::System.Int64)inputs[6]!;
+            bool param_favOnly = inputs[7] == null ? default(global::System.Boolean) : (global::System.Boolean)inputs[7]!;
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).GetList(param_token!, param_type, param_offset, param_limit, param_orderBy, param_search!, param_playlistId, param_favOnly);
             var outputs = AllocateOutputs();
             return new global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>>((result, outputs));
         }
@@ -86,13 +86,13 @@ namespace CoreWCF.Dispatcher
     {
         public global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>> InvokeAsync(object? instance, object?[]? inputs)
         {
-            string? param_authorization = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
-            string? param_searchtext = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
-            global::System.Guid param_seed = inputs[2] == null ? default(global::System.Guid) : (global::System.Guid)inputs[2]!;
-            int param_takenumber = inputs[3] == null ? default(global::System.Int32) : (global::System.Int32)inputs[3]!;
-            int param_takenext = inputs[4] == null ? default(global::System.Int32) : (global::System.Int32)inputs[4]!;
-            bool param_reloadQueue = inputs[5] == null ? default(global::System.Boolean) : (global::System.Boolean)inputs[5]!;
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).GetQueue(param_authorization!, param_searchtext!, param_seed, param_takenumber, param_takenext, param_reloadQueue);
+            string? param_token = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
+            string? param_deviceId = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
+            global::System.Guid param_requestId = inputs[2] == null ? default(global::System.Guid) : (global::System.Guid)inputs[2]!;
+            int param_offset = inputs[3] == null ? default(global::System.Int32) : (global::System.Int32)inputs[3]!;
+            int param_limit = inputs[4] == null ? default(global::System.Int32) : (global::System.Int32)inputs[4]!;
+            bool param_shuffle = inputs[5] == null ? default(global::System.Boolean) : (global::System.Boolean)inputs[5]!;
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).GetQueue(param_token!, param_deviceId!, param_requestId, param_offset, param_limit, param_shuffle);
             var outputs = AllocateOutputs();
             return new global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>>((result, outputs));
         }
@@ -116,12 +116,12 @@ namespace CoreWCF.Dispatcher
     {
         public global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>> InvokeAsync(object? instance, object?[]? inputs)
         {
-            string? param_authorization = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
-            long param_playListId = inputs[1] == null ? default(global::System.Int64) : (global::System.Int64)inputs[1]!;
-            int param_takenumber = inputs[2] == null ? default(global::System.Int32) : (global::System.Int32)inputs[2]!;
-            int param_takenext = inputs[3] == null ? default(global::System.Int32) : (global::System.Int32)inputs[3]!;
-            bool param_allowPositiveNegatives = inputs[4] == null ? default(global::System.Boolean) : (global::System.Boolean)inputs[4]!;
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).GetItems(param_authorization!, param_playListId, param_takenumber, param_takenext, param_allowPositiveNegatives);
+            string? param_token = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
+            long param_playlistId = inputs[1] == null ? default(global::System.Int64) : (global::System.Int64)inputs[1]!;
+            int param_offset = inputs[2] == null ? default(global::System.Int32) : (global::System.Int32)inputs[2]!;
+            int param_limit = inputs[3] == null ? default(global::System.Int32) : (global::System.Int32)inputs[3]!;
+            bool param_favOnly = inputs[4] == null ? default(global::System.Boolean) : (global::System.Boolean)inputs[4]!;
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).GetItems(param_token!, param_playlistId, param_offset, param_limit, param_favOnly);
             var outputs = AllocateOutputs();
             return new global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>>((result, outputs));
         }
@@ -145,12 +145,12 @@ namespace CoreWCF.Dispatcher
     {
         public global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>> InvokeAsync(object? instance, object?[]? inputs)
         {
-            string? param_authorization = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
-            string? param_tagname = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
-            int param_typenumber = inputs[2] == null ? default(global::System.Int32) : (global::System.Int32)inputs[2]!;
-            global::System.Guid param_seed = inputs[3] == null ? default(global::System.Guid) : (global::System.Guid)inputs[3]!;
-            string? param_searchText = inputs[4] == null ? default(global::System.String) : (global::System.String)inputs[4]!;
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).CreateQueueByAlbum(param_authorization!, param_tagname!, param_typenumber, param_seed, param_searchText!);
+            string? param_token = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
+            string? param_deviceId = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
+            int param_albumId = inputs[2] == null ? default(global::System.Int32) : (global::System.Int32)inputs[2]!;
+            global::System.Guid param_requestId = inputs[3] == null ? default(global::System.Guid) : (global::System.Guid)inputs[3]!;
+            string? param_orderBy = inputs[4] == null ? default(global::System.String) : (global::System.String)inputs[4]!;
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).CreateQueueByAlbum(param_token!, param_deviceId!, param_albumId, param_requestId, param_orderBy!);
             var outputs = AllocateOutputs();
             return new global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>>((result, outputs));
         }
@@ -174,12 +174,12 @@ namespace CoreWCF.Dispatcher
     {
         public global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>> InvokeAsync(object? instance, object?[]? inputs)
         {
-            string? param_authorization = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
-            string? param_tagname = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
-            int param_typenumber = inputs[2] == null ? default(global::System.Int32) : (global::System.Int32)inputs[2]!;
-            global::System.Guid param_seed = inputs[3] == null ? default(global::System.Guid) : (global::System.Guid)inputs[3]!;
-            string? param_searchText = inputs[4] == null ? default(global::System.String) : (global::System.String)inputs[4]!;
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).CreateQueueByArtist(param_authorization!, param_tagname!, param_typenumber, param_seed, param_searchText!);
+            string? param_token = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
+            string? param_deviceId = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
+            int param_artistId = inputs[2] == null ? default(global::System.Int32) : (global::System.Int32)inputs[2]!;
+            global::System.Guid param_requestId = inputs[3] == null ? default(global::System.Guid) : (global::System.Guid)inputs[3]!;
+            string? param_orderBy = inputs[4] == null ? default(global::System.String) : (global::System.String)inputs[4]!;
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).CreateQueueByArtist(param_token!, param_deviceId!, param_artistId, param_requestId, param_orderBy!);
             var outputs = AllocateOutputs();
             return new global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>>((result, outputs));
         }
@@ -203,12 +203,12 @@ namespace CoreWCF.Dispatcher
     {
         public global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>> InvokeAsync(object? instance, object?[]? inputs)
         {
-            string? param_authorization = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
-            string? param_tagname = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
-            int param_typenumber = inputs[2] == null ? default(global::System.Int32) : (global::System.Int32)inputs[2]!;
-            global::System.Guid param_seed = inputs[3] == null ? default(global::System.Guid) : (global::System.Guid)inputs[3]!;
-            string? param_searchText = inputs[4] == null ? default(global::System.String) : (global::System.String)inputs[4]!;
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).CreateQueueByGenre(param_authorization!, param_tagname!, param_typenumber, param_seed, param_searchText!);
+            string? param_token = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
+            string? param_deviceId = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
+            int param_genreId = inputs[2] == null ? default(global::System.Int32) : (global::System.Int32)inputs[2]!;
+            global::System.Guid param_requestId = inputs[3] == null ? default(global::System.Guid) : (global::System.Guid)inputs[3]!;
+            string? param_orderBy = inputs[4] == null ? default(global::System.String) : (global::System.String)inputs[4]!;
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).CreateQueueByGenre(param_token!, param_deviceId!, param_genreId, param_requestId, param_orderBy!);
             var outputs = AllocateOutputs();
             return new global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>>((result, outputs));
         }
@@ -232,12 +232,12 @@ namespace CoreWCF.Dispatcher
     {
         public global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>> InvokeAsync(object? instance, object?[]? inputs)
         {
-            string? param_authorization = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
-            string? param_tagname = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
-            int param_typenumber = inputs[2] == null ? default(global::System.Int32) : (global::System.Int32)inputs[2]!;
-            global::System.Guid param_seed = inputs[3] == null ? default(global::System.Guid) : (global::System.Guid)inputs[3]!;
-            string? param_searchText = inputs[4] == null ? default(global::System.String) : (global::System.String)inputs[4]!;
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).CreateQueueByFolder(param_authorization!, param_tagname!, param_typenumber, param_seed, param_searchText!);
+            string? param_token = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
+            string? param_deviceId = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
+            int param_folderId = inputs[2] == null ? default(global::System.Int32) : (global::System.Int32)inputs[2]!;
+            global::System.Guid param_requestId = inputs[3] == null ? default(global::System.Guid) : (global::System.Guid)inputs[3]!;
+            string? param_orderBy = inputs[4] == null ? default(global::System.String) : (global::System.String)inputs[4]!;
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).CreateQueueByFolder(param_token!, param_deviceId!, param_folderId, param_requestId, param_orderBy!);
             var outputs = AllocateOutputs();
             return new global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>>((result, outputs));
         }
@@ -261,10 +261,10 @@ namespace CoreWCF.Dispatcher
     {
         public global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>> InvokeAsync(object? instance, object?[]? inputs)
         {
-            string? param_authorization = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
-            string? param_searchText = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
-            global::System.Guid param_seed = inputs[2] == null ? default(global::System.Guid) : (global::System.Guid)inputs[2]!;
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).CreateQueueAll(param_authorization!, param_searchText!, param_seed);
+            string? param_token = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
+            string? param_deviceId = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
+            global::System.Guid param_requestId = inputs[2] == null ? default(global::System.Guid) : (global::System.Guid)inputs[2]!;
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).CreateQueueAll(param_token!, param_deviceId!, param_requestId);
             var outputs = AllocateOutputs();
             return new global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>>((result, outputs));
         }
@@ -288,10 +288,10 @@ namespace CoreWCF.Dispatcher
     {
         public global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>> InvokeAsync(object? instance, object?[]? inputs)
         {
-            string? param_authorization = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
-            long param_songId = inputs[1] == null ? default(global::System.Int64) : (global::System.Int64)inputs[1]!;
-            string? param_positiveNegative = inputs[2] == null ? default(global::System.String) : (global::System.String)inputs[2]!;
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).UpdatePlayCount(param_authorization!, param_songId, param_positiveNegative!);
+            string? param_token = inputs![0] == null ? default(global::System.String) : (global::System.String)inputs[0]!;
+            long param_playlistId = inputs[1] == null ? default(global::System.Int64) : (global::System.Int64)inputs[1]!;
+            string? param_name = inputs[2] == null ? default(global::System.String) : (global::System.String)inputs[2]!;
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistService)instance!).UpdatePlayCount(param_token!, param_playlistId, param_name!);
             var outputs = AllocateOutputs();
             return new global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>>((result, outputs));
         }
@@ -515,9 +515,9 @@ namespace CoreWCF.Dispatcher
     {
         public global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>> InvokeAsync(object? instance, object?[]? inputs)
         {
-            global::System.Guid param_deviceId = inputs![0] == null ? default(global::System.Guid) : (global::System.Guid)inputs[0]!;
-            string? param_authorization = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistSyncService)instance!).GetServerSyncHeaders(param_deviceId, param_authorization!);
+            global::System.Guid param_token = inputs![0] == null ? default(global::System.Guid) : (global::System.Guid)inputs[0]!;
+            string? param_key = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistSyncService)instance!).GetServerSyncHeaders(param_token, param_key!);
             var outputs = AllocateOutputs();
             return new global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>>((result, outputs));
         }
@@ -566,10 +566,10 @@ namespace CoreWCF.Dispatcher
     {
         public global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>> InvokeAsync(object? instance, object?[]? inputs)
         {
-            global::System.Guid param_deviceId = inputs![0] == null ? default(global::System.Guid) : (global::System.Guid)inputs[0]!;
-            string? param_authorization = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
-            bool param_synchronize = inputs[2] == null ? default(global::System.Boolean) : (global::System.Boolean)inputs[2]!;
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistSyncService)instance!).LoadPlaylist(param_deviceId, param_authorization!, param_synchronize);
+            global::System.Guid param_token = inputs![0] == null ? default(global::System.Guid) : (global::System.Guid)inputs[0]!;
+            string? param_key = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
+            bool param_headerOnly = inputs[2] == null ? default(global::System.Boolean) : (global::System.Boolean)inputs[2]!;
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistSyncService)instance!).LoadPlaylist(param_token, param_key!, param_headerOnly);
             var outputs = AllocateOutputs();
             return new global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>>((result, outputs));
         }
@@ -593,9 +593,9 @@ namespace CoreWCF.Dispatcher
     {
         public global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>> InvokeAsync(object? instance, object?[]? inputs)
         {
-            global::System.Guid param_deviceId = inputs![0] == null ? default(global::System.Guid) : (global::System.Guid)inputs[0]!;
-            string? param_authorization = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
-            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistSyncService)instance!).DeletePlaylist(param_deviceId, param_authorization!);
+            global::System.Guid param_token = inputs![0] == null ? default(global::System.Guid) : (global::System.Guid)inputs[0]!;
+            string? param_key = inputs[1] == null ? default(global::System.String) : (global::System.String)inputs[1]!;
+            var result = ((global::Syvolio.HomeDJ.Interfaces.IPlaylistSyncService)instance!).DeletePlaylist(param_token, param_key!);
             var outputs = AllocateOutputs();
             return new global::System.Threading.Tasks.ValueTask<global::System.ValueTuple<object?, object?[]?>>((result, outputs));
         }

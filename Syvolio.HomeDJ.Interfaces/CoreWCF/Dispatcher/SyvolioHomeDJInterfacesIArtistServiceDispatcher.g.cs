@@ -10,13 +10,13 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            string group = (string)(inputs[1] == null ? null : (string)inputs[1]);
-            long letter = (long)(inputs[2] == null ? default(long) : (long)inputs[2]);
-            bool unknownFlag = (bool)(inputs[3] == null ? default(bool) : (bool)inputs[3]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string startsWith = (string)(inputs[1] == null ? null : (string)inputs[1]);
+            long genreGroupId = (long)(inputs[2] == null ? default(long) : (long)inputs[2]);
+            bool albumArtistOnly = (bool)(inputs[3] == null ? default(bool) : (bool)inputs[3]);
 
             // Invoke target method and get results.
-            LetterResponse result = ((global::Syvolio.HomeDJ.Interfaces.IArtistService)instance).GetLettersByGenreGroup(username, group, letter, unknownFlag);
+            LetterResponse result = ((global::Syvolio.HomeDJ.Interfaces.IArtistService)instance).GetLettersByGenreGroup(token, startsWith, genreGroupId, albumArtistOnly);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -38,11 +38,11 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            int knownVersion = (int)(inputs[1] == null ? default(int) : (int)inputs[1]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            int id = (int)(inputs[1] == null ? default(int) : (int)inputs[1]);
 
             // Invoke target method and get results.
-            long result = ((global::Syvolio.HomeDJ.Interfaces.IArtistService)instance).GetRandomSong(username, knownVersion);
+            long result = ((global::Syvolio.HomeDJ.Interfaces.IArtistService)instance).GetRandomSong(token, id);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -64,12 +64,12 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            int knownVersion = (int)(inputs[1] == null ? default(int) : (int)inputs[1]);
-            int maxReturned = (int)(inputs[2] == null ? default(int) : (int)inputs[2]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            int artistId = (int)(inputs[1] == null ? default(int) : (int)inputs[1]);
+            int count = (int)(inputs[2] == null ? default(int) : (int)inputs[2]);
 
             // Invoke target method and get results.
-            Syvolio.HomeDJ.Interfaces.RandomTrackInfo[] result = ((global::Syvolio.HomeDJ.Interfaces.IArtistService)instance).GetRandomSongs(username, knownVersion, maxReturned);
+            Syvolio.HomeDJ.Interfaces.RandomTrackInfo[] result = ((global::Syvolio.HomeDJ.Interfaces.IArtistService)instance).GetRandomSongs(token, artistId, count);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -91,11 +91,11 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            int genreId = (int)(inputs[1] == null ? default(int) : (int)inputs[1]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            int artistId = (int)(inputs[1] == null ? default(int) : (int)inputs[1]);
 
             // Invoke target method and get results.
-            ArtistResponse result = ((global::Syvolio.HomeDJ.Interfaces.IArtistService)instance).GetSimilar(username, genreId);
+            ArtistResponse result = ((global::Syvolio.HomeDJ.Interfaces.IArtistService)instance).GetSimilar(token, artistId);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();

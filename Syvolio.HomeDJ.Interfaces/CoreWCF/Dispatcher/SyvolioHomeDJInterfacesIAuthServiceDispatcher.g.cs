@@ -12,10 +12,10 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string enc = (string)(inputs[0] == null ? null : (string)inputs[0]);
 
             // Invoke target method and get results.
-            bool result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).ClientHeartbeat(username);
+            bool result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).ClientHeartbeat(enc);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -37,12 +37,12 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            string cacheID = (string)(inputs[1] == null ? null : (string)inputs[1]);
-            int serverVersion = (int)(inputs[2] == null ? default(int) : (int)inputs[2]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string ip = (string)(inputs[1] == null ? null : (string)inputs[1]);
+            int port = (int)(inputs[2] == null ? default(int) : (int)inputs[2]);
 
             // Invoke target method and get results.
-            ServiceCallResult<int> result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).CheckConnection(username, cacheID, serverVersion);
+            ServiceCallResult<int> result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).CheckConnection(token, ip, port);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -64,11 +64,11 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            int step = (int)(inputs[0] == null ? default(int) : (int)inputs[0]);
-            bool hammerTime = (bool)(inputs[1] == null ? default(bool) : (bool)inputs[1]);
+            int clientId = (int)(inputs[0] == null ? default(int) : (int)inputs[0]);
+            bool db = (bool)(inputs[1] == null ? default(bool) : (bool)inputs[1]);
 
             // Invoke target method and get results.
-            string result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).TestDbUpload(step, hammerTime);
+            string result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).TestDbUpload(clientId, db);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -112,11 +112,11 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string thumbList = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            string platformName = (string)(inputs[1] == null ? null : (string)inputs[1]);
+            string ip = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string version = (string)(inputs[1] == null ? null : (string)inputs[1]);
 
             // Invoke target method and get results.
-            Stream result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).DownloadUpdate(thumbList, platformName);
+            Stream result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).DownloadUpdate(ip, version);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -264,11 +264,11 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string thumbList = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            int knownVersion = (int)(inputs[1] == null ? default(int) : (int)inputs[1]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            int startPos = (int)(inputs[1] == null ? default(int) : (int)inputs[1]);
 
             // Invoke target method and get results.
-            Stream result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetSyncData(thumbList, knownVersion);
+            Stream result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetSyncData(token, startPos);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -290,10 +290,10 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
 
             // Invoke target method and get results.
-            int result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetTrackCount(username);
+            int result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetTrackCount(token);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -315,10 +315,10 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
 
             // Invoke target method and get results.
-            int result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetGenreCount(username);
+            int result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetGenreCount(token);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -340,10 +340,10 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
 
             // Invoke target method and get results.
-            int result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetAlbumCount(username);
+            int result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetAlbumCount(token);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -365,10 +365,10 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
 
             // Invoke target method and get results.
-            int result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetArtistCount(username);
+            int result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetArtistCount(token);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -390,11 +390,11 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            string pattern = (string)(inputs[1] == null ? null : (string)inputs[1]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string searchPattern = (string)(inputs[1] == null ? null : (string)inputs[1]);
 
             // Invoke target method and get results.
-            Syvolio.HomeDJ.Interfaces.SearchCountsItem[] result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).SearchCounts(username, pattern);
+            Syvolio.HomeDJ.Interfaces.SearchCountsItem[] result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).SearchCounts(token, searchPattern);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -416,11 +416,11 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            string query = (string)(inputs[1] == null ? null : (string)inputs[1]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string searchPattern = (string)(inputs[1] == null ? null : (string)inputs[1]);
 
             // Invoke target method and get results.
-            Syvolio.HomeDJ.Interfaces.AutoCompleteItem[] result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).SearchAutoComplete(username, query);
+            Syvolio.HomeDJ.Interfaces.AutoCompleteItem[] result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).SearchAutoComplete(token, searchPattern);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -442,10 +442,10 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
 
             // Invoke target method and get results.
-            string result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetCacheID(username);
+            string result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetCacheID(token);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -467,16 +467,16 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            string key = (string)(inputs[1] == null ? null : (string)inputs[1]);
-            int seedID = (int)(inputs[2] == null ? default(int) : (int)inputs[2]);
-            int count = (int)(inputs[3] == null ? default(int) : (int)inputs[3]);
-            bool invertMatch = (bool)(inputs[4] == null ? default(bool) : (bool)inputs[4]);
-            int genreCount = (int)(inputs[5] == null ? default(int) : (int)inputs[5]);
-            int artistCount = (int)(inputs[6] == null ? default(int) : (int)inputs[6]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string trackIds = (string)(inputs[1] == null ? null : (string)inputs[1]);
+            int style = (int)(inputs[2] == null ? default(int) : (int)inputs[2]);
+            int variety = (int)(inputs[3] == null ? default(int) : (int)inputs[3]);
+            bool mixGenre = (bool)(inputs[4] == null ? default(bool) : (bool)inputs[4]);
+            int size = (int)(inputs[5] == null ? default(int) : (int)inputs[5]);
+            int rejectsize = (int)(inputs[6] == null ? default(int) : (int)inputs[6]);
 
             // Invoke target method and get results.
-            Syvolio.HomeDJ.Interfaces.MixResponse result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).CreateMix(username, key, seedID, count, invertMatch, genreCount, artistCount);
+            Syvolio.HomeDJ.Interfaces.MixResponse result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).CreateMix(token, trackIds, style, variety, mixGenre, size, rejectsize);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -498,12 +498,12 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            long token = (long)(inputs[1] == null ? default(long) : (long)inputs[1]);
-            string clientName = (string)(inputs[2] == null ? null : (string)inputs[2]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            long id = (long)(inputs[1] == null ? default(long) : (long)inputs[1]);
+            string entity = (string)(inputs[2] == null ? null : (string)inputs[2]);
 
             // Invoke target method and get results.
-            string result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).UpdateLastUsed(username, token, clientName);
+            string result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).UpdateLastUsed(token, id, entity);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -525,13 +525,13 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            long trackServiceID = (long)(inputs[1] == null ? default(long) : (long)inputs[1]);
-            string deviceName = (string)(inputs[2] == null ? null : (string)inputs[2]);
-            string userAgent = (string)(inputs[3] == null ? null : (string)inputs[3]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            long id = (long)(inputs[1] == null ? default(long) : (long)inputs[1]);
+            string entity = (string)(inputs[2] == null ? null : (string)inputs[2]);
+            string deviceId = (string)(inputs[3] == null ? null : (string)inputs[3]);
 
             // Invoke target method and get results.
-            string result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).UpdatePlayCount(username, trackServiceID, deviceName, userAgent);
+            string result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).UpdatePlayCount(token, id, entity, deviceId);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -553,11 +553,11 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            int numTracks = (int)(inputs[1] == null ? default(int) : (int)inputs[1]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            int count = (int)(inputs[1] == null ? default(int) : (int)inputs[1]);
 
             // Invoke target method and get results.
-            Syvolio.HomeDJ.Interfaces.RandomTrackInfo[] result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetRandomSongs(username, numTracks);
+            Syvolio.HomeDJ.Interfaces.RandomTrackInfo[] result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetRandomSongs(token, count);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -579,13 +579,13 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string deviceId = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            string deviceName = (string)(inputs[1] == null ? null : (string)inputs[1]);
-            string appVersion = (string)(inputs[2] == null ? null : (string)inputs[2]);
-            int runFlags = (int)(inputs[3] == null ? default(int) : (int)inputs[3]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string gatewayIp = (string)(inputs[1] == null ? null : (string)inputs[1]);
+            string deviceIp = (string)(inputs[2] == null ? null : (string)inputs[2]);
+            int version = (int)(inputs[3] == null ? default(int) : (int)inputs[3]);
 
             // Invoke target method and get results.
-            ServiceCallResult<string> result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetBaseUri(deviceId, deviceName, appVersion, runFlags);
+            ServiceCallResult<string> result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetBaseUri(token, gatewayIp, deviceIp, version);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();
@@ -607,11 +607,11 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string deviceId = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            string deviceName = (string)(inputs[1] == null ? null : (string)inputs[1]);
+            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string url = (string)(inputs[1] == null ? null : (string)inputs[1]);
 
             // Invoke target method and get results.
-            bool result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).ValidateUrl(deviceId, deviceName);
+            bool result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).ValidateUrl(token, url);
 
             // Allocate outputs.
             object[] outputs = AllocateOutputs();

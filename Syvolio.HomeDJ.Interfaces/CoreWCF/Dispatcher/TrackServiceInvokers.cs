@@ -7,13 +7,13 @@ namespace CoreWCF.Dispatcher
         public System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var User = inputs[0] == null ? default : (string)inputs[0];
-            var Types = inputs[1] == null ? default : (int)inputs[1];
-            var Rating = inputs[2] == null ? default : (int)inputs[2];
-            var Device = inputs[3] == null ? default : (int)inputs[3];
-            var FromSearchShare = inputs[4] != null && (bool)inputs[4];
+            var token = inputs[0] == null ? default : (string)inputs[0];
+            var offset = inputs[1] == null ? default : (int)inputs[1];
+            var limit = inputs[2] == null ? default : (int)inputs[2];
+            var folderId = inputs[3] == null ? default : (int)inputs[3];
+            var likes = inputs[4] != null && (bool)inputs[4];
             var result = syvolioHomeDJInterfacesTrackServiceCast.ShuffleByFolder(
-                User, Types, Rating, Device, FromSearchShare);
+                token, offset, limit, folderId, likes);
             var outputs = AllocateOutputs();
 
             return new System.Threading.Tasks.ValueTask<(object, object[])>((result, outputs));
@@ -42,11 +42,11 @@ namespace CoreWCF.Dispatcher
         public System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var user = inputs[0] == null ? default : (string)inputs[0];
-            var text = inputs[1] == null ? default : (string)inputs[1];
-            var IsFavorites = inputs[2] != null && (bool)inputs[2];
+            var token = inputs[0] == null ? default : (string)inputs[0];
+            var searchText = inputs[1] == null ? default : (string)inputs[1];
+            var likes = inputs[2] != null && (bool)inputs[2];
             var result = syvolioHomeDJInterfacesTrackServiceCast.GenerateShuffleBySearchFolder(
-                user, text, IsFavorites);
+                token, searchText, likes);
             var outputs = AllocateOutputs();
 
             return new System.Threading.Tasks.ValueTask<(object, object[])>((result, outputs));
@@ -75,11 +75,11 @@ namespace CoreWCF.Dispatcher
         public System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var user = inputs[0] == null ? default : (string)inputs[0];
-            var request = inputs[1] == null ? default : (string)inputs[1];
-            var IsFavorites = inputs[2] != null && (bool)inputs[2];
+            var token = inputs[0] == null ? default : (string)inputs[0];
+            var searchText = inputs[1] == null ? default : (string)inputs[1];
+            var likes = inputs[2] != null && (bool)inputs[2];
             var result = syvolioHomeDJInterfacesTrackServiceCast.GenerateShuffleBySearchAlbum(
-                user, request, IsFavorites);
+                token, searchText, likes);
             var outputs = AllocateOutputs();
 
             return new System.Threading.Tasks.ValueTask<(object, object[])>((result, outputs));
@@ -108,13 +108,13 @@ namespace CoreWCF.Dispatcher
         public System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var user = inputs[0] == null ? default : (string)inputs[0];
-            var types = inputs[1] == null ? default : (int)inputs[1];
-            var rating = inputs[2] == null ? default : (int)inputs[2];
-            var searchText = inputs[3] == null ? default : (string)inputs[3];
-            var artistId = inputs[4] == null ? default : (long)inputs[4];
+            var token = inputs[0] == null ? default : (string)inputs[0];
+            var offset = inputs[1] == null ? default : (int)inputs[1];
+            var limit = inputs[2] == null ? default : (int)inputs[2];
+            var type = inputs[3] == null ? default : (string)inputs[3];
+            var seedId = inputs[4] == null ? default : (long)inputs[4];
             var result = syvolioHomeDJInterfacesTrackServiceCast.GetShuffleList(
-                user, types, rating, searchText, artistId);
+                token, offset, limit, type, seedId);
             var outputs = AllocateOutputs();
 
             return new System.Threading.Tasks.ValueTask<(object, object[])>((result, outputs));
@@ -143,12 +143,12 @@ namespace CoreWCF.Dispatcher
         public System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var User = inputs[0] == null ? default : (string)inputs[0];
-            var Types = inputs[1] == null ? default : (int)inputs[1];
-            var Rating = inputs[2] == null ? default : (int)inputs[2];
-            var RefreshFileTimeStamp = inputs[3] != null && (bool)inputs[3];
+            var token = inputs[0] == null ? default : (string)inputs[0];
+            var offset = inputs[1] == null ? default : (int)inputs[1];
+            var limit = inputs[2] == null ? default : (int)inputs[2];
+            var likes = inputs[3] != null && (bool)inputs[3];
             var result = syvolioHomeDJInterfacesTrackServiceCast.ShuffleAll(
-                User, Types, Rating, RefreshFileTimeStamp);
+                token, offset, limit, likes);
             var outputs = AllocateOutputs();
 
             return new System.Threading.Tasks.ValueTask<(object, object[])>((result, outputs));
@@ -177,13 +177,13 @@ namespace CoreWCF.Dispatcher
         public System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var user = inputs[0] == null ? default : (string)inputs[0];
-            var text = inputs[1] == null ? default : (string)inputs[1];
-            var ratingType = inputs[2] == null ? default : (int)inputs[2];
-            var id = inputs[3] == null ? default : (long)inputs[3];
-            var IsDatatype = inputs[4] != null && (bool)inputs[4];
+            var token = inputs[0] == null ? default : (string)inputs[0];
+            var startsWith = inputs[1] == null ? default : (string)inputs[1];
+            var entityType = inputs[2] == null ? default : (int)inputs[2];
+            var entityId = inputs[3] == null ? default : (long)inputs[3];
+            var favOnly = inputs[4] != null && (bool)inputs[4];
             var result = syvolioHomeDJInterfacesTrackServiceCast.GetLetters(
-                user, text, ratingType, id, IsDatatype);
+                token, startsWith, entityType, entityId, favOnly);
             var outputs = AllocateOutputs();
 
             return new System.Threading.Tasks.ValueTask<(object, object[])>((result, outputs));
@@ -212,11 +212,11 @@ namespace CoreWCF.Dispatcher
         public System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var User = inputs[0] == null ? default : (string)inputs[0];
-            var TrackId = inputs[1] == null ? default : (long)inputs[1];
-            var Rating = inputs[2] == null ? default : (int)inputs[2];
+            var token = inputs[0] == null ? default : (string)inputs[0];
+            var trackId = inputs[1] == null ? default : (long)inputs[1];
+            var rate = inputs[2] == null ? default : (int)inputs[2];
             var result = syvolioHomeDJInterfacesTrackServiceCast.RateSong(
-                User, TrackId, Rating);
+                token, trackId, rate);
             var outputs = AllocateOutputs();
 
             return new System.Threading.Tasks.ValueTask<(object, object[])>((result, outputs));
@@ -245,11 +245,11 @@ namespace CoreWCF.Dispatcher
         public System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var User = inputs[0] == null ? default : (string)inputs[0];
-            var TrackIdList = inputs[1] == null ? default : (string)inputs[1];
-            var Rating = inputs[2] == null ? default : (int)inputs[2];
+            var token = inputs[0] == null ? default : (string)inputs[0];
+            var trackIds = inputs[1] == null ? default : (string)inputs[1];
+            var rate = inputs[2] == null ? default : (int)inputs[2];
             var result = syvolioHomeDJInterfacesTrackServiceCast.RateSongs(
-                User, TrackIdList, Rating);
+                token, trackIds, rate);
             var outputs = AllocateOutputs();
 
             return new System.Threading.Tasks.ValueTask<(object, object[])>((result, outputs));
@@ -278,11 +278,11 @@ namespace CoreWCF.Dispatcher
         public async System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var user = inputs[0] == null ? default : (System.Guid)inputs[0];
-            var artist = inputs[1] == null ? default : (int)inputs[1];
-            var genre = inputs[2] == null ? default : (int)inputs[2];
+            var token = inputs[0] == null ? default : (System.Guid)inputs[0];
+            var offset = inputs[1] == null ? default : (int)inputs[1];
+            var limit = inputs[2] == null ? default : (int)inputs[2];
             var result = await syvolioHomeDJInterfacesTrackServiceCast.GetFav(
-                user, artist, genre);
+                token, offset, limit);
             var outputs = AllocateOutputs();
             return (result, outputs);
         }
@@ -310,12 +310,12 @@ namespace CoreWCF.Dispatcher
         public System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var user = inputs[0] == null ? default : (string)inputs[0];
-            var root = inputs[1] == null ? default : (int)inputs[1];
-            var rating = inputs[2] == null ? default : (int)inputs[2];
-            var id = inputs[3] == null ? default : (int)inputs[3];
+            var token = inputs[0] == null ? default : (string)inputs[0];
+            var offset = inputs[1] == null ? default : (int)inputs[1];
+            var limit = inputs[2] == null ? default : (int)inputs[2];
+            var genreId = inputs[3] == null ? default : (int)inputs[3];
             var result = syvolioHomeDJInterfacesTrackServiceCast.GetFavByGenre(
-                user, root, rating, id);
+                token, offset, limit, genreId);
             var outputs = AllocateOutputs();
 
             return new System.Threading.Tasks.ValueTask<(object, object[])>((result, outputs));
@@ -344,12 +344,12 @@ namespace CoreWCF.Dispatcher
         public System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var user = inputs[0] == null ? default : (string)inputs[0];
-            var root = inputs[1] == null ? default : (int)inputs[1];
-            var rating = inputs[2] == null ? default : (int)inputs[2];
-            var id = inputs[3] == null ? default : (int)inputs[3];
+            var token = inputs[0] == null ? default : (string)inputs[0];
+            var offset = inputs[1] == null ? default : (int)inputs[1];
+            var limit = inputs[2] == null ? default : (int)inputs[2];
+            var artistId = inputs[3] == null ? default : (int)inputs[3];
             var result = syvolioHomeDJInterfacesTrackServiceCast.GetFavByArtist(
-                user, root, rating, id);
+                token, offset, limit, artistId);
             var outputs = AllocateOutputs();
 
             return new System.Threading.Tasks.ValueTask<(object, object[])>((result, outputs));
@@ -378,10 +378,10 @@ namespace CoreWCF.Dispatcher
         public System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var user = inputs[0] == null ? default : (string)inputs[0];
-            var id = inputs[1] == null ? default : (int)inputs[1];
+            var token = inputs[0] == null ? default : (string)inputs[0];
+            var albumId = inputs[1] == null ? default : (int)inputs[1];
             var result = syvolioHomeDJInterfacesTrackServiceCast.GetFavByAlbum(
-                user, id);
+                token, albumId);
             var outputs = AllocateOutputs();
 
             return new System.Threading.Tasks.ValueTask<(object, object[])>((result, outputs));
@@ -410,10 +410,10 @@ namespace CoreWCF.Dispatcher
         public async System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var User = inputs[0] == null ? default : (string)inputs[0];
-            var playList = inputs[1] == null ? default : (string)inputs[1];
+            var token = inputs[0] == null ? default : (string)inputs[0];
+            var key = inputs[1] == null ? default : (string)inputs[1];
             var result = await syvolioHomeDJInterfacesTrackServiceCast.CreateShareUrl(
-                User, playList);
+                token, key);
             var outputs = AllocateOutputs();
             return (result, outputs);
         }
@@ -441,10 +441,10 @@ namespace CoreWCF.Dispatcher
         public System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var User = inputs[0] == null ? default : (string)inputs[0];
-            var track_id = inputs[1] == null ? default : (long)inputs[1];
+            var token = inputs[0] == null ? default : (string)inputs[0];
+            var id = inputs[1] == null ? default : (long)inputs[1];
             var result = syvolioHomeDJInterfacesTrackServiceCast.GetReplayGain(
-                User, track_id);
+                token, id);
             var outputs = AllocateOutputs();
 
             return new System.Threading.Tasks.ValueTask<(object, object[])>((result, outputs));
@@ -473,9 +473,9 @@ namespace CoreWCF.Dispatcher
         public System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var User = inputs[0] == null ? default : (string)inputs[0];
+            var token = inputs[0] == null ? default : (string)inputs[0];
             var result = syvolioHomeDJInterfacesTrackServiceCast.ClearCache(
-                User);
+                token);
             var outputs = AllocateOutputs();
 
             return new System.Threading.Tasks.ValueTask<(object, object[])>((result, outputs));
@@ -504,10 +504,10 @@ namespace CoreWCF.Dispatcher
         public System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var user = inputs[0] == null ? default : (System.Guid)inputs[0];
-            var track_id = inputs[1] == null ? default : (string)inputs[1];
+            var token = inputs[0] == null ? default : (System.Guid)inputs[0];
+            var request = inputs[1] == null ? default : (string)inputs[1];
             var result = syvolioHomeDJInterfacesTrackServiceCast.GetStreamInfo(
-                user, track_id);
+                token, request);
             var outputs = AllocateOutputs();
 
             return new System.Threading.Tasks.ValueTask<(object, object[])>((result, outputs));
@@ -536,10 +536,10 @@ namespace CoreWCF.Dispatcher
         public async System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var user = inputs[0] == null ? default : (System.Guid)inputs[0];
-            var accept_language = inputs[1] == null ? default : (string)inputs[1];
+            var token = inputs[0] == null ? default : (System.Guid)inputs[0];
+            var key = inputs[1] == null ? default : (string)inputs[1];
             var result = await syvolioHomeDJInterfacesTrackServiceCast.GetTracksAsync(
-                user, accept_language);
+                token, key);
             var outputs = AllocateOutputs();
             return (result, outputs);
         }
@@ -567,10 +567,10 @@ namespace CoreWCF.Dispatcher
         public System.Threading.Tasks.ValueTask<(object, object[])> InvokeAsync(object instance, object[] inputs)
         {
             var syvolioHomeDJInterfacesTrackServiceCast = (Syvolio.HomeDJ.Interfaces.ITrackService)instance;
-            var user = inputs[0] == null ? default : (System.Guid)inputs[0];
-            var track_id = inputs[1] == null ? default : (long)inputs[1];
+            var token = inputs[0] == null ? default : (System.Guid)inputs[0];
+            var trackId = inputs[1] == null ? default : (long)inputs[1];
             var result = syvolioHomeDJInterfacesTrackServiceCast.GetServerTrackInfo(
-                user, track_id);
+                token, trackId);
             var outputs = AllocateOutputs();
 
             return new System.Threading.Tasks.ValueTask<(object, object[])>((result, outputs));
