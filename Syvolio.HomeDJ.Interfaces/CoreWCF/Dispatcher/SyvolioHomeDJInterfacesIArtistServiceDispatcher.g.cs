@@ -10,10 +10,10 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            string startsWith = (string)(inputs[1] == null ? null : (string)inputs[1]);
-            long genreGroupId = (long)(inputs[2] == null ? default(long) : (long)inputs[2]);
-            bool albumArtistOnly = (bool)(inputs[3] == null ? default(bool) : (bool)inputs[3]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
+            string startsWith = inputs[1] == null ? null : (string)inputs[1];
+            long genreGroupId = inputs[2] == null ? default(long) : (long)inputs[2];
+            bool albumArtistOnly = inputs[3] == null ? default(bool) : (bool)inputs[3];
 
             // Invoke target method and get results.
             LetterResponse result = ((global::Syvolio.HomeDJ.Interfaces.IArtistService)instance).GetLettersByGenreGroup(token, startsWith, genreGroupId, albumArtistOnly);
@@ -38,8 +38,8 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            int id = (int)(inputs[1] == null ? default(int) : (int)inputs[1]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
+            int id = inputs[1] == null ? default(int) : (int)inputs[1];
 
             // Invoke target method and get results.
             long result = ((global::Syvolio.HomeDJ.Interfaces.IArtistService)instance).GetRandomSong(token, id);
@@ -64,9 +64,9 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            int artistId = (int)(inputs[1] == null ? default(int) : (int)inputs[1]);
-            int count = (int)(inputs[2] == null ? default(int) : (int)inputs[2]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
+            int artistId = inputs[1] == null ? default(int) : (int)inputs[1];
+            int count = inputs[2] == null ? default(int) : (int)inputs[2];
 
             // Invoke target method and get results.
             Syvolio.HomeDJ.Interfaces.RandomTrackInfo[] result = ((global::Syvolio.HomeDJ.Interfaces.IArtistService)instance).GetRandomSongs(token, artistId, count);
@@ -91,8 +91,8 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            int artistId = (int)(inputs[1] == null ? default(int) : (int)inputs[1]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
+            int artistId = inputs[1] == null ? default(int) : (int)inputs[1];
 
             // Invoke target method and get results.
             ArtistResponse result = ((global::Syvolio.HomeDJ.Interfaces.IArtistService)instance).GetSimilar(token, artistId);

@@ -12,7 +12,7 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string enc = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string enc = inputs[0] == null ? null : (string)inputs[0];
 
             // Invoke target method and get results.
             bool result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).ClientHeartbeat(enc);
@@ -37,9 +37,9 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            string ip = (string)(inputs[1] == null ? null : (string)inputs[1]);
-            int port = (int)(inputs[2] == null ? default(int) : (int)inputs[2]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
+            string ip = inputs[1] == null ? null : (string)inputs[1];
+            int port = inputs[2] == null ? default(int) : (int)inputs[2];
 
             // Invoke target method and get results.
             ServiceCallResult<int> result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).CheckConnection(token, ip, port);
@@ -64,8 +64,8 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            int clientId = (int)(inputs[0] == null ? default(int) : (int)inputs[0]);
-            bool db = (bool)(inputs[1] == null ? default(bool) : (bool)inputs[1]);
+            int clientId = inputs[0] == null ? default(int) : (int)inputs[0];
+            bool db = inputs[1] == null ? default(bool) : (bool)inputs[1];
 
             // Invoke target method and get results.
             string result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).TestDbUpload(clientId, db);
@@ -112,8 +112,8 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string ip = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            string version = (string)(inputs[1] == null ? null : (string)inputs[1]);
+            string ip = inputs[0] == null ? null : (string)inputs[0];
+            string version = inputs[1] == null ? null : (string)inputs[1];
 
             // Invoke target method and get results.
             Stream result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).DownloadUpdate(ip, version);
@@ -138,7 +138,7 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string username = inputs[0] == null ? null : (string)inputs[0];
 
             // Invoke target method and get results.
             Token result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).Login(username);
@@ -163,8 +163,8 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            string name = (string)(inputs[1] == null ? null : (string)inputs[1]);
+            string username = inputs[0] == null ? null : (string)inputs[0];
+            string name = inputs[1] == null ? null : (string)inputs[1];
 
             // Invoke target method and get results.
             string result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).Register(username, name);
@@ -189,7 +189,7 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string username = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string username = inputs[0] == null ? null : (string)inputs[0];
 
             // Invoke target method and get results.
             int result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).CheckUserName(username);
@@ -264,8 +264,8 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            int startPos = (int)(inputs[1] == null ? default(int) : (int)inputs[1]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
+            int startPos = inputs[1] == null ? default(int) : (int)inputs[1];
 
             // Invoke target method and get results.
             Stream result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetSyncData(token, startPos);
@@ -290,7 +290,7 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
 
             // Invoke target method and get results.
             int result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetTrackCount(token);
@@ -315,7 +315,7 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
 
             // Invoke target method and get results.
             int result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetGenreCount(token);
@@ -340,7 +340,7 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
 
             // Invoke target method and get results.
             int result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetAlbumCount(token);
@@ -365,7 +365,7 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
 
             // Invoke target method and get results.
             int result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetArtistCount(token);
@@ -390,8 +390,8 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            string searchPattern = (string)(inputs[1] == null ? null : (string)inputs[1]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
+            string searchPattern = inputs[1] == null ? null : (string)inputs[1];
 
             // Invoke target method and get results.
             Syvolio.HomeDJ.Interfaces.SearchCountsItem[] result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).SearchCounts(token, searchPattern);
@@ -416,8 +416,8 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            string searchPattern = (string)(inputs[1] == null ? null : (string)inputs[1]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
+            string searchPattern = inputs[1] == null ? null : (string)inputs[1];
 
             // Invoke target method and get results.
             Syvolio.HomeDJ.Interfaces.AutoCompleteItem[] result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).SearchAutoComplete(token, searchPattern);
@@ -442,7 +442,7 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
 
             // Invoke target method and get results.
             string result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetCacheID(token);
@@ -467,13 +467,13 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            string trackIds = (string)(inputs[1] == null ? null : (string)inputs[1]);
-            int style = (int)(inputs[2] == null ? default(int) : (int)inputs[2]);
-            int variety = (int)(inputs[3] == null ? default(int) : (int)inputs[3]);
-            bool mixGenre = (bool)(inputs[4] == null ? default(bool) : (bool)inputs[4]);
-            int size = (int)(inputs[5] == null ? default(int) : (int)inputs[5]);
-            int rejectsize = (int)(inputs[6] == null ? default(int) : (int)inputs[6]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
+            string trackIds = inputs[1] == null ? null : (string)inputs[1];
+            int style = inputs[2] == null ? default(int) : (int)inputs[2];
+            int variety = inputs[3] == null ? default(int) : (int)inputs[3];
+            bool mixGenre = inputs[4] == null ? default(bool) : (bool)inputs[4];
+            int size = inputs[5] == null ? default(int) : (int)inputs[5];
+            int rejectsize = inputs[6] == null ? default(int) : (int)inputs[6];
 
             // Invoke target method and get results.
             Syvolio.HomeDJ.Interfaces.MixResponse result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).CreateMix(token, trackIds, style, variety, mixGenre, size, rejectsize);
@@ -498,9 +498,9 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            long id = (long)(inputs[1] == null ? default(long) : (long)inputs[1]);
-            string entity = (string)(inputs[2] == null ? null : (string)inputs[2]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
+            long id = inputs[1] == null ? default(long) : (long)inputs[1];
+            string entity = inputs[2] == null ? null : (string)inputs[2];
 
             // Invoke target method and get results.
             string result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).UpdateLastUsed(token, id, entity);
@@ -525,10 +525,10 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            long id = (long)(inputs[1] == null ? default(long) : (long)inputs[1]);
-            string entity = (string)(inputs[2] == null ? null : (string)inputs[2]);
-            string deviceId = (string)(inputs[3] == null ? null : (string)inputs[3]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
+            long id = inputs[1] == null ? default(long) : (long)inputs[1];
+            string entity = inputs[2] == null ? null : (string)inputs[2];
+            string deviceId = inputs[3] == null ? null : (string)inputs[3];
 
             // Invoke target method and get results.
             string result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).UpdatePlayCount(token, id, entity, deviceId);
@@ -553,8 +553,8 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            int count = (int)(inputs[1] == null ? default(int) : (int)inputs[1]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
+            int count = inputs[1] == null ? default(int) : (int)inputs[1];
 
             // Invoke target method and get results.
             Syvolio.HomeDJ.Interfaces.RandomTrackInfo[] result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetRandomSongs(token, count);
@@ -579,10 +579,10 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            string gatewayIp = (string)(inputs[1] == null ? null : (string)inputs[1]);
-            string deviceIp = (string)(inputs[2] == null ? null : (string)inputs[2]);
-            int version = (int)(inputs[3] == null ? default(int) : (int)inputs[3]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
+            string gatewayIp = inputs[1] == null ? null : (string)inputs[1];
+            string deviceIp = inputs[2] == null ? null : (string)inputs[2];
+            int version = inputs[3] == null ? default(int) : (int)inputs[3];
 
             // Invoke target method and get results.
             ServiceCallResult<string> result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).GetBaseUri(token, gatewayIp, deviceIp, version);
@@ -607,8 +607,8 @@ namespace CoreWCF.Dispatcher
         public ValueTask<(object returnValue, object[] outputs)> InvokeAsync(object instance, object[] inputs)
         {
             // Copy inputs from object array.
-            string token = (string)(inputs[0] == null ? null : (string)inputs[0]);
-            string url = (string)(inputs[1] == null ? null : (string)inputs[1]);
+            string token = inputs[0] == null ? null : (string)inputs[0];
+            string url = inputs[1] == null ? null : (string)inputs[1];
 
             // Invoke target method and get results.
             bool result = ((global::Syvolio.HomeDJ.Interfaces.IAuthService)instance).ValidateUrl(token, url);
