@@ -110,7 +110,7 @@ public sealed class LiveWorkerStatus : IDisposable
             NamedPipeServerStream? pipe = null;
             try
             {
-                // Protected boundary (#159): a worker/broker runs under one specific profile, so the pipe grants
+                // Protected boundary: a worker/broker runs under one specific profile, so the pipe grants
                 // that profile only — exactly where it ran as local-account-plus-LocalSystem before. Unix keeps
                 // the plain constructor: the mode applies at creation, so no window exists there.
                 pipe = OperatingSystem.IsWindows()
@@ -140,7 +140,7 @@ public sealed class LiveWorkerStatus : IDisposable
     }
 
     // Every distinct snapshot (a client connecting late must see a finished snapshot), then a heartbeat so the reader
-    // can tell a worker that crashed from one that has nothing to say (#136). Heartbeat instead of a separate flag:
+    // can tell a worker that crashed from one that has nothing to say. Heartbeat instead of a separate flag:
     // the existing Running field stays the truth and a reader learns of silence in finite time.
     private async Task Send(NamedPipeServerStream pipe, CancellationToken token)
     {
@@ -212,7 +212,7 @@ public sealed class LiveWorkerSubscription : IDisposable
                 using var reader = new StreamReader(pipe, Encoding.UTF8);
                 while (!token.IsCancellationRequested)
                 {
-                    // Liveness by heartbeat (#136): the publisher writes at least every 500 ms for as long as it
+                    // Liveness by heartbeat: the publisher writes at least every 500 ms for as long as it
                     // runs, so silence for several intervals means the publisher is dead, not merely quiet — the CLI
                     // stage publisher dies with its process and must not strand a GUI that last saw Running.
                     using var deadline = CancellationTokenSource.CreateLinkedTokenSource(token);
