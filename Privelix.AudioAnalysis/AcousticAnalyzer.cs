@@ -19,7 +19,7 @@ public static class AcousticAnalyzer
         static double Mel(double frequency) => 2595 * Math.Log10(1 + frequency / 700);
         static double Inverse(double mel) => 700 * (Math.Pow(10, mel / 2595) - 1);
         double lowMel = Mel(lowFrequency), highMel = Mel(highFrequency);
-        int[] hz = Enumerable.Range(0, bandCount + 2).Select(i =>
+        int[] melBins = Enumerable.Range(0, bandCount + 2).Select(i =>
             Math.Clamp((int)(Inverse(lowMel + (highMel - lowMel) * i / (bandCount + 1)) * frameSize / sampleRate), 1, bins - 1)).ToArray();
 
         const int timbreBands = 32;
@@ -27,7 +27,7 @@ public static class AcousticAnalyzer
             .Select(i => .5 - .5 * Math.Cos(2 * Math.PI * i / (frameSize - 1))).ToArray();
         var real = new double[frameSize]; var imaginary = new double[frameSize];
         var power = new double[bins]; var previousTimbre = new double[timbreBands + 1];
-        var currentTimbre = new double[bins]; var previousSpectrum = new double[12];
+        var previousPower = new double[bins]; var previousCepstrum = new double[12];
         var frames = new List<uint>();
         var reliability = new List<uint>();
         var onset = new List<double>();
@@ -110,9 +110,9 @@ public static class AcousticAnalyzer
             for (int k = 1; k < bins; k++)
             {
                 double normalized = power[k] / total;
-                double delta = normalized - currentTimbre[k];
+                double delta = normalized - previousPower[k];
                 if (delta > 0) flux += delta * delta;
-                currentTimbre[k] = normalized;
+                previousPower[k] = normalized;
                 cumulative += power[k];
                 if (!rolloffFound && cumulative >= total * .85) { rolloff = k; rolloffFound = true; }
                 double frequency = k * sampleRate / frameSize;
@@ -129,7 +129,7 @@ public static class AcousticAnalyzer
             var mel = new double[bandCount];
             for (int m = 0; m < bandCount; m++)
             {
-                int left = hz[m], middle = hz[m + 1], right = hz[m + 2]; double value = 0;
+                int left = melBins[m], middle = melBins[m + 1], right = melBins[m + 2]; double value = 0;
                 for (int k = left; k < right && k < bins; k++)
                 {
                     double weight = k <= middle ? (double)(k - left) / Math.Max(1, middle - left)
@@ -154,7 +154,7 @@ public static class AcousticAnalyzer
             if (collectStyle && hopEnd - chordStart >= .5) CloseChordWindow(hopEnd);
             for (int i = 0; i < 12; i++) cepstrum[chromaOffset + i] = chroma[i] / chromaSum;
             var features = new double[84];
-            for (int i = 0; i < 12; i++) { features[i] = cepstrum[chromaOffset + i]; features[12 + i] = frameCount == 0 ? 0 : Math.Abs(cepstrum[i] - previousSpectrum[i]); previousSpectrum[i] = cepstrum[i]; }
+            for (int i = 0; i < 12; i++) { features[i] = cepstrum[chromaOffset + i]; features[12 + i] = frameCount == 0 ? 0 : Math.Abs(cepstrum[i] - previousCepstrum[i]); previousCepstrum[i] = cepstrum[i]; }
             for (int i = 0; i < bandCount; i++)
                 features[24 + i] = features[50 + i] = mel[i];
             double entropy = 0, flatness = 0, meanBin = centroid / total / (bins - 1);

@@ -75,8 +75,8 @@ internal static class NormalTrackAnalyzer
             Array.Copy(sum, 0, acoustic.Features, 176, sum.Length);
             best = best with { Scores = sum, Labels = best.Labels.Take(sum.Length).ToArray(), Embedding = [] };
         }
-        var style = TonalFeatures.Summary(acoustic.Features, 128);
-        var descriptors = TonalFeatures.Summary(acoustic.Features, 152);
+        var key = TonalFeatures.Summary(acoustic.Features, 128);
+        var chord = TonalFeatures.Summary(acoustic.Features, 152);
         var signature = acoustic with
         {
             SimilarityVersion = 5,
@@ -86,10 +86,10 @@ internal static class NormalTrackAnalyzer
             ChordSections = [],
             AcousticSections = [],
             Music = new(
-                style.Key,
-                style.KeyConfidence,
-                descriptors.Key,
-                descriptors.KeyConfidence,
+                key.Key,
+                key.KeyConfidence,
+                chord.Key,
+                chord.KeyConfidence,
                 best?.Model ?? "",
                 best?.Labels ?? [],
                 best?.Scores ?? [])

@@ -55,11 +55,11 @@ public static class StyleAnalysis {
 		var tempoSections = acoustic.Where(s => s.Tempo > 0).ToArray();
 		double coveredSeconds = tempoSections.Sum(s => s.DurationSeconds * s.BeatConfidence);
 		double tempo = coveredSeconds > 0 ? tempoSections.Sum(s => s.Tempo * s.DurationSeconds * s.BeatConfidence) / coveredSeconds : 0;
-		double majorSeconds = 0, analyzedSeconds = 0;
+		double chordSeconds = 0, analyzedSeconds = 0;
 		foreach (var section in sections) {
 			analyzedSeconds += section.DurationSeconds;
 			foreach (var item in section.Events)
-				if (item.Chord >= 0) majorSeconds += item.DurationSeconds * item.Confidence;
+				if (item.Chord >= 0) chordSeconds += item.DurationSeconds * item.Confidence;
 		}
 		foreach (var candidate in flattened.Where(c => c.Chord >= 0)) {
 			int log = Math.Clamp((int)Math.Round((Math.Log2(Math.Max(candidate.DurationSeconds * (tempo > 0 ? tempo : 100) / 60, .125)) + 3) * 2), 0, HarmonicRhythmCount - 1);
@@ -101,7 +101,7 @@ public static class StyleAnalysis {
 			semanticStyle,
 			Estimate(16 + VoiceCount, InstrumentCount),
 			motifs,
-			motifs.Length == 0 ? 0 : Math.Clamp(majorSeconds / Math.Max(analyzedSeconds, 1e-12), 0, 1)
+			motifs.Length == 0 ? 0 : Math.Clamp(chordSeconds / Math.Max(analyzedSeconds, 1e-12), 0, 1)
 		) {
 			AudioEmbedding = semantic?.Embedding ?? [],
 			Rhythm = rhythm,

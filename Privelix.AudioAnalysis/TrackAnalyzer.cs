@@ -109,7 +109,7 @@ public sealed class TrackAnalyzer(FfmpegDecoder decoder, IMusicSemanticAnalyzer?
             Array.Copy(semanticScores.Scores, 0, mixFeatures, 176, 16);
         }
         var (key, keyConfidence) = TonalFeatures.Summary(mixFeatures, 128);
-        var (texture, textureConfidence) = TonalFeatures.Summary(mixFeatures, 152);
+        var (chord, chordConfidence) = TonalFeatures.Summary(mixFeatures, 152);
         var style = StyleAnalysis.Describe(semanticScores, sections.ToArray(), acousticSections.ToArray(), semanticSeconds, semanticEnergy);
         var result = fingerprint with
         {
@@ -119,7 +119,7 @@ public sealed class TrackAnalyzer(FfmpegDecoder decoder, IMusicSemanticAnalyzer?
             SimilarityStartsSeconds = sectionStarts.ToArray(),
             ChordSections = sections.ToArray(),
             AcousticSections = acousticSections.ToArray(),
-            Music = new(key, keyConfidence, texture, textureConfidence, semanticScores?.Model ?? "", semanticScores?.Labels ?? [], semanticScores?.Scores ?? []) { Style = style }
+            Music = new(key, keyConfidence, chord, chordConfidence, semanticScores?.Model ?? "", semanticScores?.Labels ?? [], semanticScores?.Scores ?? []) { Style = style }
         };
         return semantics is null || AnalysisFormat.IsCurrentAnalysis(result, AnalysisStrength.Strong)
             ? result

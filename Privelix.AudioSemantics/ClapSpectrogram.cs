@@ -45,7 +45,7 @@ public static class ClapSpectrogram
 
 	static double[,] Filters()
 	{
-		var melPoints = Enumerable.Range(0, 66).Select(i => Mel(HzToMel(50) + (i * (HzToMel(14_000) - HzToMel(50)) / 65))).ToArray();
+		var melPoints = Enumerable.Range(0, 66).Select(i => MelToHz(HzToMel(50) + (i * (HzToMel(14_000) - HzToMel(50)) / 65))).ToArray();
 		var filters = new double[513, 64];
 		for (var bin = 0; bin <= 512; bin++)
 		{
@@ -61,7 +61,7 @@ public static class ClapSpectrogram
 	}
 
 	internal static double HzToMel(double hz) => hz < 1_000 ? hz / (200.0 / 3) : 15 + (Math.Log(hz / 1_000) / (Math.Log(6.4) / 27));
-	internal static double Mel(double mel) => mel < 15 ? mel * (200.0 / 3) : 1_000 * Math.Exp((mel - 15) * (Math.Log(6.4) / 27));
+	internal static double MelToHz(double mel) => mel < 15 ? mel * (200.0 / 3) : 1_000 * Math.Exp((mel - 15) * (Math.Log(6.4) / 27));
 
 	static readonly double[,] filters = Filters();
 

@@ -35,8 +35,8 @@ public static class NativeOnnxRuntime
         foreach(var dependency in new[]{"vcruntime140.dll","vcruntime140_1.dll","msvcp140.dll","msvcp140_1.dll"})LoadExact(Path.Combine(directory,dependency));
         var library=Path.Combine(directory,"onnxruntime.dll");
         var handle=LoadExact(library);
-        var exports=NativeLibrary.GetExport(handle,"OrtGetApiBase");
-        var getApiBase=Marshal.GetDelegateForFunctionPointer<GetApiBase>(exports);
+        var getApiBaseAddress=NativeLibrary.GetExport(handle,"OrtGetApiBase");
+        var getApiBase=Marshal.GetDelegateForFunctionPointer<GetApiBase>(getApiBaseAddress);
         var api=getApiBase();
         var getVersionAddress=Marshal.ReadIntPtr(api,IntPtr.Size);
         var getVersion=Marshal.GetDelegateForFunctionPointer<GetVersionString>(getVersionAddress);

@@ -115,7 +115,7 @@ public sealed class DatabaseMaintenanceRepository : IDatabaseMaintenanceReposito
         {
             throw new InvalidDataException("SQLite integrity validation failed.");
         }
-        int user = Convert.ToInt32(LocalDatabase.Scalar(db, null, SqlStatements.Get("Schema.ReadVersion")));
+        int schemaVersion = Convert.ToInt32(LocalDatabase.Scalar(db, null, SqlStatements.Get("Schema.ReadVersion")));
         string marker = database switch
         {
             LocalDatabaseSelection.Library => "tracks",
@@ -123,7 +123,7 @@ public sealed class DatabaseMaintenanceRepository : IDatabaseMaintenanceReposito
             LocalDatabaseSelection.Settings => "settings_meta",
             _ => "scan_runs",
         };
-        if (user < 1 || Convert.ToInt32(LocalDatabase.Scalar(
+        if (schemaVersion < 1 || Convert.ToInt32(LocalDatabase.Scalar(
                 db,
                 null,
                 SqlStatements.Get("Maintenance.ValidateKind"),

@@ -171,13 +171,13 @@ namespace Enterprise.Diagnostics
 
                 using (StreamReader sr = File.OpenText(logfile))
                 {
-                    string origionend, fixedend;
-                    origionend = sr.ReadToEnd();
-                    fixedend = EnvVarsConfigurationSectionHandler.ReplaceString("log4net", origionend);
+                    string originalConfig, expandedConfig;
+                    originalConfig = sr.ReadToEnd();
+                    expandedConfig = EnvVarsConfigurationSectionHandler.ReplaceString("log4net", originalConfig);
 
                     if (!isConfigured)
                     {
-                        using (MemoryStream ms = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(fixedend)))
+                        using (MemoryStream ms = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(expandedConfig)))
                         {
                             log4net.Config.XmlConfigurator.Configure(ms);
                             if (LogManager.GetCurrentLoggers().Length > 0)
