@@ -198,7 +198,7 @@ public static class AcousticAnalyzer
         if (!allowSilence && audibleHops * hopSize < 5512)
             throw new AudioContentException("Audio contains insufficient non-silent signal.");
         var tempo = EstimateTempo(onset);
-        var descriptor = new float[192];
+        var descriptor = new float[AnalysisFormat.FeatureCount];
         for (int i = 0; i < 12; i++)
         {
             descriptor[i] = (float)cepstrumMean[i];
@@ -225,7 +225,7 @@ public static class AcousticAnalyzer
         var fingerprint = new byte[frames.Count * 4];
         for (int i = 0; i < frames.Count; i++) BinaryPrimitives.WriteUInt32LittleEndian(fingerprint.AsSpan(i * 4, 4), frames[i]);
         string checksum = "mcafp1:" + Convert.ToHexString(SHA256.HashData(fingerprint)).ToLowerInvariant();
-        return new AudioSignature(1, checksum, frames.ToArray(), reliability.ToArray(), descriptor,
+        return new AudioSignature(AnalysisFormat.Version, checksum, frames.ToArray(), reliability.ToArray(), descriptor,
             samples.Length / sampleRate, tempo.bpm, tempo.confidence)
         { ChordSections = collectStyle ? [new ChordSection(0, samples.Length / sampleRate, timedChords.ToArray())] : [],
             AcousticSections = collectStyle ? [TemporalFeatures.Describe(hopRms, onset, samples.Length / sampleRate, tempo.bpm, tempo.confidence)] : [] };
@@ -437,7 +437,7 @@ public sealed class AnalysisEngine
         MixTrack[] tracks = [.. Store.ReadCatalog(false).Select(t => new MixTrack(
                 AnalysisFormat.LibraryKey(t.Input.LibraryPath), t.Input.Artist, t.Input.Album, t.Input.Genre, t.Signature.Features)
                     { Title = t.Input.Title, Style = t.Signature.Music?.Style })];
-        double[] scale = new double[192];
+        double[] scale = new double[AnalysisFormat.FeatureDimension];
         for (int i = 0; i < scale.Length; i++)
         {
             double mean = tracks.Length == 0 ? 0 : tracks.Average(t => t.Features[i]);

@@ -51,7 +51,7 @@ public static class AnalysisFormat
         && signature.Features.Length == FeatureCount
         && signature.Music
             is { SemanticModel.Length: > 0 } music
-        && signature.SimilarityVersion == 5
+        && signature.SimilarityVersion == SimilarityFormat.Version
         && music.RelativeScores is { Length: 44 } scores
         && scores.All(float.IsFinite)
         && music.Labels is { Length: 44 }

@@ -106,7 +106,7 @@ public sealed class AnalysisStore : IAnalysisStore
     internal AnalysisWrite Prepare(TrackInput input, long length, long ticks, AudioSignature? signature, string? error, int rejected)
     {
         input = input with { LibraryPath = LocalDatabase.Key(input.LibraryPath) };
-        AnalysisRecord entry = new(1, JsonSerializer.Serialize(input), length, ticks,
+        AnalysisRecord entry = new(AnalysisFormat.Version, JsonSerializer.Serialize(input), length, ticks,
             signature is null ? null : JsonSerializer.Serialize(signature with { Frames = System.Array.Empty<uint>(), Reliability = System.Array.Empty<uint>() }), error, rejected,
             signature is null ? null : Encode(signature.Frames), signature is null ? null : Encode(signature.Reliability)) { Strength = signature?.Strength ?? default };
         string state = rejected > 0 ? "rejected" : error is not null ? "failed" : "ready";
@@ -115,7 +115,7 @@ public sealed class AnalysisStore : IAnalysisStore
 
     public List<AnalyzedTrack> ReadCatalog(bool includeFingerprints = false) =>
         Entries(includeFingerprints).Where(e => e.Version == 1 && e.Signature is not null
-            && AnalysisFormat.IsCurrentSummary(e.Signature) && e.Signature.Features is { Length: 192 } &&
+            && AnalysisFormat.IsCurrentSummary(e.Signature) && e.Signature.Features is { Length: AnalysisFormat.FeatureCount } &&
             e.Signature.Features.All(float.IsFinite)).Select(e => new AnalyzedTrack(e.Input, e.Length, e.WriteTicks, e.Signature!)).ToList();
 
     public IEnumerable<AnalyzedTrack> ReadFingerprints() =>
@@ -124,7 +124,7 @@ public sealed class AnalysisStore : IAnalysisStore
 
     public AnalysisCounts Counts()
     {
-        AnalysisStatistics statistics = repository.Counts(1, 5);
+        AnalysisStatistics statistics = repository.Counts(AnalysisFormat.Version, SimilarityFormat.Version);
         return new AnalysisCounts(statistics.Total, statistics.Ready, statistics.Failed) { Rejected = statistics.Rejected };
     }
 }

@@ -29,7 +29,7 @@ public sealed class MixCatalogCache(MixCatalogRepository repository)
     {
         lock (refreshLock)
         {
-        var changed = repository.ReadChanges(revision, 1, 5, row =>
+        var changed = repository.ReadChanges(revision, AnalysisFormat.Version, SimilarityFormat.Version, row =>
         {
             if (row.Reset)
             {

@@ -79,7 +79,7 @@ internal static class NormalTrackAnalyzer
         var chord = TonalFeatures.Summary(acoustic.Features, 152);
         var signature = acoustic with
         {
-            SimilarityVersion = 5,
+            SimilarityVersion = SimilarityFormat.Version,
             Strength = AnalysisStrength.Normal,
             SimilarityAnalyzedSeconds = analyzed,
             SimilarityStartsSeconds = starts.ToArray(),

@@ -11,7 +11,7 @@ public static class StyleAnalysis {
 		bool Vector(float[]? values, int count) => values is { Length: var length } && length == count && values.All(v => float.IsFinite(v) && v is >= 0 and <= 1);
 		return style is not null && Estimate(style.Vocals, VoiceCount) && Estimate(style.LeadInstrument, InstrumentCount) &&
 			style.AudioEmbedding is { Length: EmbeddingCount } && style.AudioEmbedding.All(float.IsFinite) &&
-			Math.Abs(style.AudioEmbedding.Sum(v => (double)v * v) - 1) <= .01 && Vector(style.Rhythm, 64) && Vector(style.EnergyEnvelope, 32) && Vector(style.OnsetEnvelope, 32) && Vector(style.HarmonicRhythm, HarmonicRhythmCount) &&
+			Math.Abs(style.AudioEmbedding.Sum(v => (double)v * v) - 1) <= .01 && Vector(style.Rhythm, TemporalFeatures.RhythmCount) && Vector(style.EnergyEnvelope, TemporalFeatures.EnvelopeCount) && Vector(style.OnsetEnvelope, TemporalFeatures.EnvelopeCount) && Vector(style.HarmonicRhythm, HarmonicRhythmCount) &&
 			double.IsFinite(style.Tempo) && style.Tempo is >= 0 and <= 300 && double.IsFinite(style.BeatConfidence) &&
 			style.BeatConfidence is >= 0 and <= 1 && double.IsFinite(style.DynamicRangeDb) && style.DynamicRangeDb is >= 0 and <= 120 &&
 			double.IsFinite(style.AnalyzedSeconds) && style.AnalyzedSeconds > 0 && double.IsFinite(style.SemanticSeconds) && style.SemanticSeconds > 0 && style.SemanticSeconds <= style.AnalyzedSeconds + .5 && double.IsFinite(style.SemanticConsistency) && style.SemanticConsistency is >= 0 and <= 1 && double.IsFinite(style.ProgressionConfidence) && style.ProgressionConfidence is >= 0 and <= 1 &&
@@ -37,7 +37,7 @@ public static class StyleAnalysis {
 		if (semantic is not null && semantic.Scores[1] >= .7)
 			semanticStyle = new("instrumental", semantic.Scores[1] - semantic.Scores[0], [0, 0, 0, 1]);
 		var motifTotals = new Dictionary<int, double>();
-		var harmonicRhythm = new float[16];
+		var harmonicRhythm = new float[HarmonicRhythmCount];
 		var flattened = new List<ChordEvent>();
 		foreach (var section in sections.OrderBy(s => s.StartSeconds))
 			foreach (var raw in section.Events) {
@@ -81,7 +81,7 @@ public static class StyleAnalysis {
 		var ranked = motifTotals.OrderByDescending(p => p.Value).ThenBy(p => p.Key).Take(64).ToArray();
 		double total = ranked.Sum(p => p.Value);
 		var motifs = ranked.OrderBy(p => p.Key).Select(p => new ChordMotif(p.Key, (float)(p.Value / Math.Max(total, 1e-12)))).ToArray();
-		var rhythm = new float[64];
+		var rhythm = new float[TemporalFeatures.RhythmCount];
 		if (coveredSeconds > 0)
 			for (int i = 0; i < rhythm.Length; i++)
 				rhythm[i] = (float)Math.Clamp(tempoSections.Sum(s => s.Rhythm[i] * s.DurationSeconds * s.BeatConfidence) / coveredSeconds, 0, 1);
@@ -99,7 +99,7 @@ public static class StyleAnalysis {
 		double range = 20 * Math.Log10(Math.Max(1e-6, Percentile(.95)) / Math.Max(1e-6, Percentile(.1)));
 		return new StyleCharacteristics(
 			semanticStyle,
-			Estimate(16 + VoiceCount, InstrumentCount),
+			Estimate(BaseSemanticCount + VoiceCount, InstrumentCount),
 			motifs,
 			motifs.Length == 0 ? 0 : Math.Clamp(chordSeconds / Math.Max(analyzedSeconds, 1e-12), 0, 1)
 		) {

@@ -26,7 +26,7 @@ public sealed class TrackAnalyzer(FfmpegDecoder decoder, IMusicSemanticAnalyzer?
             return NormalTrackAnalyzer.Analyze(decoder, semantics, input, cancellation, decodedSourcePath, segmentAlreadyExtracted, prepareDecodedSource);
         if (prepareDecodedSource is not null) decodedSourcePath = prepareDecodedSource();
         var wholePcm = decoder.Decode(input, cancellation, decodedSourcePath, segmentAlreadyExtracted);
-        SimilarityFormat.EnsureEligibleDuration(wholePcm.Length / 11_025d);
+        SimilarityFormat.EnsureEligibleDuration(wholePcm.Length / (double)AnalysisFormat.SampleRate);
         var fingerprint = AcousticAnalyzer.Analyze(wholePcm, cancellation, false, true);
         var firstInput = input.SegmentSeconds > 0 ? input : input with { DurationSeconds = 0 };
         var seconds = SimilarityFormat.Duration(firstInput);
@@ -38,7 +38,7 @@ public sealed class TrackAnalyzer(FfmpegDecoder decoder, IMusicSemanticAnalyzer?
         var featureSeconds = analyzedSeconds;
         var features = fingerprint.Features.Select(f => f * analyzedSeconds).ToArray();
         const double Overlap = 4096d / 11_025d;
-        var maxSeconds = Math.Min(SimilarityFormat.Duration(input) > 0 ? SimilarityFormat.Duration(input) : 135d, 135d);
+        var maxSeconds = Math.Min(SimilarityFormat.Duration(input) > 0 ? SimilarityFormat.Duration(input) : AnalysisFormat.MaximumSeconds, AnalysisFormat.MaximumSeconds);
         var reachedEnd = analyzedSeconds < maxSeconds - 0.1;
         while (!reachedEnd && (seconds <= 0 || analyzedSeconds + Overlap <= seconds))
         {
@@ -48,7 +48,7 @@ public sealed class TrackAnalyzer(FfmpegDecoder decoder, IMusicSemanticAnalyzer?
             float[] pcm;
             try { pcm = decoder.DecodeWindow(firstInput, analyzedSeconds, length, cancellation, decodedSourcePath, segmentAlreadyExtracted); }
             catch (AudioWindowUnavailableException) { break; }
-            SimilarityFormat.EnsureEligibleDuration(analyzedSeconds + pcm.Length / 11_025d);
+            SimilarityFormat.EnsureEligibleDuration(analyzedSeconds + pcm.Length / (double)AnalysisFormat.SampleRate);
             var section = AcousticAnalyzer.Analyze(pcm, cancellation, true, true);
             sections.AddRange(section.ChordSections.Select(part => part with { StartSeconds = part.StartSeconds + analyzedSeconds }));
             acousticSections.AddRange(section.AcousticSections.Select(part => part with { StartSeconds = part.StartSeconds + analyzedSeconds }));
@@ -67,8 +67,8 @@ public sealed class TrackAnalyzer(FfmpegDecoder decoder, IMusicSemanticAnalyzer?
         double semanticSeconds = 0, semanticEnergy = 0;
         if (semantics is not null)
         {
-            var meanScores = new double[44];
-            var meanEmbedding = new double[512];
+            var meanScores = new double[StyleAnalysis.SemanticCount];
+            var meanEmbedding = new double[StyleAnalysis.EmbeddingCount];
             for (double start = 0; start + 0.1 < analyzedSeconds; start += SectionSeconds)
             {
                 cancellation.ThrowIfCancellationRequested();
