@@ -1,4 +1,5 @@
 using Privelix.LocalStorage;
+using System.Net;
 using System.Security.Cryptography;
 
 namespace Privelix.Mixing;
@@ -16,9 +17,9 @@ public sealed class MixServiceSettings
 
     public void Write(string key, string value) => settings.Value.WriteValue("MixService", key, value);
 
-    public int InitialPort => int.TryParse(Read("InitialPort"), out int value) && value is > 0 and <= 65535 ? value : 1967;
+    public int InitialPort => int.TryParse(Read("InitialPort"), out int value) && value is > 0 and <= IPEndPoint.MaxPort ? value : 1967;
 
-    public int ActivePort => int.TryParse(Read("ActivePort"), out int value) && value is > 0 and <= 65535 ? value : 0;
+    public int ActivePort => int.TryParse(Read("ActivePort"), out int value) && value is > 0 and <= IPEndPoint.MaxPort ? value : 0;
 
     public TimeSpan RefreshInterval => TimeSpan.FromMinutes(int.TryParse(Read("RefreshIntervalMinutes"), out int value) ? Math.Clamp(value, 1, 1440) : 1);
 
