@@ -15,8 +15,7 @@ public sealed class DatabaseBrowserRepository : IDatabaseBrowserRepository
 
     private string PathFor(LocalDatabaseSelection selection)
     {
-        var database = directory ?? LocalDatabase.DirectoryPath;
-        return Path.Combine(database, selection switch
+        return Path.Combine(directory ?? LocalDatabase.DirectoryPath, selection switch
         {
             LocalDatabaseSelection.Library => "media-index.db",
             LocalDatabaseSelection.Analysis => "analysis.db",

@@ -74,11 +74,10 @@ public sealed class LibraryStore : ITrackRepository
         if (metadata.Contains("mcafp1:", StringComparison.Ordinal))
             LocalDatabase.Execute(db, tx, SqlStatements.Get("AnalysisSync.Enqueue"), ("$id", id));
 
-        var state = indexState;
-        if (state != null)
+        if (indexState != null)
         {
             LocalDatabase.Execute(db, tx, SqlStatements.Get("Tracks.SaveCheckpoint"),
-                ("$id", id), ("$state", state));
+                ("$id", id), ("$state", indexState));
         }
     }
 
