@@ -34,7 +34,7 @@ public static class AnalysisFormat
     private static bool IsNormalSummary(AudioSignature? signature) =>
         IsValidSummary(signature)
         && signature!.Strength == AnalysisStrength.Normal
-        && signature.SimilarityVersion is 4 or 5
+        && signature.SimilarityVersion is SimilarityFormat.NormalVersion or SimilarityFormat.Version
         && signature.Features.Length == FeatureCount
         && signature.Music is { SemanticModel.Length: > 0 }
         && signature.Music.RelativeScores is { Length: 16 } normal

@@ -25,8 +25,8 @@ public sealed class ClapSemanticAnalyzer : IMusicSemanticAnalyzer
 				throw new InvalidDataException("The installed CLAP audio model failed integrity validation.");
 		}
 		var prompts = JsonSerializer.Deserialize<Prompts>(File.ReadAllText(Path.Combine(modelDirectory, "prompts.json")))!;
-		if (prompts.Labels.Length != 44 || prompts.Labels.Any(p => p.Vector.Length != 512 || !p.Vector.All(float.IsFinite))
-			|| prompts.Labels.Skip(16).Take(4).Any(p => p.Group != "voice") || prompts.Labels.Skip(20).Any(p => p.Group != "lead"))
+		if (prompts.Labels.Length != StyleAnalysis.SemanticCount || prompts.Labels.Any(p => p.Vector.Length != StyleAnalysis.EmbeddingCount || !p.Vector.All(float.IsFinite))
+			|| prompts.Labels.Skip(StyleAnalysis.BaseSemanticCount).Take(StyleAnalysis.VoiceCount).Any(p => p.Group != "voice") || prompts.Labels.Skip(StyleAnalysis.BaseSemanticCount + StyleAnalysis.VoiceCount).Any(p => p.Group != "lead"))
 			throw new InvalidDataException("Invalid semantic prompt vectors.");
 		using var options = new SessionOptions { IntraOpNumThreads = 1, InterOpNumThreads = 1, GraphOptimizationLevel = GraphOptimizationLevel.ORT_ENABLE_ALL };
 		return new(new InferenceSession(path, options), prompts);
@@ -57,9 +57,9 @@ public sealed class ClapSemanticAnalyzer : IMusicSemanticAnalyzer
 		cancellation.ThrowIfCancellationRequested();
 		var embedding = outputs.First(o => o.Name == "audio_embeds").AsTensor<float>().ToArray();
 		var deliveredMagnitude = Math.Sqrt(embedding.Sum(f => (double)f * f));
-		if (embedding.Length != 512 || !double.IsFinite(deliveredMagnitude) || deliveredMagnitude < 1e-12 || embedding.Any(f => !float.IsFinite(f)))
+		if (embedding.Length != StyleAnalysis.EmbeddingCount || !double.IsFinite(deliveredMagnitude) || deliveredMagnitude < 1e-12 || embedding.Any(f => !float.IsFinite(f)))
 			throw new InvalidDataException("Invalid CLAP audio embedding.");
-		var scores = new float[44];
+		var scores = new float[StyleAnalysis.SemanticCount];
 		for (var label = 0; label < scores.Length; label++)
 		{
 			var dot = 0.0;
