@@ -13,9 +13,9 @@ public static class AcousticAnalyzer
     {
         if (samples.Length < 4096)
             throw new AudioContentException("Insufficient audio for analysis.");
-        const int frameSize = 2048, hopSize = 512;
+        const int frameSize = AnalysisFormat.WindowSize, hopSize = AnalysisFormat.HopSize;
         const int bins = 1025, bandCount = 26, chromaOffset = 24;
-        const double sampleRate = 11025, highFrequency = 5000, lowFrequency = 40;
+        const double sampleRate = AnalysisFormat.SampleRate, highFrequency = 5000, lowFrequency = 40;
         static double Mel(double frequency) => 2595 * Math.Log10(1 + frequency / 700);
         static double Inverse(double mel) => 700 * (Math.Pow(10, mel / 2595) - 1);
         double lowMel = Mel(lowFrequency), highMel = Mel(highFrequency);
@@ -236,7 +236,7 @@ public static class AcousticAnalyzer
     {
         if (onset.Count < 64) return (0, 0);
         double average = onset.Average(), best = 0; int bestLag = 0;
-        const double framesPerSecond = 11025d / 512;
+        const double framesPerSecond = (double)AnalysisFormat.SampleRate / AnalysisFormat.HopSize;
         int minimumLag = (int)Math.Ceiling(framesPerSecond * 60 / 200);
         int maximumLag = Math.Min(onset.Count / 3, (int)Math.Floor(framesPerSecond * 60 / 55));
         for (int lag = minimumLag; lag <= maximumLag; lag++)

@@ -29,7 +29,7 @@ public static class TemporalFeatures
         onsets = onsets.Select((value, index) => index == 0 ? 0d : value).ToArray();
         var rhythm = new float[RhythmCount];
         var onsetMean = onsets.Count == 0 ? 0d : onsets.Average();
-        const double HopSeconds = 512d / 11_025d;
+        const double HopSeconds = (double)AnalysisFormat.HopSize / AnalysisFormat.SampleRate;
         var beatFrames = 60d / HopSeconds / (tempo > 0 ? tempo : 100d);
         for (var tap = 0; tap < rhythm.Length; tap++)
         {

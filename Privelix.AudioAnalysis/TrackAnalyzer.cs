@@ -37,7 +37,7 @@ public sealed class TrackAnalyzer(FfmpegDecoder decoder, IMusicSemanticAnalyzer?
         var sectionStarts = new List<double> { 0 };
         var featureSeconds = analyzedSeconds;
         var features = fingerprint.Features.Select(f => f * analyzedSeconds).ToArray();
-        const double Overlap = 4096d / 11_025d;
+        const double Overlap = 4096d / AnalysisFormat.SampleRate;
         var maxSeconds = Math.Min(SimilarityFormat.Duration(input) > 0 ? SimilarityFormat.Duration(input) : AnalysisFormat.MaximumSeconds, AnalysisFormat.MaximumSeconds);
         var reachedEnd = analyzedSeconds < maxSeconds - 0.1;
         while (!reachedEnd && (seconds <= 0 || analyzedSeconds + Overlap <= seconds))
