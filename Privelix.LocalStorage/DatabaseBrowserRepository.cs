@@ -31,7 +31,7 @@ public sealed class DatabaseBrowserRepository : IDatabaseBrowserRepository
             DataSource = PathFor(selection),
             Mode = SqliteOpenMode.ReadOnly,
             Pooling = false,
-            DefaultTimeout = 1
+            DefaultTimeout = LocalDatabase.LockTimeoutSeconds
         }.ToString());
         try
         {

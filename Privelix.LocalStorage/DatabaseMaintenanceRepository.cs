@@ -35,7 +35,7 @@ public sealed class DatabaseMaintenanceRepository : IDatabaseMaintenanceReposito
             DataSource = path,
             Mode = mode,
             Pooling = false,
-            DefaultTimeout = 1,
+            DefaultTimeout = LocalDatabase.LockTimeoutSeconds,
         }.ToString());
         try
         {
