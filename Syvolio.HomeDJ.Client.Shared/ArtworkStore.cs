@@ -110,9 +110,9 @@ public sealed class ArtworkRecovery
                     afterId = source.FileId;
                     if (checkedPaths.Count > 10000) checkedPaths.Clear();
                     var existing = JsonSerializer.Deserialize<ArtworkReference[]>(source.ArtworkJson ?? "[]") ?? Array.Empty<ArtworkReference>();
-                    var previouslyVerifiedMissing = existing.Where(a => !checkedPaths.Contains(a.Path) && !File.Exists(System.IO.Path.Combine(root, a.Path))).ToArray();
-                    foreach (var saved in existing.Except(previouslyVerifiedMissing)) checkedPaths.Add(saved.Path);
-                    if (previouslyVerifiedMissing.Length == 0) continue;
+                    var missing = existing.Where(a => !checkedPaths.Contains(a.Path) && !File.Exists(System.IO.Path.Combine(root, a.Path))).ToArray();
+                    foreach (var saved in existing.Except(missing)) checkedPaths.Add(saved.Path);
+                    if (missing.Length == 0) continue;
                     try
                     {
                         // Use the library share whose root path (not merely current
@@ -129,7 +129,7 @@ public sealed class ArtworkRecovery
                         }
                         var artwork = pictures(source.SourcePath);
                         foreach (var picture in artwork) store.Save(picture);
-                        foreach (var saved in previouslyVerifiedMissing)
+                        foreach (var saved in missing)
                             if (File.Exists(System.IO.Path.Combine(root, saved.Path)))
                             {
                                 restored++; checkedPaths.Add(saved.Path);
