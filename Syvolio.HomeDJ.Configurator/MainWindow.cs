@@ -73,7 +73,7 @@ namespace Syvolio.HomeDJ.Configurator
         class DbState
         {
             public bool IsDbImageVisible { get; set; }
-            public bool UserFolderForTags { get; set; }
+            public bool UseFoldersForTagsEnabled { get; set; }
             public string? StatusText { get; set; }
             public Bitmap? Image { get; set; }
         }
@@ -83,7 +83,7 @@ namespace Syvolio.HomeDJ.Configurator
         bool _checkScanStopWorkerStartCheck = false;
         FriendModel[] _users;
 
-        private void button4_Click(object sender, EventArgs e)
+        private void SaveChangesAndClose(object sender, EventArgs e)
         {
             if (_folders.IsChanged || _port.IsChanged || _loginTab.IsChanged)
             {
@@ -563,7 +563,7 @@ namespace Syvolio.HomeDJ.Configurator
                     dbState = new DbState();
                     dbState.IsDbImageVisible = _dbImage.Visible;
                     dbState.StatusText = _dbStatus.Text;
-                    dbState.UserFolderForTags = _useFoldersForTags.Enabled;
+                    dbState.UseFoldersForTagsEnabled = _useFoldersForTags.Enabled;
                 }
                 if (!_dbStatusWorker.IsBusy)
                     _dbStatusWorker.RunWorkerAsync();
@@ -902,8 +902,8 @@ namespace Syvolio.HomeDJ.Configurator
             try
             {
                 bool dbSaveIsRunning = IsWorkerProcessRunning("Syvolio.HomeDJ.DbSave");
-                dbState.UserFolderForTags = !dbSaveIsRunning;
-                if (dbState.UserFolderForTags)
+                dbState.UseFoldersForTagsEnabled = !dbSaveIsRunning;
+                if (dbState.UseFoldersForTagsEnabled)
                 {
                     if (dbState.IsDbImageVisible)
                     {
@@ -1004,7 +1004,7 @@ namespace Syvolio.HomeDJ.Configurator
 
         private void _dbStatusWorker_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
-            _useFoldersForTags.Enabled = dbState.UserFolderForTags;
+            _useFoldersForTags.Enabled = dbState.UseFoldersForTagsEnabled;
             _dbImage.Visible = dbState.IsDbImageVisible;
             _dbStatus.Visible = dbState.IsDbImageVisible;
             if (dbState.IsDbImageVisible)
