@@ -450,8 +450,7 @@ namespace Syvolio.Privelix.ServiceLib
                         }
                         else if (ConverterLock.IsRunning(track.TrackId) && !ConverterLock.IsKilled(track.TrackId))
                         {
-                            string errorText = p.ErrorText;
-                            throw new ConversionFailedException($"Conversion failed with error: {result}. Error: {errorText}");
+                            throw new ConversionFailedException($"Conversion failed with error: {result}. Error: {p.ErrorText}");
                         }
                     }
                     catch (OperationCanceledException)

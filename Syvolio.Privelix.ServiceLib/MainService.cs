@@ -607,7 +607,7 @@ namespace Syvolio.Privelix.ServiceLib
             
 			long resultFileSize = (bt * (secs + 30) * 1000) / 8;
 
-            StreamFileInfo info = new StreamFileInfo()
+            return new StreamFileInfo()
             {
                 Artist = artist,
                 Album = album,
@@ -624,9 +624,6 @@ namespace Syvolio.Privelix.ServiceLib
 				OutFile = outfile,
                 NotReady = false
             };
-
-
-            return info;
         }
 
         internal static bool IsDoneControlFileExist(string filePath)
@@ -1387,8 +1384,7 @@ namespace Syvolio.Privelix.ServiceLib
         {
             try
             {
-                var localToken = UploadHelper.UploadFile(token.ToString(), filePath);
-                return localToken.ToString();
+                return UploadHelper.UploadFile(token.ToString(), filePath).ToString();
             }
             catch
             {

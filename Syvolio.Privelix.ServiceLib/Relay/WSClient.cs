@@ -192,8 +192,7 @@ namespace Syvolio.Privelix.ServiceLib.Relay
         {
             try
             {
-                string message = e.Message;
-                this._lastMsg = message;
+                this._lastMsg = e.Message;
                 if (this.RequestEvent != null)
                 {
                     this.RequestEvent.Set();
