@@ -110,8 +110,7 @@ namespace Syvolio.HomeDJ.Configurator
 
         void _scanStart_Click(object sender, EventArgs e)
         {
-            bool success = _folders.Save();
-            if (success)
+            if (_folders.Save())
             {
                 _wait = new PleaseWaitForm();
                 _checkScanStopWorkerStartCheck = true;
@@ -266,8 +265,7 @@ namespace Syvolio.HomeDJ.Configurator
 
         void _checkConnection_Click(object sender, EventArgs e)
         {
-            CheckConnectionForm form = new CheckConnectionForm();
-            form.ShowDialog();
+            new CheckConnectionForm().ShowDialog();
         }
 
         void _connectionCheckControl_Fix(object sender, EventArgs e)
