@@ -76,9 +76,9 @@ namespace Syvolio.HomeDJ.Client.Shared
             catch { }
         }
 
-        public static void RecordHeartbeat(ServerState lib, ServerState val, string stat)
+        public static void RecordHeartbeat(ServerState lib, ServerState analyzer, string stat)
         {
-            new LibscanHeartbeatModel().LogHearbeat(lib, val, stat);
+            new LibscanHeartbeatModel().LogHearbeat(lib, analyzer, stat);
         }
 
         public static void RecordStart(int threads)

@@ -19,9 +19,9 @@ namespace Syvolio.HomeDJ.Client.Shared.Extensions.Log
         /// </summary>
         /// <param name="model">The model.</param>
         /// <param name="lib">The lib.</param>
-        /// <param name="val">The val.</param>
+        /// <param name="analyzer">The analyzer.</param>
         /// <param name="stat">The stat.</param>
-        public static void LogHearbeat(this LibscanHeartbeatModel model, ServerState lib, ServerState val, string stat)
+        public static void LogHearbeat(this LibscanHeartbeatModel model, ServerState lib, ServerState analyzer, string stat)
         {
             try
             {
@@ -30,7 +30,7 @@ namespace Syvolio.HomeDJ.Client.Shared.Extensions.Log
                 Utilities.GetCpuAndMemoryUsage(ref cpu, ref memory);
                 model.UserName = Configuration.StreamerSettings.UserName;
                 model.Library = lib;
-                model.Analyzer = val;
+                model.Analyzer = analyzer;
                 model.Stat = stat;
                 model.CPU = cpu;
                 model.Memory = memory;
