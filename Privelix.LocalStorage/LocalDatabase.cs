@@ -62,7 +62,7 @@ public static class LocalDatabase {
         return value;
         }finally{held=Stopwatch.GetElapsedTime(heldAt).TotalMilliseconds;}
       }
-      catch(SqliteException e)when(e.SqliteErrorCode==5||e.SqliteErrorCode==6){retry=true;if(retries<int.MaxValue)retries++;if(!reported){reported=true;ReportDiagnostic($"Database writer waiting: {Path.GetFileName(path)}; {wait}; stage=SQLite lock; SQLite_code={e.SqliteExtendedErrorCode}");}}
+      catch(SqliteException e)when(e.SqliteErrorCode==SQLitePCL.raw.SQLITE_BUSY||e.SqliteErrorCode==SQLitePCL.raw.SQLITE_LOCKED){retry=true;if(retries<int.MaxValue)retries++;if(!reported){reported=true;ReportDiagnostic($"Database writer waiting: {Path.GetFileName(path)}; {wait}; stage=SQLite lock; SQLite_code={e.SqliteExtendedErrorCode}");}}
       finally{if(entered){gate.Owner=null;gate.Semaphore.Release();}if(!retry&&(reported||localWait>=500||databaseWait>=500||held>=500))ReportDiagnostic($"Database write timing: {Path.GetFileName(path)}; {wait}; retries={retries}; operation_ms={Stopwatch.GetElapsedTime(started).TotalMilliseconds:F0}; local_wait_ms={localWait:F0}; SQLite_wait_ms={databaseWait:F0}; held_ms={held:F0}");}
       try{WriteRetrying?.Invoke(path,retries);}catch{}
       var delay=Math.Min(250,50*Math.Min(retries,5))+Random.Shared.Next(25,75);
@@ -88,7 +88,7 @@ public static class LocalDatabase {
         EnsureInitialized(path);
         var db=Connect(path);
         try{if(IsMedia(path))BindAnalysis(db,path);return db;}catch{db.Dispose();throw;}
-      }catch(SqliteException e)when(e.SqliteErrorCode==5||e.SqliteErrorCode==6){
+      }catch(SqliteException e)when(e.SqliteErrorCode==SQLitePCL.raw.SQLITE_BUSY||e.SqliteErrorCode==SQLitePCL.raw.SQLITE_LOCKED){
         if(retried==0)ReportDiagnostic($"Database open waiting: {Path.GetFileName(path)}; pid={Environment.ProcessId}; thread={Environment.CurrentManagedThreadId}; operation={Path.GetFileNameWithoutExtension(callerFile)}.{operation}; SQLite_code={e.SqliteExtendedErrorCode}");
         if(retried<int.MaxValue)retried++;
         try{WriteRetrying?.Invoke(path,retried);}catch{}
@@ -136,7 +136,7 @@ public static class LocalDatabase {
   static void EnsureInitialized(string path){
     if(!File.Exists(path)){initialized.TryRemove(path,out _);bound.Clear();}
     var ready=initialized.GetOrAdd(path,p=>new(()=>Initialize(p)));
-    try{_=ready.Value;}catch(SqliteException e)when(e.SqliteErrorCode==5||e.SqliteErrorCode==6){((ICollection<KeyValuePair<string,Lazy<bool>>>)initialized).Remove(new KeyValuePair<string,Lazy<bool>>(path,ready));throw;}
+    try{_=ready.Value;}catch(SqliteException e)when(e.SqliteErrorCode==SQLitePCL.raw.SQLITE_BUSY||e.SqliteErrorCode==SQLitePCL.raw.SQLITE_LOCKED){((ICollection<KeyValuePair<string,Lazy<bool>>>)initialized).Remove(new KeyValuePair<string,Lazy<bool>>(path,ready));throw;}
   }
   static void AttachAnalysis(SqliteConnection db,string mediaPath,bool readOnly=false){
     string analysis=AnalysisPathFor(mediaPath);
