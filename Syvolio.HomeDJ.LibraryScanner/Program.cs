@@ -168,12 +168,12 @@ internal static class Program
         double start = cueTrack?.StartTime.TotalSeconds ?? 0;
         double duration = cueDuration?.TotalSeconds ?? file.Properties.Duration.TotalSeconds - start;
 
-        var index = new LibraryFile(libraryPath);
-        IndexValue value = LibraryIndex.Get(index);
+        var libraryFile = new LibraryFile(libraryPath);
+        IndexValue value = LibraryIndex.Get(libraryFile);
         if (value == null || value.Processed)
         {
             value = new IndexValue { Source = source.FullName };
-            if (LibraryIndex.Add(index, value)) return;
+            if (LibraryIndex.Add(libraryFile, value)) return;
         }
         else value.Processed = true;
         value.Source = source.FullName;

@@ -27,7 +27,7 @@ internal static class SourceDiscoveryPipeline
                 try
                 {
                     using var stopped = new CancellationTokenSource();
-                    var directoryReaders = Enumerable.Range(0, workerCount).Select(_ => Task.Factory.StartNew(() =>
+                    var fileReaders = Enumerable.Range(0, workerCount).Select(_ => Task.Factory.StartNew(() =>
                     { // One account scope per reader.
                         try
                         {
@@ -125,7 +125,7 @@ internal static class SourceDiscoveryPipeline
                         if (!done) stopped.Cancel();
                         directoryWork.CompleteAdding();
                         work.CompleteAdding();
-                        try { Task.WaitAll([.. listingReaders, .. directoryReaders]); }
+                        try { Task.WaitAll([.. listingReaders, .. fileReaders]); }
                         catch (AggregateException error) when (!done && error.InnerExceptions.All(inner => inner is OperationCanceledException)) { }
                     }
                     return new DiscoveryStatistics(submitted, files, stopwatch.Elapsed, session.LogonCount, session.OpenCount, session.OpenSeconds, session.MetadataReads, session.MetadataSeconds); // Caller receives structured accounting with no raw endpoint data.
