@@ -596,10 +596,10 @@ namespace Syvolio.Privelix.ServiceLib
             Logging.LogInfo(ClassName, "GetStreamFileInfo", "Getting track from db");
             track = InMemDb.Current.GetTrack(Session.Current.SecurityToken, artist, Track.GetAlbumHash(album), Track.GetAlbumName(album), trackName, true);
 
-            var c = new QualityParser(quality);
+            var qualityParser = new QualityParser(quality);
 
-            var bitrate = c.ToBitrate();
-			var outfile = StreamFileRequestExt.GetConversionFileName(new StreamFileRequest(), artist, album, trackName, c);
+            var bitrate = qualityParser.ToBitrate();
+			var outfile = StreamFileRequestExt.GetConversionFileName(new StreamFileRequest(), artist, album, trackName, qualityParser);
             Logging.LogInfo(ClassName, "GetStreamFileInfo", string.Format("Target bitrate: {0}", bitrate));
             //to prevent to much of a difference here... some variable bitrate MP3 mess up the math
             long bt = bitrate;
@@ -615,7 +615,7 @@ namespace Syvolio.Privelix.ServiceLib
                 Quality = quality,
                 FileSize = (int)resultFileSize,
                 HttpStatusCode = HttpStatusCode.OK,
-                ContentType = c.MimeType,
+                ContentType = qualityParser.MimeType,
                 StartPos = startPos,
                 TagSize = 1,
                 FileExtension = Path.GetExtension(outfile).Replace(".", "").ToLower(),

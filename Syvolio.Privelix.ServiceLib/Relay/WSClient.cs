@@ -230,15 +230,15 @@ namespace Syvolio.Privelix.ServiceLib.Relay
 
                     Logging.LogInfo(ClassName, "webSocketClient_DataReceived", string.Format("Received Command {0}", command.Command));
 
-                    WebSocketRelayCommand ce = new WebSocketRelayCommand
+                    WebSocketRelayCommand relayCommand = new WebSocketRelayCommand
                     {
                         Command = command,
                     };
-                    onCommand(ce);
+                    onCommand(relayCommand);
 
-                    if (ce.Response != null)
+                    if (relayCommand.Response != null)
                     {
-                        data = WebSocketResponseExt.ToByteArray(ce.Response);
+                        data = WebSocketResponseExt.ToByteArray(relayCommand.Response);
                     }
 
                     if (data == null)

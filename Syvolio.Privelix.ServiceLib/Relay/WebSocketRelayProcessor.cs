@@ -125,13 +125,13 @@ namespace Syvolio.Privelix.ServiceLib.Relay
                 {
                     case "GetData":
                         //Process Web Service Request
-                        GetDataRequest r = JsonConvert.DeserializeObject<GetDataRequest>(System.Text.Encoding.UTF8.GetString(e.Command.Data));
+                        GetDataRequest request = JsonConvert.DeserializeObject<GetDataRequest>(System.Text.Encoding.UTF8.GetString(e.Command.Data));
 
                         string result = service.GetData(new GetDataRequest
                         {
-                            Args = r.Args,
-                            Method = r.Method,
-                            Token = r.Token,
+                            Args = request.Args,
+                            Method = request.Method,
+                            Token = request.Token,
                         });
 
                         e.Response.SetData<string>(result);
