@@ -506,9 +506,9 @@ namespace Syvolio.HomeDJ.Client.Shared
         public static void LogUploadMessage(string method, string fileName, string start, string duration, string message, string errorStack = null)
         {
             bool hasError = errorStack != null;
-            var m2 = message;
+            var fullMessage = message;
             if (errorStack != null)
-                m2 += " - " + errorStack;
+                fullMessage += " - " + errorStack;
 
             new Thread((state) =>
             {
@@ -526,7 +526,7 @@ namespace Syvolio.HomeDJ.Client.Shared
                 {
                     Logging.LogError(exc2.Message, exc2);
                 }
-            }).Start(new Tuple<string, string, string, string, bool>(fileName, start, duration, method+" : "+m2, hasError));
+            }).Start(new Tuple<string, string, string, string, bool>(fileName, start, duration, method+" : "+fullMessage, hasError));
         }
 
         public static string UploadTrackEnd(StreamFileInfo fileInfo)
