@@ -92,12 +92,12 @@ namespace Syvolio.HomeDJ.Configurator.Controls
             _loading = false;
         }
 
-        private void _port_TextChanged(object sender, EventArgs e)
+        private void _port_Validated(object sender, EventArgs e)
         {
             if (_loading)
                 return;
             int port;
-            if (!string.IsNullOrEmpty(_port.Text) && int.TryParse(_port.Text, out port) && port > 0 && port <= IPEndPoint.MaxPort)
+            if (!string.IsNullOrEmpty(_port.Text) && int.TryParse(_port.Text, out port) && port > 0 && port <= IPEndPoint.MaxPort && port != StreamerSettings.ServerPort)
             {
                 IsChanged = true;
                 if (Changed != null)
@@ -211,7 +211,7 @@ namespace Syvolio.HomeDJ.Configurator.Controls
             _port.Name = "_port";
             _port.Size = new Size(51, 20);
             _port.TabIndex = 2;
-            _port.TextChanged += new EventHandler(_port_TextChanged);
+            _port.Validated += new EventHandler(_port_Validated);
             _port.KeyPress += new KeyPressEventHandler(_port_KeyPress);
             // 
             // groupBox3

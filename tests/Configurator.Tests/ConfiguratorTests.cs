@@ -100,8 +100,15 @@ public class ConfiguratorTests
         Ui.Do(() => direct.Checked = relay);
         Assert.Equal(!relay, StreamerSettings.ForceRelay);
 
-        Ui.Do(() => window.Find<PortControl>("_port").Find<TextBox>("_port").Text = "12001");
+        var port = window.Find<PortControl>("_port").Find<TextBox>("_port");
+        string stop = Path.Combine(Install.Root, "stop.txt");
+        File.Delete(stop);
+        Ui.Do(() => { port.Focus(); port.Text = "1"; }); // the first key of 12001: no partial port is saved, no server stop
+        Assert.NotEqual(1, StreamerSettings.ServerPort);
+        Assert.False(File.Exists(stop));
+        Ui.Do(() => { port.Text = "12001"; direct.Focus(); });
         Assert.Equal(12001, StreamerSettings.ServerPort);
+        Assert.True(File.Exists(stop));
 
         Ui.Do(() => { window.Find<RadioButton>("_manual").Checked = true; window.Find<TextBox>("_address").Text = "http://127.0.0.1:3128/"; });
         Assert.Equal(new Uri("http://127.0.0.1:3128/"), StreamerSettings.ProxyAddress);
